@@ -1,0 +1,6 @@
+using System;
+
+namespace DDSClient
+{
+    public delegate void RestartRequiredEventHandler(object sender, EventArgs e);
+}
