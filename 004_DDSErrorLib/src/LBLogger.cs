@@ -473,7 +473,7 @@ namespace DDSErrorLib
 						string[] returnValues = null; 
 						
 						// The timeout is 10000 ms.
-						returnValues = objIPC.IPCSend(IPCClientLib.IPCServiceReference.IPCMessageTypesIPCMessageType.IPC_PM_LOGTONET, sbIPC.ToString(), this._ipcRequestTimeout);	
+						returnValues = objIPC.IPCSend(IPCClientLib.IPCServiceReference.IPCMessageTypesIPCMessageType.MessageType_LogToNet, sbIPC.ToString(), this._ipcRequestTimeout);	
 
 						if (returnValues != null)
 						{	

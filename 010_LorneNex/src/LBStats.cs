@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Reflection;
 using System.Resources;
-using WELDAVIKErrorLib;
+using DDSErrorLib;
 using System.Xml;
 using System.Text;
 using System.IO;

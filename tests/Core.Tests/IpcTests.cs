@@ -1,0 +1,71 @@
+using System;
+using System.ServiceModel;
+using System.Threading;
+using DDSErrorLib;
+using IPCClientLib;
+using IPCLibSupport.IPCMessageTypes;
+using IPCServerLib;
+using Xunit;
+
+public class IpcTests
+{
+    // The client's generated contract (019) and the server's (020) must meet on the wire.
+    static ServiceHost Host()
+    {
+        var host = new ServiceHost(typeof(IPCServerService), new Uri("http://localhost:18731/IPCServerService"));
+        host.AddServiceEndpoint(typeof(IIPCServerService), new BasicHttpBinding(), "");
+        host.Open();
+        IPCServerService.InitQueues();
+        return host;
+    }
+
+    static Thread Worker(IPCMessageType type, Func<string, string> answer)
+    {
+        var t = new Thread(() =>
+        {
+            bool timedOut;
+            OnDemandJobItem job = IPCServerService.GetNextJob(type, 20000, out timedOut);
+            if (job != null) job.SetComplete(answer(job.Request));
+        });
+        t.Start();
+        return t;
+    }
+
+    [Fact]
+    public void OnDemandRequestIsAnsweredThroughTheService()
+    {
+        using (var host = Host())
+        {
+            Thread worker = Worker(IPCMessageType.OnDemandIPC, req => "OK:" + req);
+            string[] reply = new IPCClientEndPoint().IPCSend("INFO_JOB\nx", 20000);
+            worker.Join();
+            Assert.Equal(new[] { "OK:INFO_JOB\nx" }, reply);
+            host.Close();
+        }
+    }
+
+    [Fact]
+    public void LoggerForwardsToTheLogToNetQueue()
+    {
+        using (var host = Host())
+        {
+            string received = null;
+            Thread worker = Worker(IPCMessageType.LogToNetIPC, req => { received = req; return "0"; });
+            new LBLogger("Caption").Log(7, LBLogger.Level.Warning, "Caption", "line1\r\nline2", true);
+            worker.Join();
+            Assert.Equal("LOGTONET_JOB\n7\n3\nCaption\nline1<br>line2", received);
+            host.Close();
+        }
+    }
+
+    [Fact]
+    public void UnansweredJobTimesOutAndUnknownTypeIsRefused()
+    {
+        var service = new IPCServerService();
+        IPCServerService.InitQueues();
+        var result = service.EndIPCSend(service.BeginIPCSend(IPCMessageType.OnDemandIPC, "x", 50, null, null));
+        Assert.Equal("Error: Request timed out.", result[0]);
+        result = service.EndIPCSend(service.BeginIPCSend(IPCMessageType.MaxIPCMessageType, "x", 50, null, null));
+        Assert.Equal("Error - IPC queue type not known.", result[0]);
+    }
+}
