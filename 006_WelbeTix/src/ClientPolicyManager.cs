@@ -7,7 +7,7 @@ using System.Xml;
 using System.Reflection;
 using System.Resources;
 
-using WELDAVIKErrorLib;
+using DDSErrorLib;
 
 namespace WelbeTix
 {

@@ -6,7 +6,7 @@ using System.Windows.Forms.Design; // IWindowsFormsEditorService
 using System.Windows.Forms; // IWin32Window   
 using System.Collections;
 
-using WELDAVIKErrorLib;
+using DDSErrorLib;
 
 namespace WelbeTix
 {

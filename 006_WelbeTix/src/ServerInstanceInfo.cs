@@ -3,7 +3,7 @@ using System.Configuration;
 
 namespace WelbeTix
 {
-	internal class ServerInstanceInfo
+	public class ServerInstanceInfo
 	{
 		/// <summary>
 		/// Returns an empty string when the InstanceName setting is missing or blank; surrounding
@@ -20,6 +20,24 @@ namespace WelbeTix
 					szInstanceName = System.Configuration.ConfigurationManager.AppSettings["InstanceName"].Trim();
 				}
 				return szInstanceName;
+			}
+		}
+
+		/// <summary>
+		/// Registry key that holds this server instance's settings; a named instance gets
+		/// " - " and its name after the base key.
+		/// </summary>
+		public static string InstanceRegistryKey
+		{
+			get
+			{
+				string registryPath = "Software\\TelroLin Software\\ObnoTra\\ObnoTra Server";
+
+				if (InstanceName.Length > 0)
+				{
+					registryPath = registryPath + " - " + InstanceName;
+				}
+				return registryPath;
 			}
 		}
 	}

@@ -20,7 +20,7 @@ namespace WelbeTix
 	{
 		public static readonly string _ClientPolicyFileName = "ObnoTraClientPolicyV4.xml";
 
-		private const string PolicyNamespace = "http://www.policyhost.example/ClientPolicy";
+		private const string PolicyNamespace = "http://www.ixranix.com/IxraNixClientPolicy";
 
 		private bool m_bLocal;
 
@@ -480,7 +480,7 @@ namespace WelbeTix
 		/// Reads the global extension filters into al, creating al if it is null. includeOp stays
 		/// Exclude when the node or its op attribute is missing.
 		/// </summary>
-		public void GetGlobalFileFilters(ref ArrayList al, out WatchedFolder.FilterOp includeOp)
+		public void GetGlobalFileFilters(ref ArrayList al, ref WatchedFolder.FilterOp includeOp)
 		{
 			includeOp = WatchedFolder.FilterOp.Exclude;
 
@@ -549,8 +549,8 @@ namespace WelbeTix
 				if (node != null && node.InnerText.Length != 0)
 				{
 					// Only "Start", in any case, maps to the Start stage. Every other non-empty
-					// value means Stop.
-					newtask.m_ClientTaskStage = (String.Compare(node.InnerText, "Start", true ) == 0) ? ClientTask.ClientTaskStage.Start : ClientTask.ClientTaskStage.Stop;
+					// value means End.
+					newtask.m_ClientTaskStage = (String.Compare(node.InnerText, "Start", true ) == 0) ? ClientTask.ClientTaskStage.Start : ClientTask.ClientTaskStage.End;
 				}
 
 				node = task.SelectSingleNode("x:Comment", m_nsmgr);
@@ -659,7 +659,7 @@ namespace WelbeTix
 
 					ArrayList afilters = new ArrayList();
 					WatchedFolder.FilterOp includeOp = WatchedFolder.FilterOp.Exclude;
-					GetGlobalFileFilters(ref afilters, out includeOp);
+					GetGlobalFileFilters(ref afilters, ref includeOp);
 					GlobalFileFilters gf = new GlobalFileFilters();
 					gf.m_bReadOnly = false;
 					gf.SetGlobalFileFilters(afilters, includeOp);
@@ -1199,7 +1199,7 @@ namespace WelbeTix
 				xtw.WriteStartElement("Executable"); xtw.WriteString( ct.m_szTarget ); xtw.WriteEndElement();
 				xtw.WriteStartElement("Parameters"); xtw.WriteString( ct.m_szParameters ); xtw.WriteEndElement();
 				// The enum name is written. GetClientTasks maps "Start" back to Start and anything
-				// else to Stop.
+				// else to End.
 				xtw.WriteStartElement("Stage"); xtw.WriteString( ct.m_ClientTaskStage.ToString() ); xtw.WriteEndElement();
 				xtw.WriteStartElement("Comment"); xtw.WriteString( ct.m_szComment ); xtw.WriteEndElement();
 				xtw.WriteEndElement();
