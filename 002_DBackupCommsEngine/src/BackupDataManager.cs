@@ -9,7 +9,7 @@ using System.IO;
 using DDSServerDataInterface;
 using ATLAdapter;
 using DDSErrorLib;
-using DDSErrorLib.DDSErrors;
+using static DDSErrorLib.DDSErrors;
 using SRTLogicalFileCom;
 using Win32FUtils;
 using System.Diagnostics;
@@ -17,6 +17,7 @@ using System.Threading;
 using Microsoft.Win32;
 using DDSInteropServices;
 using DDSFileVerification;
+using WelbeTix;
 
 namespace DBackupCommsEngine
 {
@@ -183,7 +184,7 @@ namespace DBackupCommsEngine
 				foreach (string szPathname in szClientDirs)
 				{
 					// The client name is the last component of the subfolder path.
-					string szClientName = szPathname.Substring(szPathname.LastIndexOf("\\") + 1);
+					string szClientName = Path.GetFileName(szPathname);
 					BackupDataClient c = null;
 					GetBackupDataClient(szClientName, out c);
                     registeredClients.Add(szClientName);
@@ -948,7 +949,7 @@ namespace DBackupCommsEngine
 			foreach (string szClientPathname in szClients)
 			{
 				BackupDataClient client = null;
-				GetBackupDataClient(szClientPathname.Substring(szClientPathname.LastIndexOf("\\") + 1), out client);
+				GetBackupDataClient(Path.GetFileName(szClientPathname), out client);
 				if (client != null)
 				{
 					client.GetCurrentBackupSets(ref backupSets);
@@ -1083,7 +1084,7 @@ namespace DBackupCommsEngine
 			foreach (string szClientPathname in szClients)
 			{
 				BackupDataClient client = null;
-				GetBackupDataClient(szClientPathname.Substring(szClientPathname.LastIndexOf("\\") + 1), out client);
+				GetBackupDataClient(Path.GetFileName(szClientPathname), out client);
 				if (client != null)
 				{
 					// Let the client do its own maintenance work.
@@ -1108,7 +1109,7 @@ namespace DBackupCommsEngine
 			foreach (string szClientPathname in szClients)
 			{
 				BackupDataClient client = null;
-				GetBackupDataClient(szClientPathname.Substring(szClientPathname.LastIndexOf("\\") + 1), out client);
+				GetBackupDataClient(Path.GetFileName(szClientPathname), out client);
                 if (client != null)
                 {
 
@@ -2142,7 +2143,7 @@ namespace DBackupCommsEngine
             foreach (string szClientPathname in szClients)
             {
                 BackupDataClient client = null;
-                GetBackupDataClient(szClientPathname.Substring(szClientPathname.LastIndexOf("\\") + 1), out client);
+                GetBackupDataClient(Path.GetFileName(szClientPathname), out client);
                 if (client != null)
                 {
                     uiError = client.DiscardRTFiles(ulong.MaxValue);

@@ -9,7 +9,7 @@ using System.IO;
 using DDSServerDataInterface;
 using ATLAdapter;
 using DDSErrorLib;
-using DDSErrorLib.DDSErrors;
+using static DDSErrorLib.DDSErrors;
 using SRTLogicalFileCom;
 using DDSStreamWrapper;
 using DDSInteropServices;
@@ -86,7 +86,8 @@ namespace DBackupCommsEngine
 				{
 					// The COM object is released explicitly, so the native server is not held
 					// until garbage collection.
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(iop);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(iop))
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(iop);
 					iop = null;
 				}
 			}

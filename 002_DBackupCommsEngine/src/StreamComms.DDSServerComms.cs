@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Timers;
 using System.IO.Compression;
 
-using BackupDataManager = DDSInteropServices.BackupDataManager;
+using BackupDataManager = DBackupCommsEngine.BackupDataManager;
 using DDSStreamWrapper;
 
 using DDSErrorLib;

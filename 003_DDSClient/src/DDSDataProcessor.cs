@@ -182,7 +182,7 @@ namespace DDSClient
 					else
 					{
 						ret = DDSErrors.DDSERROR.RESTORE_FILE_ERROR;
-						log.Log((uint) 0, LBLogger.Level.APPLICATION, "RestoreFileNT Failed - " + restoreRes.ToString());
+						log.Log(0, LBLogger.Level.APPLICATION, "RestoreFileNT Failed - " + restoreRes.ToString());
 					}
 				}
 			}

@@ -21,7 +21,14 @@ namespace DDSErrorLib
 			Info,
 			Warning,
 			Exception,
-			Error
+			Error,
+
+			// Other names of the levels above, as the other parts spell them (added)
+			DEBUG = Debug, debug = Debug, DEBUG_VERBOSE = Debug,
+			APPLICATION = Info, NORMAL = Info, Typical = Info, LEVEL_INFO = Info, DDS_LOG_LEVEL_STATUS = Info,
+			WARN = Warning, warning = Warning, LEVEL_WARNING = Warning, Alert = Warning,
+			ERROR = Error, _ERROR = Error, error = Error, LEVEL_ERROR = Error, DDS_LOG_LEVEL_ERROR = Error,
+			SEVERE = Error, Critical = Error, fatal = Error, ALWAYS = Error
 		};
 
 		public enum OutputMode

@@ -429,10 +429,10 @@ namespace DDSClientServices
         DeleteFile(DDSClientPeerRemotingServices remotingServices,
                                 String szFullDDSPathname,
                                 String szBackupDate,
-                                bool bRecycle)
+                                bool bFileVersionsDeletion)
         {
             // Same leading-newline layout as restore: an empty line, then the path, then the date.
-            // bRecycle does not go into the request.
+            // bFileVersionsDeletion does not go into the request.
             string args = "\n"
                             + szFullDDSPathname
                             + "\n"

@@ -613,7 +613,7 @@ namespace DDSClientServices
             bool bAuthorized = true;
             try
             {
-                DDSClientServices.com.obnotra.www.F2FServerConfigurationForClientV2[] cfg = null;
+                DDSClientServices.com.obnotra.www.CYDARIAServerConfigurationForClientV2[] cfg = null;
                 int iRetryCount = 3;
                 // The service is tried up to three times, five seconds apart. A "Not Authorized"
                 // message, ignoring case, ends the retries at once.
@@ -629,7 +629,7 @@ namespace DDSClientServices
 
                         webService = new com.obnotra.www.WebServiceClientOperations();
                         webService.Url = ClientServicesURL;
-                        cfg = webService.GetF2FServerConfigurationForClientArray5(_productKey, _CNS, _MachineName, szType);
+                        cfg = webService.GetCYDARIAServerConfigurationForClientArray5(_productKey, _CNS, _MachineName, szType);
                         break;
                     }
                     catch (Exception ex)
@@ -662,7 +662,7 @@ namespace DDSClientServices
                 if (cfg != null)
                 {
                     string szConfigurations = "";
-                    foreach (DDSClientServices.com.obnotra.www.F2FServerConfigurationForClientV2 iter in cfg)
+                    foreach (DDSClientServices.com.obnotra.www.CYDARIAServerConfigurationForClientV2 iter in cfg)
                     {
                         if (iter.IPAddress != null && iter.IPAddress.Length > 0)
                         {
@@ -1485,6 +1485,24 @@ namespace DDSClientServices
 
 			return bReturn;
 		}
+
+        /// <summary>
+        /// The alive servers' addresses, each as "address;friendly name" with includeFriendlyNames.
+        /// False when no server is alive.
+        /// </summary>
+        public bool GetDDSServers(ref String[] servers, bool includeFriendlyNames)
+        {
+            lock (aliveDDSServerArray.SyncRoot)
+            {
+                servers = new String[aliveDDSServerArray.Count];
+                for (int i = 0; i != aliveDDSServerArray.Count; i++)
+                {
+                    AliveDDSServer server = (AliveDDSServer)aliveDDSServerArray[i];
+                    servers[i] = includeFriendlyNames ? server.IP + ";" + server.FriendlyName : server.IP;
+                }
+            }
+            return servers.Length > 0;
+        }
 
 		public bool GetNextServerSocket( ref int iIndex, ref String szIP, ref String friendlyName, ref NetStream netStream )
 		{

@@ -38,7 +38,7 @@ namespace ByteLevelFileLibCPPATLLib {
         }
         public void Dispose() {
             // Releases now; suppressing finalization stops the collector repeating it.
-            Finalize();
+            ReleaseConnectionPoint();
             System.GC.SuppressFinalize(this);
         }
     }

@@ -140,7 +140,8 @@ namespace Monitors
 			// the policy. We need this in case the policy did not exclude these.
 			string szWinInstallPath = System.Environment.GetEnvironmentVariable("windir");
 			// windir is lower-cased to match the lower-cased paths compared in ExcludedFileType.
-			m_ExcludedFolders.Add(szWinInstallPath.ToLower());
+			if (szWinInstallPath != null)
+				m_ExcludedFolders.Add(szWinInstallPath.ToLower());
 			m_ExcludedFolders.Add("system volume information");
 
 			// Temp folder (usually <Documents and Settings\username\Local Settings\temp>)

@@ -3,6 +3,7 @@ using System.Text;
 using Microsoft.Win32;
 using CHServices;
 using DDSErrorLib;
+using WelbeTix;
 
 namespace DDSDataInterface
 {

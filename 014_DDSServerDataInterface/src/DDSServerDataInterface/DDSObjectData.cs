@@ -12,6 +12,7 @@ using System.Xml;
 using Microsoft.Win32;
 
 using DDSErrorLib;
+using WelbeTix;
 using DDSDataInterface;
 
 namespace DDSServerDataInterface

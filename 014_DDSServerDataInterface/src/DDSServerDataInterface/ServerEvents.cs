@@ -22,7 +22,9 @@ namespace DDSServerDataInterface
             Info = 2,
             Warning = 3,
             Exception = 4,
-            Error = 5
+            Error = 5,
+            _ERROR = Error,
+            critical = Error
         }
 		#region Constructors
 

@@ -186,6 +186,32 @@ namespace DDSClientServices.com.obnotra.www {
     }
 
     /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.17929")]
+    public delegate void GetCYDARIAServerConfigurationForClientArray40CompletedEventHandler(object sender, GetCYDARIAServerConfigurationForClientArray40CompletedEventArgs e);
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.17929")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class GetCYDARIAServerConfigurationForClientArray40CompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+
+        private object[] results;
+
+        internal GetCYDARIAServerConfigurationForClientArray40CompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+
+        /// <remarks/>
+        public CYDARIAServerConfigurationForClient[] Result {
+            get {
+                this.RaiseExceptionIfNecessary();
+                return ((CYDARIAServerConfigurationForClient[])(this.results[0]));
+            }
+        }
+    }
+
+    /// <remarks/>
         [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.17929")]
         [System.Diagnostics.DebuggerStepThroughAttribute()]
         [System.ComponentModel.DesignerCategoryAttribute("code")]

@@ -1,0 +1,187 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using ByteLevelFileLibCPPATLLib;
+using ByteLevelFileLibSupport;
+using DBackupCommsEngine;
+using DDSClient;
+using DDSClientServices;
+using DDSErrorLib;
+using DDSFileVerification;
+using Microsoft.Win32;
+using WelbeTix;
+using Xunit;
+
+public class ClientTests
+{
+    static string TempFile(byte[] content)
+    {
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        File.WriteAllBytes(path, content);
+        return path;
+    }
+
+    static byte[] ReadAll(Stream stream)
+    {
+        MemoryStream ms = new MemoryStream();
+        stream.CopyTo(ms);
+        return ms.ToArray();
+    }
+
+    [Fact]
+    public void ServiceRefusesToStartWithoutAProductKey()
+    {
+        string err = "";
+        Assert.False(new DDSClientMain().Start("TESTPC", ref err));
+        Assert.Equal("Invalid product key.  Please reinstall ObnoTra using the correct key.", err);
+    }
+
+    [Fact]
+    public void PeerRequestGoesThroughRemotingAndIpcToTheJobProcessor()
+    {
+        DDSClientJobProcessor processor = new DDSClientJobProcessor(new DDSClientAliveServers(true), new DDSClientConfig());
+        DDSClientRemotingServer remoting = new DDSClientRemotingServer();
+        processor.Start("TESTPC");
+        try
+        {
+            remoting.Start();
+            remoting.InitRemoting();
+            DDSClientPeerRemotingServices peer = new DDSClientPeerRemotingServices();
+            string err = "";
+            Assert.True(peer.Init("localhost", ref err));
+            // No backup server is known, so the job processor answers that none can be reached;
+            // a broken IPC or remoting path would answer otherwise.
+            Assert.Equal(DDSErrors.GetErrorString(DDSErrors.DDSERROR.ERROR_COMMS_FAILURE), peer.DDSClientPeerServices_GetRemotePrimaryDDSServer());
+            Assert.Equal(DDSErrors.GetErrorString(DDSErrors.DDSERROR.DDSERR_BADREQUESTDATA), new IPCClientLib.IPCClientEndPoint().IPCSend("NO_SUCH_JOB\nx", 20000)[0]);
+        }
+        finally
+        {
+            remoting.Stop();
+            processor.Stop();
+        }
+    }
+
+    [Fact]
+    public void DiffAgainstTheNewDefinitionOfItsOwnDiffIsAllCopies()
+    {
+        Random random = new Random(7);
+        byte[] oldContent = new byte[200000];
+        random.NextBytes(oldContent);
+        byte[] newContent = (byte[])oldContent.Clone();
+        for (int i = 100000; i < 100010; i++) newContent[i] ^= 0x5A;
+        string oldPath = TempFile(oldContent), newPath = TempFile(newContent);
+
+        CompressedBackupStream backup = new CompressedBackupStream();
+        Assert.True(backup.Init(oldPath, true));
+        backup.SetDefStreamToStart();
+        byte[] definition = ReadAll(backup.DefStream);
+
+        uint rc;
+        DiffStream diff = new DiffStream(1, newPath, new byte[0], definition, out rc);
+        byte[] diffBytes = ReadAll(diff);
+        diff.Close();
+        Assert.Equal(0u, rc);
+        Assert.True(diffBytes.Length < newContent.Length / 2);
+
+        string diffPath = TempFile(diffBytes), definitionPath = TempFile(definition);
+        uint maxRev, minRev;
+        Assert.Equal(0u, new F2FByteLevelFileControlClass().ComputeDiffDefinition(2, diffPath, definitionPath, 0, out maxRev, out minRev));
+        diff = new DiffStream(2, newPath, new byte[0], File.ReadAllBytes(definitionPath), out rc);
+        Assert.True(ReadAll(diff).Length < 200);
+        diff.Close();
+    }
+
+    [Fact]
+    public void StoredDiffPassesItsChecksumTestUntilItChanges()
+    {
+        byte[] content = new byte[70000];
+        new Random(3).NextBytes(content);
+        string source = TempFile(content);
+        uint rc;
+        DiffStream diff = new DiffStream(1, source, new byte[0], new byte[0], out rc);
+        byte[] diffBytes = ReadAll(diff);
+        diff.Close();
+        string stored = Path.Combine(Path.GetTempPath(), "F_" + diff.GetCRC().ToString("X") + "_1_2_3.lbx");
+        File.WriteAllBytes(stored, diffBytes);
+
+        string error = "";
+        bool changed = false;
+        Assert.True(new FileVerification().TestNextFile(stored, ref error, ref changed));
+        diffBytes[diffBytes.Length / 2] ^= 1;
+        File.WriteAllBytes(stored, diffBytes);
+        Assert.False(new FileVerification().TestNextFile(stored, ref error, ref changed));
+    }
+
+    [Fact]
+    public void MiniServerAnswersTheNativeDriveRequest()
+    {
+        string folder = Path.GetTempPath();
+        using (RegistryKey shares = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\LanmanServer\Shares"))
+        {
+            shares.SetValue("CLIENTTESTSHARE", new string[] { "Path=" + folder }, RegistryValueKind.MultiString);
+        }
+        DDSClientMiniServer miniServer = new DDSClientMiniServer();
+        miniServer.Start();
+        try
+        {
+            string path = "";
+            Assert.True(new DDSBrowserCommsEngine().GetDDSClientNativeDriveLetter(Dns.GetHostName(), "CLIENTTESTSHARE", ref path));
+            Assert.Equal(folder, path);
+            Assert.False(new DDSBrowserCommsEngine().GetDDSClientNativeDriveLetter(Dns.GetHostName(), "NOSUCHSHARE", ref path));
+        }
+        finally
+        {
+            miniServer.Stop();
+        }
+    }
+
+    /// <summary>Sends the announcement as a server does, again and again, until the list shows it (the listener joins after about 20 s).</summary>
+    static string[] ServersAfter(DDSClientAliveServers servers, string announcement, int port)
+    {
+        string[] list = new string[0];
+        using (UdpClient sender = new UdpClient())
+        {
+            byte[] data = Encoding.ASCII.GetBytes(announcement);
+            for (int i = 0; i < 80; i++)
+            {
+                sender.Send(data, data.Length, new IPEndPoint(IPAddress.Parse("224.0.1.0"), port));
+                Thread.Sleep(500);
+                servers.GetDDSServers(ref list, true);
+                if ((list.Length == 0) == announcement.StartsWith("DDS_SERVER_SHUTDOWN")) break;
+            }
+        }
+        return list;
+    }
+
+    [Fact]
+    public void ListenerHearsServerAliveAndShutdown()
+    {
+        // The client policy lives in %windir%; the multicast port is the client's setting.
+        Environment.SetEnvironmentVariable("windir", Path.GetTempPath());
+        ClientPolicyManager policy = new ClientPolicyManager(false);
+        policy.CreateDefaultPolicy();
+        policy.Save();
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client"))
+        {
+            key.SetValue("UDPMulticastPort", 48123);
+        }
+        DDSClientAliveServers servers = new DDSClientAliveServers(true);
+        servers.Start();
+        DDSClientUDPListener listener = new DDSClientUDPListener(servers);
+        listener.Start();
+        try
+        {
+            Assert.Equal(new[] { "TESTSERVER;TESTSERVER" },
+                ServersAfter(servers, "DDS_SERVER_ALIVE:TESTSERVER\n1\n1\n9\n0\n\nTestServer\n6b0e4bde-3c8a-4f49-9a55-0a1b2c3d4e5f", 48123));
+            Assert.Empty(ServersAfter(servers, "DDS_SERVER_SHUTDOWN:TESTSERVER", 48123));
+        }
+        finally
+        {
+            listener.Stop();
+            servers.Stop();
+        }
+    }
+}
