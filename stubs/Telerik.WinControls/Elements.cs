@@ -38,7 +38,6 @@ namespace Telerik.WinControls
         public Padding Padding { get; set; }
         public Size MinSize { get; set; }
         public RadAutoSizeMode AutoSizeMode { get; set; }
-        public ElementVisibility Visibility { get; set; }
     }
 
     public class VisualElement : RadElement

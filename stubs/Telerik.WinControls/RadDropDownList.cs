@@ -30,7 +30,6 @@ namespace Telerik.WinControls.UI
         private bool selected;
 
         public RadListDataItem() { }
-        public RadListDataItem(string text) { Text = text; }
         public RadListDataItem(string text, object value) { Text = text; Value = value; }
 
         internal RadDropDownList Owner { get; set; }
@@ -63,13 +62,12 @@ namespace Telerik.WinControls.UI
 
         public void Add(RadListDataItem item)
         {
+            bool selected = item.Selected;
             item.Owner = owner;
             owner.BaseItems.Add(item);
-            if (item.Selected)
+            if (selected)
                 owner.SelectedItem = item;
         }
-
-        public void Add(string text) { Add(new RadListDataItem(text)); }
 
         public void Clear() { owner.BaseItems.Clear(); }
 
@@ -135,8 +133,7 @@ namespace Telerik.WinControls.UI
                 SelectedIndexChanged(this, new PositionChangedEventArgs(SelectedIndex));
         }
 
-        public RootRadElement RootElement { get; } = new RootRadElement();
-        public string ThemeName { get; set; }
+        public bool UseCompatibleTextRendering { get; set; }
         public void BeginInit() { }
         public void EndInit() { }
     }

@@ -1,5 +1,5 @@
 // Stand-in for Telerik's WinForms controls (not served by any registry): RadForm and RadButton
-// are the WinForms Form and Button with Telerik's element-tree and theme members.
+// are the WinForms Form and Button; a form also has the root of its element tree.
 using System.ComponentModel;
 using System.Windows.Forms;
 
@@ -7,10 +7,7 @@ namespace Telerik.WinControls.UI
 {
     public class RadForm : Form, ISupportInitialize
     {
-        private readonly RootRadElement rootElement = new RootRadElement();
-
-        public RootRadElement RootElement { get { return rootElement; } }
-        public string ThemeName { get; set; }
+        public RootRadElement RootElement { get; } = new RootRadElement();
 
         public void BeginInit() { }
         public void EndInit() { }
@@ -18,11 +15,6 @@ namespace Telerik.WinControls.UI
 
     public class RadButton : Button, ISupportInitialize
     {
-        private readonly RootRadElement rootElement = new RootRadElement();
-
-        public RootRadElement RootElement { get { return rootElement; } }
-        public string ThemeName { get; set; }
-
         public void BeginInit() { }
         public void EndInit() { }
     }

@@ -13,7 +13,6 @@ namespace Telerik.WinControls.UI
         public string HeaderText { get { return Text; } set { Text = value; } }
 
         public RootRadElement RootElement { get; } = new RootRadElement();
-        public string ThemeName { get; set; }
         public void BeginInit() { }
         public void EndInit() { }
     }

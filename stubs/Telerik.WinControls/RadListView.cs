@@ -13,7 +13,6 @@ namespace Telerik.WinControls.Data
 {
     public class SortDescriptor
     {
-        public SortDescriptor() { }
         public SortDescriptor(string propertyName, ListSortDirection direction)
         {
             PropertyName = propertyName;
@@ -36,7 +35,6 @@ namespace Telerik.WinControls.Data
         public void Add(SortDescriptor descriptor) { list.Add(descriptor); Changed(); }
         public void Add(string propertyName, ListSortDirection direction) { Add(new SortDescriptor(propertyName, direction)); }
         public void Clear() { list.Clear(); Changed(); }
-        public bool Remove(SortDescriptor descriptor) { bool removed = list.Remove(descriptor); Changed(); return removed; }
 
         private void Changed()
         {
@@ -57,8 +55,6 @@ namespace Telerik.WinControls.UI
     public class ListViewDataItem : ListViewItem
     {
         private readonly List<object> values = new List<object>();
-
-        public ListViewDataItem() { }
 
         public ListViewDataItem(string text) : base(text) { values.Add(text); }
 
@@ -96,19 +92,16 @@ namespace Telerik.WinControls.UI
             set { this[ColumnIndex(columnName)] = value; }
         }
 
-        /// <summary>A column name is looked up in the list the item is in, else read as "Column N".</summary>
+        /// <summary>The list the item is being added or has been added to.</summary>
+        internal RadListView Owner { get; set; }
+
+        /// <summary>The index of a column of the list the item belongs to.</summary>
         private int ColumnIndex(string columnName)
         {
-            if (ListView != null)
-            {
-                int index = ListView.Columns.IndexOf(columnName);
-                if (index >= 0)
-                    return index;
-            }
-            int n;
-            if (columnName != null && columnName.StartsWith("Column ") && int.TryParse(columnName.Substring(7), out n))
-                return n;
-            throw new ArgumentException("No column named " + columnName);
+            int index = Owner == null ? -1 : Owner.Columns.IndexOf(columnName);
+            if (index < 0)
+                throw new ArgumentException("No column named " + columnName);
+            return index;
         }
 
         /// <summary>One item for each cell, whose Text is the cell's text.</summary>
@@ -140,16 +133,11 @@ namespace Telerik.WinControls.UI
         public ListViewDataItemGroup(string text) { BaseGroup = new ListViewGroup(text, text); }
 
         internal ListViewGroup BaseGroup { get; private set; }
-        public string Text { get { return BaseGroup.Header; } set { BaseGroup.Header = value; } }
     }
 
     /// <summary>A column of a RadListView in details view.</summary>
     public class ListViewDetailColumn : ColumnHeader
     {
-        public ListViewDetailColumn() { }
-
-        public ListViewDetailColumn(string name) : this(name, name) { }
-
         public ListViewDetailColumn(string name, string headerText)
         {
             Name = name;
@@ -158,7 +146,29 @@ namespace Telerik.WinControls.UI
 
         public string HeaderText { get { return Text; } set { Text = value; } }
 
-        public new float Width { get { return base.Width; } set { base.Width = (int)value; } }
+        private bool visible = true;
+        private int hiddenWidth;
+
+        public new float Width
+        {
+            get { return visible ? base.Width : hiddenWidth; }
+            set { if (visible) base.Width = (int)value; else hiddenWidth = (int)value; }
+        }
+
+        /// <summary>A hidden column keeps its width but shows none.</summary>
+        public bool Visible
+        {
+            get { return visible; }
+            set
+            {
+                if (value == visible)
+                    return;
+                if (!value)
+                    hiddenWidth = base.Width;
+                visible = value;
+                base.Width = value ? hiddenWidth : 0;
+            }
+        }
     }
 
     public class ListViewDataItemCollection : IEnumerable<ListViewDataItem>
@@ -174,7 +184,8 @@ namespace Telerik.WinControls.UI
 
         public void Add(ListViewDataItem item)
         {
-            Items.Add(item);
+            item.Owner = owner;
+            Items.Insert(owner.InsertionIndex(item), item);
             owner.ItemAdded(item);
         }
 
@@ -185,17 +196,10 @@ namespace Telerik.WinControls.UI
             return item;
         }
 
-        public void AddRange(params ListViewDataItem[] items)
-        {
-            foreach (ListViewDataItem item in items)
-                Add(item);
-        }
-
+        public void BeginUpdate() { owner.BeginUpdate(); }
+        public void EndUpdate() { owner.EndUpdate(); }
         public void Clear() { Items.Clear(); }
-        public void Remove(ListViewDataItem item) { Items.Remove(item); }
         public void RemoveAt(int index) { Items.RemoveAt(index); }
-        public bool Contains(ListViewDataItem item) { return Items.Contains(item); }
-        public int IndexOf(ListViewDataItem item) { return Items.IndexOf(item); }
 
         public IEnumerator<ListViewDataItem> GetEnumerator()
         {
@@ -212,22 +216,16 @@ namespace Telerik.WinControls.UI
 
         internal ListViewSelectedItemCollection(RadListView owner) { this.owner = owner; }
 
-        private ListView.SelectedListViewItemCollection Items { get { return owner.BaseSelectedItems; } }
+        public int Count { get { return owner.SelectedList().Count; } }
+        public ListViewDataItem this[int index] { get { return owner.SelectedList()[index]; } }
+        public bool Contains(ListViewDataItem item) { return item != null && item.Selected && owner.BaseItems.Contains(item); }
 
-        public int Count { get { return Items.Count; } }
-        public ListViewDataItem this[int index] { get { return (ListViewDataItem)Items[index]; } }
-        public bool Contains(ListViewDataItem item) { return item != null && Items.Contains(item); }
-
-        public IEnumerator<ListViewDataItem> GetEnumerator()
-        {
-            foreach (ListViewItem item in Items)
-                yield return (ListViewDataItem)item;
-        }
+        public IEnumerator<ListViewDataItem> GetEnumerator() { return owner.SelectedList().GetEnumerator(); }
 
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class ListViewColumnCollection : IEnumerable<ListViewDetailColumn>
+    public class ListViewColumnCollection
     {
         private readonly RadListView owner;
 
@@ -237,7 +235,6 @@ namespace Telerik.WinControls.UI
 
         public int Count { get { return Columns.Count; } }
         public ListViewDetailColumn this[int index] { get { return (ListViewDetailColumn)Columns[index]; } }
-        public ListViewDetailColumn this[string name] { get { int i = IndexOf(name); return i < 0 ? null : this[i]; } }
 
         public int IndexOf(string name)
         {
@@ -247,23 +244,7 @@ namespace Telerik.WinControls.UI
             return -1;
         }
 
-        public void Add(ListViewDetailColumn column) { Columns.Add(column); }
-        public ListViewDetailColumn Add(string name, string headerText)
-        {
-            ListViewDetailColumn column = new ListViewDetailColumn(name, headerText);
-            Add(column);
-            return column;
-        }
         public void AddRange(params ListViewDetailColumn[] columns) { Columns.AddRange(columns); }
-        public void Clear() { Columns.Clear(); }
-
-        public IEnumerator<ListViewDetailColumn> GetEnumerator()
-        {
-            foreach (ColumnHeader column in Columns)
-                yield return (ListViewDetailColumn)column;
-        }
-
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class ListViewDataItemGroupCollection
@@ -398,6 +379,7 @@ namespace Telerik.WinControls.UI
         private readonly ComponentThemableElementTree elementTree;
         private ListViewDataItem lastSelectedItem;
         private bool enableSorting;
+        private bool reordering;
 
         public RadListView()
         {
@@ -413,10 +395,28 @@ namespace Telerik.WinControls.UI
             HideSelection = false;
             MultiSelect = false;
             ShowGroups = false;
+            SelectLastAddedItem = true;
         }
 
         internal ListViewItemCollection BaseItems { get { return base.Items; } }
-        internal SelectedListViewItemCollection BaseSelectedItems { get { return base.SelectedItems; } }
+
+        /// <summary>The selected items in list order (read from the items, which keep their state before the list has a window).</summary>
+        internal List<ListViewDataItem> SelectedList()
+        {
+            List<ListViewDataItem> selected = new List<ListViewDataItem>();
+            if (IsHandleCreated)
+            {
+                foreach (ListViewItem item in base.SelectedItems)
+                    selected.Add((ListViewDataItem)item);
+            }
+            else
+            {
+                foreach (ListViewItem item in base.Items)
+                    if (item.Selected)
+                        selected.Add((ListViewDataItem)item);
+            }
+            return selected;
+        }
         internal ColumnHeaderCollection BaseColumns { get { return base.Columns; } }
         internal ListViewGroupCollection BaseGroups { get { return base.Groups; } }
 
@@ -427,7 +427,6 @@ namespace Telerik.WinControls.UI
         public RadListViewElement ListViewElement { get { return listViewElement; } }
         public ComponentThemableElementTree ElementTree { get { return elementTree; } }
         public SortDescriptorCollection SortDescriptors { get { return listViewElement.SortDescriptors; } }
-        public RootRadElement RootElement { get; } = new RootRadElement();
         public string ThemeName { get; set; }
 
         public ListViewType ViewType
@@ -459,17 +458,21 @@ namespace Telerik.WinControls.UI
 
         public ListViewDataItem SelectedItem
         {
-            get { return base.SelectedItems.Count > 0 ? (ListViewDataItem)base.SelectedItems[0] : null; }
+            get { List<ListViewDataItem> selected = SelectedList(); return selected.Count > 0 ? selected[0] : null; }
             set
             {
-                foreach (ListViewItem item in new ArrayList(base.SelectedItems))
-                    item.Selected = false;
+                foreach (ListViewDataItem item in SelectedList())
+                    if (item != value)
+                        item.Selected = false;
                 if (value != null)
                 {
                     value.Selected = true;
                     value.Focused = true;
-                    value.EnsureVisible();
+                    if (IsHandleCreated)
+                        value.EnsureVisible();
                 }
+                if (!IsHandleCreated)
+                    RaiseSelectedItemChanged();
             }
         }
 
@@ -487,27 +490,57 @@ namespace Telerik.WinControls.UI
         public event ListViewCellFormattingEventHandler CellFormatting;
         public event ListViewVisualItemEventHandler VisualItemFormatting;
 
-        /// <summary>Sorts by the sort descriptors when sorting is on: by the data view's comparer if one is set, else by the cells' values.</summary>
-        internal void ApplySort()
+        /// <summary>The order of a sorted list: the data view's comparer if one is set, else the cells' values; null when not sorted.</summary>
+        private IComparer<ListViewDataItem> SortComparer
         {
-            if (enableSorting && SortDescriptors.Count > 0)
-            {
-                ListViewItemSorter = new ItemComparer(this);
-                Sort();
-            }
-            else if (ListViewItemSorter != null)
-                ListViewItemSorter = null;
+            get { return enableSorting && SortDescriptors.Count > 0 ? new ItemComparer(this) : null; }
         }
 
-        private class ItemComparer : IComparer
+        /// <summary>Puts the items in the order of the sort descriptors, equal items keeping their order.</summary>
+        internal void ApplySort()
+        {
+            IComparer<ListViewDataItem> comparer = SortComparer;
+            if (comparer == null || base.Items.Count < 2)
+                return;
+            List<ListViewDataItem> all = new List<ListViewDataItem>(items);
+            List<ListViewDataItem> selected = SelectedList();
+            ListViewDataItem[] sorted = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OrderBy(all, item => item, comparer));
+            reordering = true;
+            BeginUpdate();
+            base.Items.Clear();
+            base.Items.AddRange(sorted);
+            foreach (ListViewDataItem item in selected)
+                item.Selected = true;
+            EndUpdate();
+            reordering = false;
+        }
+
+        /// <summary>Where a new item goes: at the end, or in a sorted list after the items it does not sort before.</summary>
+        internal int InsertionIndex(ListViewDataItem item)
+        {
+            IComparer<ListViewDataItem> comparer = SortComparer;
+            int low = 0, high = base.Items.Count;
+            if (comparer == null)
+                return high;
+            while (low < high)
+            {
+                int middle = (low + high) / 2;
+                if (comparer.Compare(item, (ListViewDataItem)base.Items[middle]) < 0)
+                    high = middle;
+                else
+                    low = middle + 1;
+            }
+            return low;
+        }
+
+        private class ItemComparer : IComparer<ListViewDataItem>
         {
             private readonly RadListView owner;
 
             public ItemComparer(RadListView owner) { this.owner = owner; }
 
-            public int Compare(object x, object y)
+            public int Compare(ListViewDataItem a, ListViewDataItem b)
             {
-                ListViewDataItem a = (ListViewDataItem)x, b = (ListViewDataItem)y;
                 if (owner.ListViewElement.DataView.Comparer != null)
                     return owner.ListViewElement.DataView.Comparer.Compare(a, b);
                 foreach (SortDescriptor descriptor in owner.SortDescriptors)
@@ -574,10 +607,17 @@ namespace Telerik.WinControls.UI
         protected override void OnSelectedIndexChanged(EventArgs e)
         {
             base.OnSelectedIndexChanged(e);
-            ListViewDataItem selected = SelectedItem;
             if (CellFormatting != null)
                 foreach (ListViewItem item in base.Items)
                     Format((ListViewDataItem)item);
+            RaiseSelectedItemChanged();
+        }
+
+        private void RaiseSelectedItemChanged()
+        {
+            if (reordering)
+                return;
+            ListViewDataItem selected = SelectedItem;
             if (selected != lastSelectedItem)
             {
                 lastSelectedItem = selected;

@@ -28,7 +28,6 @@ namespace Telerik.WinControls.UI
     public class RadMenu : MenuStrip, ISupportInitialize
     {
         public RootRadElement RootElement { get; } = new RootRadElement();
-        public string ThemeName { get; set; }
         public void BeginInit() { }
         public void EndInit() { }
     }
@@ -91,8 +90,6 @@ namespace Telerik.WinControls.UI
             base.OnLayout(e);
         }
 
-        public RootRadElement RootElement { get; } = new RootRadElement();
-        public string ThemeName { get; set; }
         public void BeginInit() { }
         public void EndInit() { }
     }

@@ -78,14 +78,13 @@ namespace Telerik.WinControls.UI
         public IList<GridViewCellInfo> Cells { get { return cells; } }
     }
 
-    public class GridViewRowCollection : IEnumerable<GridViewDataRowInfo>
+    public class GridViewRowCollection
     {
         private readonly RadMultiColumnComboBox owner;
 
         internal GridViewRowCollection(RadMultiColumnComboBox owner) { this.owner = owner; }
 
         public int Count { get { return owner.Items.Count; } }
-        public GridViewDataRowInfo this[int index] { get { return (GridViewDataRowInfo)owner.Items[index]; } }
 
         public GridViewDataRowInfo Add(params object[] values)
         {
@@ -95,17 +94,9 @@ namespace Telerik.WinControls.UI
         }
 
         public void Clear() { owner.Items.Clear(); }
-
-        public IEnumerator<GridViewDataRowInfo> GetEnumerator()
-        {
-            foreach (object row in owner.Items)
-                yield return (GridViewDataRowInfo)row;
-        }
-
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class GridViewTemplate
+    public class GridViewTemplate : ISupportInitialize
     {
         private readonly GridViewColumnCollection columns = new GridViewColumnCollection();
 
@@ -119,10 +110,12 @@ namespace Telerik.WinControls.UI
         public bool AllowRowResize { get; set; }
         public bool EnableGrouping { get; set; }
         public bool ShowFilteringRow { get; set; }
+        public void BeginInit() { }
+        public void EndInit() { }
     }
 
     /// <summary>The grid of a multi-column combo box: it holds the column template.</summary>
-    public class RadGridView : Control
+    public class RadGridView : Control, ISupportInitialize
     {
         private readonly GridViewTemplate masterTemplate = new GridViewTemplate();
 
@@ -130,6 +123,8 @@ namespace Telerik.WinControls.UI
         public bool ReadOnly { get; set; }
         public bool ShowGroupPanel { get; set; }
         public RootRadElement RootElement { get; } = new RootRadElement();
+        public void BeginInit() { }
+        public void EndInit() { }
     }
 
     public class RadMultiColumnComboBoxElement : RadElement
@@ -178,7 +173,6 @@ namespace Telerik.WinControls.UI
         /// <summary>The FieldName of the column whose value the box shows.</summary>
         public new string DisplayMember { get; set; }
         public RootRadElement RootElement { get; } = new RootRadElement();
-        public string ThemeName { get; set; }
 
         public new RadDropDownStyle DropDownStyle
         {

@@ -28,8 +28,6 @@ namespace Telerik.WinControls.UI
 
         public RadElement GetChildAt(int index) { return stripElement; }
 
-        public RootRadElement RootElement { get; } = new RootRadElement();
-        public string ThemeName { get; set; }
         public void BeginInit() { }
         public void EndInit() { }
     }

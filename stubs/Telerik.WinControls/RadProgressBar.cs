@@ -9,8 +9,6 @@ namespace Telerik.WinControls.UI
     {
         public int Value1 { get { return Value; } set { Value = value; } }
 
-        public RootRadElement RootElement { get; } = new RootRadElement();
-        public string ThemeName { get; set; }
         public void BeginInit() { }
         public void EndInit() { }
     }

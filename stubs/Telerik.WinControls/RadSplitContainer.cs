@@ -1,5 +1,7 @@
 // Stand-in for Telerik's WinForms controls (not served by any registry): RadSplitContainer lays
-// out its SplitPanel children one after the other, with a splitter between them that can be dragged.
+// out its visible SplitPanel children one after the other in proportion to the sizes given to
+// them, with a splitter between them that can be dragged.
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -25,10 +27,12 @@ namespace Telerik.WinControls.UI
 
     public class RadSplitContainer : Panel, ISupportInitialize
     {
+        private readonly Dictionary<Control, int> wantedLength = new Dictionary<Control, int>();
         private Orientation orientation = Orientation.Vertical;
         private int splitterWidth = 4;
+        private bool layingOut;
         private SplitPanel dragged;
-        private int dragStart, dragStartSize;
+        private int dragLast;
 
         /// <summary>Vertical puts the panels side by side; Horizontal puts them one above the other.</summary>
         public Orientation Orientation
@@ -47,36 +51,61 @@ namespace Telerik.WinControls.UI
 
         private int Length(Control c) { return orientation == Orientation.Horizontal ? c.Height : c.Width; }
 
-        /// <summary>Each visible panel keeps its length but the last, which takes the rest.</summary>
+        private List<Control> VisiblePanels()
+        {
+            List<Control> panels = new List<Control>();
+            foreach (Control c in Controls)
+                if (c is SplitPanel && c.Visible)
+                    panels.Add(c);
+            return panels;
+        }
+
         protected override void OnLayout(LayoutEventArgs levent)
         {
             base.OnLayout(levent);
-            int total = orientation == Orientation.Horizontal ? ClientSize.Height : ClientSize.Width;
+            List<Control> panels = VisiblePanels();
+            if (panels.Count == 0)
+                return;
             int across = orientation == Orientation.Horizontal ? ClientSize.Width : ClientSize.Height;
-            SplitPanel last = null;
-            foreach (Control c in Controls)
-                if (c is SplitPanel && c.Visible)
-                    last = (SplitPanel)c;
-            int pos = 0;
-            foreach (Control c in Controls)
+            int available = System.Math.Max(0, (orientation == Orientation.Horizontal ? ClientSize.Height : ClientSize.Width) - splitterWidth * (panels.Count - 1));
+            long sum = 0;
+            foreach (Control c in panels)
+                sum += WantedLength(c);
+            layingOut = true;
+            int pos = 0, used = 0;
+            for (int i = 0; i < panels.Count; i++)
             {
-                if (!(c is SplitPanel) || !c.Visible)
-                    continue;
-                int length = c == last ? total - pos : System.Math.Max(0, System.Math.Min(Length(c), total - pos - splitterWidth));
-                c.Bounds = orientation == Orientation.Horizontal ? new Rectangle(0, pos, across, length) : new Rectangle(pos, 0, length, across);
+                int length = i == panels.Count - 1 ? available - used : (int)(available * WantedLength(panels[i]) / sum);
+                panels[i].Bounds = orientation == Orientation.Horizontal ? new Rectangle(0, pos, across, length) : new Rectangle(pos, 0, length, across);
                 pos += length + splitterWidth;
+                used += length;
             }
+            layingOut = false;
         }
 
-        protected override void OnControlAdded(ControlEventArgs e) { base.OnControlAdded(e); PerformLayout(); }
+        /// <summary>The length a panel is given in proportion to the others: its own length until laid out.</summary>
+        private int WantedLength(Control c)
+        {
+            if (!wantedLength.ContainsKey(c))
+            {
+                wantedLength[c] = Length(c);
+                c.SizeChanged += PanelSizeChanged;
+            }
+            return System.Math.Max(1, wantedLength[c]);
+        }
+
+        private void PanelSizeChanged(object sender, System.EventArgs e)
+        {
+            if (!layingOut)
+                wantedLength[(Control)sender] = Length((Control)sender);
+        }
+
         protected override void OnControlRemoved(ControlEventArgs e) { base.OnControlRemoved(e); PerformLayout(); }
 
         private SplitPanel PanelBefore(Point p)
         {
-            foreach (Control c in Controls)
+            foreach (Control c in VisiblePanels())
             {
-                if (!(c is SplitPanel) || !c.Visible)
-                    continue;
                 int end = orientation == Orientation.Horizontal ? c.Bottom : c.Right;
                 int at = orientation == Orientation.Horizontal ? p.Y : p.X;
                 if (at >= end && at < end + splitterWidth)
@@ -89,20 +118,26 @@ namespace Telerik.WinControls.UI
         {
             base.OnMouseDown(e);
             dragged = PanelBefore(e.Location);
-            if (dragged != null)
-            {
-                dragStart = orientation == Orientation.Horizontal ? e.Y : e.X;
-                dragStartSize = Length(dragged);
-            }
+            dragLast = orientation == Orientation.Horizontal ? e.Y : e.X;
         }
 
+        /// <summary>Dragging a splitter moves length from one of its panels to the other.</summary>
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
             if (dragged != null)
             {
-                int length = System.Math.Max(0, dragStartSize + (orientation == Orientation.Horizontal ? e.Y : e.X) - dragStart);
-                if (orientation == Orientation.Horizontal) dragged.Height = length; else dragged.Width = length;
+                List<Control> panels = VisiblePanels();
+                int i = panels.IndexOf(dragged);
+                if (i < 0 || i == panels.Count - 1)
+                    return;
+                int at = orientation == Orientation.Horizontal ? e.Y : e.X;
+                int delta = System.Math.Max(-Length(dragged), System.Math.Min(at - dragLast, Length(panels[i + 1])));
+                foreach (Control c in panels)
+                    wantedLength[c] = Length(c);
+                wantedLength[dragged] += delta;
+                wantedLength[panels[i + 1]] -= delta;
+                dragLast += delta;
                 PerformLayout();
             }
             else
@@ -116,7 +151,6 @@ namespace Telerik.WinControls.UI
         }
 
         public RootRadElement RootElement { get; } = new RootRadElement();
-        public string ThemeName { get; set; }
         public void BeginInit() { }
         public void EndInit() { }
     }

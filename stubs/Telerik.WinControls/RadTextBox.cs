@@ -7,16 +7,12 @@ namespace Telerik.WinControls.UI
 {
     public class RadTextBox : TextBox, ISupportInitialize
     {
-        public RootRadElement RootElement { get; } = new RootRadElement();
-        public string ThemeName { get; set; }
         public void BeginInit() { }
         public void EndInit() { }
     }
 
     public class RadLabel : Label, ISupportInitialize
     {
-        public RootRadElement RootElement { get; } = new RootRadElement();
-        public string ThemeName { get; set; }
         public void BeginInit() { }
         public void EndInit() { }
     }

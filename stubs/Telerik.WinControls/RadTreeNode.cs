@@ -7,6 +7,5 @@ namespace Telerik.WinControls.UI
     public class RadTreeNode : TreeNode
     {
         public RadTreeNode() { }
-        public RadTreeNode(string text) : base(text) { }
     }
 }
