@@ -169,6 +169,8 @@ namespace SysaRia
 
         // only set for file entries, whether the port was a useful recovery test
         public bool m_bRTFile;
+        // the master (existing) type of the entry, as listed under ET
+        public string m_szMasterExtension;
 
         // IP adress of the host DDS
         public string _serverIP;

@@ -47,7 +47,7 @@ namespace SysaRia
         /// <param name="szTime"></param>
         /// <param name="dt"></param>
         /// <returns></returns>
-        protected bool SetTimeFromFTString(string szTime, ref DateTime dt)
+        public static bool SetTimeFromFTString(string szTime, ref DateTime dt)
         {
             // The input is "hi:lo" with two hex halves of a file time. For example, "1:0" gives
             // 4294967296 units of 100 ns, which FromFileTime converts to local time.

@@ -127,7 +127,7 @@ namespace SysaRia
                     szPath = "$ROOT\\" + szPath;
                     break;
                 }
-                node = (BaseTreeNode)Parent;
+                node = (BaseTreeNode)node.Parent;
                 bFirst = false;
             }
             while (node != null);
@@ -170,7 +170,7 @@ namespace SysaRia
                     szPath += "\\";
                 }
                 szPath += szTempPath;
-                node = (BaseTreeNode)Parent;
+                node = (BaseTreeNode)node.Parent;
                 bFirst = false;
             }
             while (node != null);
@@ -502,7 +502,9 @@ namespace SysaRia
             TNT_FILESERVERS,
             TNT_CLIENT_OBJECT_FOLDER,
             TNT_BACKUPSET,
-            TNT_SPECIALFOLDER
+            TNT_SPECIALFOLDER,
+            TNT_CLIENTS,
+            TNT_ALL_STORES
         }
 
         // used by base folder

@@ -179,7 +179,7 @@ namespace SysaRia
 					{
 						// Populating an unexpanded node first gives UpdateClientStats a folder
 						// list to read; this call runs on the worker thread, not the UI thread.
-						if (node.m_tnStatus == ClientTreeNode.ENUM_STATUS.UNPOPULATED)
+						if (node.m_tnStatus == ClientTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED)
 							m_mainForm.PopulateTreeNodes(node);
 
 					

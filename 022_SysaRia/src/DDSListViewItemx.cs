@@ -14,5 +14,9 @@ namespace SysaRia
 			ImageIndex = iImageIndex;
             m_bfe = bfe;
 		}
+
+		public DDSListViewItemx (string szText) : base(szText)
+		{
+		}
     }
 }

@@ -150,7 +150,7 @@ namespace SysaRia
 
                if (folderEntry != null)
                {
-                  if (folderEntry.EntryType == BaseFolderEntry.eEntryType.eTypeFile)
+                  if (folderEntry.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE)
                   {
                      if (bJustCount)
                      {
@@ -338,7 +338,7 @@ namespace SysaRia
             List<BaseTreeNode> actualChildNodes = new List<BaseTreeNode>();
             // Unpopulated folders are loaded on demand, so their contents exist before they are
             // counted or deleted.
-            if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.eNodeStatus.eNeverPopulated)
+            if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED)
             {
                 // Populate the node's children now
                 Cursor.Current = Cursors.WaitCursor;
@@ -356,7 +356,7 @@ namespace SysaRia
 
           // PopulateTreeNodes is expected to change the status. If it stays unpopulated the
           // contents cannot be listed, so the subtree is treated as failed.
-          if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.eNodeStatus.eNeverPopulated)
+          if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED)
           {
              // Should never happen
              Trace.Assert(false);
@@ -388,7 +388,7 @@ namespace SysaRia
          for (int i = 0; i != baseTreeNodeFolder.m_alFolderContents.Count; i++)
          {
             BaseFolderEntry folderEntry = (BaseFolderEntry)baseTreeNodeFolder.m_alFolderContents[i];
-            if (folderEntry.EntryType == BaseFolderEntry.eEntryType.eTypeFile)
+            if (folderEntry.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE)
             {
                if (bJustCount)
                {

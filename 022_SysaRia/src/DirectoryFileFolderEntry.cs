@@ -10,6 +10,8 @@ namespace SysaRia
         /// Constructor when there is no Sibling node.
         /// </summary>
         /// <param name="ownerNode"></param>
+        public DirectoryFileFolderEntry() : this(null) {}
+
         public DirectoryFileFolderEntry(BaseTreeNode ownerNode)
             : base( FOLDER_ENTRY_TYPE.FE_DIR, ownerNode )
         {}

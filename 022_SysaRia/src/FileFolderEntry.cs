@@ -16,6 +16,8 @@ namespace SysaRia
         public FileFolderEntry(BaseTreeNode ownerNode)
             : base( BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, ownerNode )
         {}
+
+        public FileFolderEntry() : this(null) {}
         #endregion
 
     }

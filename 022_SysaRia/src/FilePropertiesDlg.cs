@@ -7,7 +7,6 @@ namespace SysaRia
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
-    using DDSLib;
     using Win32Utils;
     using DDSErrorLib;
     using F2FDictionary;
@@ -181,7 +180,7 @@ namespace SysaRia
   
                 if (bfe != null)
                 {
-                    if (bfe.EntryType == DDSLib.DDSFolderElementTypes.DDS_Folder_Element_File)
+                    if (bfe.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE)
                     {
                         // The icon is shown only for a single selected file, because with several
                         // files no one icon applies.
@@ -282,7 +281,7 @@ namespace SysaRia
 
             System.Collections.Generic.List<BaseTreeNode> al = new System.Collections.Generic.List<BaseTreeNode>();
             // If not already traversed
-            if (baseTreeNodeFolder.m_tnStatus == ePopulationStatus.Population_Status_FileSystemUnknownServerUnknown )
+            if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED )
             {
                 m_MainForm.PopulateTreeNodes(baseTreeNodeFolder, al);
             }
@@ -293,7 +292,7 @@ namespace SysaRia
             }
 
             // Check for failure to populate
-            if (baseTreeNodeFolder.m_tnStatus == ePopulationStatus.Population_Status_FileSystemUnknownServerUnknown)
+            if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED)
             {
 				System.Diagnostics.Trace.Assert(false);
                 return false; // We failed to populate this folder
@@ -315,7 +314,7 @@ namespace SysaRia
             for (int i = 0; i != baseTreeNodeFolder.m_alFolderContents.Count; i++)
             {
                 BaseFolderEntry bfe = (BaseFolderEntry)baseTreeNodeFolder.m_alFolderContents[i];
-                if (bfe.EntryType == DDSLib.DDSFolderElementTypes.DDS_Folder_Element_File)
+                if (bfe.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE)
                 {
                     m_iTotalPrimaryFiles++;
                     if (m_bfeFirstFileEncountered == null)

@@ -164,7 +164,7 @@ namespace SysaRia
 			// Copy list from the node since enumerating a dynamically loaded TreeNode seems to cause problems .NET 2.0+
 			List<BaseTreeNode> nodeArray = new List<BaseTreeNode>();
 			if (node.m_tnStatus != BaseTreeNode.TREENODE_STATUS.TNS_POPULATED) {
-				m_mainForm.PopulateTreeNodes(node);
+				m_mainForm.PopulateTreeNodes(node, nodeArray);
 			} else {
 				foreach (BaseTreeNode child in node.Nodes) {
 					nodeArray.Add(child);

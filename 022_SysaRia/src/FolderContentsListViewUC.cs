@@ -200,7 +200,7 @@ namespace SysaRia
                     {
                         colText[1] = colText[1].Substring(index + 9);
                     }
-                    if (fe.EntryType == BaseFolderEntry.FT_FILE)
+                    if (fe.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE)
                     {
                         BaseFileFolderEntry bffe = (BaseFileFolderEntry) fe;
                         colText[2] = bffe.GetDisplayFriendlyOriginalSize();

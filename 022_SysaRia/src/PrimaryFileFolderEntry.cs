@@ -18,6 +18,8 @@ namespace SysaRia
             : base( BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, ownerNode )
         {}
 
+        public PrimaryFileFolderEntry() : this(null) {}
+
         #endregion
 
         #region Methods

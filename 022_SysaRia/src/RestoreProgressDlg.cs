@@ -468,7 +468,7 @@ namespace SysaRia
 
             // Children not yet fetched are populated into altn. Otherwise the existing child nodes
             // are copied. Either way, altn holds the subfolders to recurse into.
-            if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.NODESTATUS.TS_CHILDREN_NEED_POPULATING)
+            if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED)
             {
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
                 m_MainForm.PopulateTreeNodes(baseTreeNodeFolder, altn);
@@ -484,7 +484,7 @@ namespace SysaRia
 
             // If population did not change the status, the contents are unknown. The folder is
             // treated as a failure rather than restored partially.
-            if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.NODESTATUS.TS_CHILDREN_NEED_POPULATING)
+            if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED)
             {
                 System.Diagnostics.Trace.Assert(false);
 

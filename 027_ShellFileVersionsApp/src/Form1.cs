@@ -115,7 +115,7 @@ namespace ShellFileVersionsApp
         private Telerik.WinControls.UI.SplitPanel splitPanel2;
         private Telerik.WinControls.UI.RadLabelElement radLabelElementStatus;
         private Telerik.WinControls.Themes.VisualStudio2012LightTheme visualStudio2012LightTheme;
-        private Splash _splash;
+        private SplashDlg _splash;
 
         private DDSErrorLib.LBLogger _log = new DDSErrorLib.LBLogger("ShellFileVersions");
         private readonly string _readyText = "Ready";
@@ -129,7 +129,7 @@ namespace ShellFileVersionsApp
 		{
 			InitializeComponent();
             Telerik.WinControls.ThemeResolutionService.ApplicationThemeName = "VisualStudio2012Light";
-            _splash = new Splash();
+            _splash = new SplashDlg();
             _splash.BackgroundImage = Resource_EN.ObnoTra2013Splash;
             _splash.Show();
             this.Shown += new EventHandler(MainForm_Shown);
@@ -339,7 +339,7 @@ namespace ShellFileVersionsApp
 					// folder model that drives both list views.
 					FolderTreeView.Left = -5000;
 
-					DDSListViewItem lvi = new DDSListViewItem("Please wait...");
+					DDSListViewItemx lvi = new DDSListViewItemx("Please wait...");
 					lvi.BackColor = SystemColors.ActiveCaption;
 					lvi.ForeColor = SystemColors.ActiveCaptionText;
 					radListViewFolderContents.Items.Add(lvi);
@@ -355,7 +355,7 @@ namespace ShellFileVersionsApp
 				}
 				else
 				{
-					DDSListViewItem lvi = new DDSListViewItem("Please wait...");
+					DDSListViewItemx lvi = new DDSListViewItemx("Please wait...");
 					lvi.BackColor = SystemColors.ActiveCaption;
 					lvi.ForeColor = SystemColors.ActiveCaptionText;
 					radListViewFileVersions.Items.Add(lvi);
@@ -572,7 +572,7 @@ namespace ShellFileVersionsApp
 
                 if (!m_bDirectoryMode)
                 {
-                    foreach (DDSListViewItem lvi in this.radListViewFolderContents.Items)
+                    foreach (DDSListViewItemx lvi in this.radListViewFolderContents.Items)
                     {
                         if (String.Compare(lvi.m_bfe.m_szName, m_szFileName, true) == 0)
                         {
@@ -1177,7 +1177,7 @@ namespace ShellFileVersionsApp
 								iImageIndex = 0;
 							}
 
-                            DDSListViewItem lvi = new DDSListViewItem(szDescriptions, ffe, iImageIndex);
+                            DDSListViewItemx lvi = new DDSListViewItemx(szDescriptions, ffe, iImageIndex);
                             lvi.Tag = ffe;
 
                             radListViewFolderContents.Items.Add(lvi);
@@ -1970,7 +1970,7 @@ namespace ShellFileVersionsApp
 				return;
 
 			// OK, so create a path out of the selected document name, plus the path above it....
-			DDSListViewItem selectedLVI = (DDSListViewItem) radListViewFolderContents.SelectedItems[0];
+			DDSListViewItemx selectedLVI = (DDSListViewItemx) radListViewFolderContents.SelectedItems[0];
 
 			BaseTreeNode selectedTN = (BaseTreeNode) FolderTreeView.SelectedNode;
 			// Versions are looked up by the selected item's text among the file entries of the
@@ -2004,7 +2004,7 @@ namespace ShellFileVersionsApp
 						c = System.Drawing.Color.DarkBlue;
 					szDescriptions[3] = ffe.m_dtLastModified.ToShortDateString() + ' ' + ffe.m_dtLastModified.ToShortTimeString();
                 
-                    DDSListViewItem lvi = new DDSListViewItem(szDescriptions, ffe, iImageIndex);
+                    DDSListViewItemx lvi = new DDSListViewItemx(szDescriptions, ffe, iImageIndex);
         
                     lvi.Tag = ffe;
 
@@ -2034,7 +2034,7 @@ namespace ShellFileVersionsApp
                             c = System.Drawing.Color.DarkBlue;
                         szDescriptions[3] = fe.m_dtLastModified.ToShortDateString() + ' ' + fe.m_dtLastModified.ToShortTimeString();
 
-                        DDSListViewItem lvi = new DDSListViewItem(szDescriptions, fe, iImageIndex);
+                        DDSListViewItemx lvi = new DDSListViewItemx(szDescriptions, fe, iImageIndex);
                         lvi.Tag = fe;
 
                         radListViewFileVersions.Items.Add(lvi);
@@ -2150,7 +2150,7 @@ namespace ShellFileVersionsApp
 
 				RefreshCurrentlySelectedNode();
 
-				foreach (DDSListViewItem lvi in radListViewFolderContents.Items)
+				foreach (DDSListViewItemx lvi in radListViewFolderContents.Items)
 				{
 					if (lvi.Text == szDeleteLVIText)
 					{
@@ -2250,7 +2250,7 @@ namespace ShellFileVersionsApp
 
 				RefreshCurrentlySelectedNode();
 
-				foreach (DDSListViewItem lvi in radListViewFolderContents.Items)
+				foreach (DDSListViewItemx lvi in radListViewFolderContents.Items)
 				{
 					if (lvi.Text == szDeleteLVIText)
 					{
@@ -2315,7 +2315,7 @@ namespace ShellFileVersionsApp
 
 			for (int i = 0;  i != nodes.Count;  i++)
 			{
-				DDSListViewItem lvi = (DDSListViewItem)nodes[i];
+				DDSListViewItemx lvi = (DDSListViewItemx)nodes[i];
 				if (lvi.m_bfe.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE)
 				{
 					BaseFileFolderEntry bffe = (BaseFileFolderEntry)lvi.m_bfe;
@@ -2570,7 +2570,7 @@ namespace ShellFileVersionsApp
 					}
 					else
 					{
-						foreach (DDSListViewItem lvi in radListViewFolderContents.Items)
+						foreach (DDSListViewItemx lvi in radListViewFolderContents.Items)
 						{
 							if (String.Compare(lvi.m_bfe.m_szName, m_szFileName, true) == 0)
 							{
@@ -2748,7 +2748,7 @@ namespace ShellFileVersionsApp
 		{
 			bool bRestore = true;
 
-			foreach (DDSListViewItem item in radListViewFolderContents.SelectedItems)
+			foreach (DDSListViewItemx item in radListViewFolderContents.SelectedItems)
 			{
 				if (item.m_bfe.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_DIR)
 				{
@@ -2798,7 +2798,7 @@ namespace ShellFileVersionsApp
 
 			if (radListViewFolderContents.SelectedItems.Count > 0)
 			{
-				DDSListViewItem lvi = (DDSListViewItem)radListViewFolderContents.SelectedItems[0];
+				DDSListViewItemx lvi = (DDSListViewItemx)radListViewFolderContents.SelectedItems[0];
 				if (lvi.m_bfe.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_DIR)
 				{
 					// Opening a folder checks permission on the current path plus the folder name

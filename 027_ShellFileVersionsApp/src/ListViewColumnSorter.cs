@@ -40,8 +40,8 @@ namespace ShellFileVersionsApp
                     SortDescriptor sorter = _listViewElement.SortDescriptors[0];
                     if (sorter.PropertyName == "Column 0")
                     {
-                        DDSListViewItem item1 = (DDSListViewItem)x;
-                        DDSListViewItem item2 = (DDSListViewItem)y;
+                        DDSListViewItemx item1 = (DDSListViewItemx)x;
+                        DDSListViewItemx item2 = (DDSListViewItemx)y;
 
                         // If Item is a Folder  append the '\t' character to the object
                         // so the folder will always be first after sorting.  Missing this
@@ -63,8 +63,8 @@ namespace ShellFileVersionsApp
                     }
                     else if (sorter.PropertyName == "Column 1")
                     {
-                        DDSListViewItem item1 = (DDSListViewItem)x;
-                        DDSListViewItem item2 = (DDSListViewItem)y;
+                        DDSListViewItemx item1 = (DDSListViewItemx)x;
+                        DDSListViewItemx item2 = (DDSListViewItemx)y;
 
                         //  If the left item is a folder then left item should always be less than
                         // the right item. (because folders are always sorted at the top)
@@ -127,8 +127,8 @@ namespace ShellFileVersionsApp
                         //  This is the date modifeid column.
                         // Since we are sorting by datetime not just the string,
                         // folder always need to come first.
-                        DDSListViewItem item1 = (DDSListViewItem)x;
-                        DDSListViewItem item2 = (DDSListViewItem)y;
+                        DDSListViewItemx item1 = (DDSListViewItemx)x;
+                        DDSListViewItemx item2 = (DDSListViewItemx)y;
 
                         //  If the left item is a folder then left item should always be less than
                         // the right item. (because folders are always sorted at the top)

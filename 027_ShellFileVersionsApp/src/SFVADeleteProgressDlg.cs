@@ -122,7 +122,7 @@ namespace ShellFileVersionsApp
 			text = text.Substring(num - 1);
 			for (int i = 0; i != selectedListViewItems.Count; i++)
 			{
-				DDSListViewItem dDSListViewItem = (DDSListViewItem)(object)selectedListViewItems[i];
+				DDSListViewItemx dDSListViewItem = (DDSListViewItemx)(object)selectedListViewItems[i];
 				if (dDSListViewItem.m_bfe == null)
 				{
 					continue;

@@ -133,11 +133,11 @@ namespace ShellFileVersionsApp
 			
 			for(int i = 0; i != selectedListViewItems.Count; i++)
 			{
-				DDSListViewItem listViewItem = (DDSListViewItem)selectedListViewItems[i];
+				DDSListViewItemx listViewItem = (DDSListViewItemx)selectedListViewItems[i];
 				// Items without an entry are skipped and counted as neither a file nor a folder.
 				if(listViewItem.m_bfe != null)
 				{
-					if(listViewItem.m_bfe.EntryType == BaseFolderEntry.FolderEntryTypes.FILE)
+					if(listViewItem.m_bfe.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE)
 					{
 						this.m_iTotalPrimaryFiles++;
 
@@ -219,14 +219,14 @@ namespace ShellFileVersionsApp
 			this.SetProgressInfo("Scanning " + szOriginalFolderPath, "", 0);
 
 			if(baseTreeNodeFolder.m_tnStatus ==
-				BaseTreeNode.TreeNodeStatus.TREENODE_STATUS_PLACEHOLDER)
+				BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED)
 			{
 				this.m_MainForm.PopulateTreeNodes(baseTreeNodeFolder);
 			}
 			// If populating did not replace the placeholder, the folder contents are unknown.
 			// Returning false aborts the whole scan, because every caller stops on false.
 			if(baseTreeNodeFolder.m_tnStatus ==
-				BaseTreeNode.TreeNodeStatus.TREENODE_STATUS_PLACEHOLDER)
+				BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED)
 			{
 				Trace.Assert(false);
 				return false;
@@ -254,7 +254,7 @@ namespace ShellFileVersionsApp
 			{
 				BaseFolderEntry folderContentEntry = (BaseFolderEntry)baseTreeNodeFolder.m_alFolderContents[kk];
 
-				if(folderContentEntry.EntryType == BaseFolderEntry.FolderEntryTypes.FILE)
+				if(folderContentEntry.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE)
 				{
 					this.m_iTotalPrimaryFiles++;
 

@@ -134,16 +134,16 @@ namespace ShellFileVersionsApp
 			szNodeFullPath = szNodeFullPath.Substring(iPos-1);  //Drive letter (and computer name in very old versions)
 			#endregion
 
-			#region If file has no entry we need to use the Name which we saved in the DDSListViewItem
+			#region If file has no entry we need to use the Name which we saved in the DDSListViewItemx
 
 			int i=0;
 			while ( i != selectedListViewItems.Count )
 			{
-				DDSListViewItem	item = (DDSListViewItem)selectedListViewItems[i];
+				DDSListViewItemx	item = (DDSListViewItemx)selectedListViewItems[i];
 
 				if ( item.m_bfe != null )
 				{
-					if ( item.m_bfe.EntryType == BaseFolderEntry.EEntryType.AFolderEntry )
+					if ( item.m_bfe.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE )
 					{
 						#region If just counting
 						//restore count
@@ -242,7 +242,7 @@ namespace ShellFileVersionsApp
 			string	szTargetPathname, szOriginalFilePathname;
 
 			//If no contents populate treenode
-			if ( baseTreeNodeFolder.m_tnStatus == BaseTreeNode.ENodeStatus.unpopulated )
+			if ( baseTreeNodeFolder.m_tnStatus == BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED )
 			{
 				Cursor.Current = Cursors.WaitCursor;
 				// Children may not be loaded yet; the count needs the real contents.
@@ -254,7 +254,7 @@ namespace ShellFileVersionsApp
 
 			// PopulateTreeNodes should have changed the status; if not, the folder is skipped as a
 			// failure.
-			if ( baseTreeNodeFolder.m_tnStatus == BaseTreeNode.ENodeStatus.unpopulated )
+			if ( baseTreeNodeFolder.m_tnStatus == BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED )
 			{
 				Trace.Assert( false );
 				return false;
@@ -283,7 +283,7 @@ namespace ShellFileVersionsApp
 				for ( int j = 0; j != baseTreeNodeFolder.m_alFolderContents.Count; j++ )
 				{
 					BaseFolderEntry bfe = (BaseFolderEntry)baseTreeNodeFolder.m_alFolderContents[j];
-					if ( bfe.EntryType == BaseFolderEntry.EEntryType.AFolderEntry )
+					if ( bfe.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE )
 					{
 						//restore count
 						m_iTotalFilesToRestore++;
@@ -303,7 +303,7 @@ namespace ShellFileVersionsApp
 				for ( int i = 0; i != baseTreeNodeFolder.m_alFolderContents.Count; i++ )
 				{
 					BaseFolderEntry bfe = (BaseFolderEntry)baseTreeNodeFolder.m_alFolderContents[i];
-					if ( bfe.EntryType == BaseFolderEntry.EEntryType.AFolderEntry )
+					if ( bfe.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE )
 					{
 						//Convert to BaseFileFolderEntry before passing on
 						BaseFileFolderEntry	bffe_foldertorestore = (BaseFileFolderEntry)bfe;
