@@ -114,7 +114,7 @@ namespace ValneTro
         /// </summary>
         AlneMex.Signaller m_backupStopSignaller = new AlneMex.Signaller("BackupStop");
         AlneMex.Signaller m_doingBackupSignaller = new AlneMex.Signaller("SchedulerRunning");
-        AlneMex.Signaller m_clientOpCancelSignaller = new AlneMex.Signaller("DDS_ClientCancelOpEvent");
+        AlneMex.Signaller m_clientOpCancelSignaller = new AlneMex.Signaller("WELDAVIK_ClientCancelOpEvent");
 
         [DllImport("user32.dll", EntryPoint = "GetForegroundWindow")]
         private static extern IntPtr GetForegroundWindow();

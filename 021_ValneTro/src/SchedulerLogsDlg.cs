@@ -11,6 +11,7 @@ using Telerik.WinControls.UI;
 using DDSSendToHelper;
 using System.IO;
 using Telerik.WinControls.Data;
+using ShellFileVersionsApp;
 
 namespace ValneTro
 {
@@ -98,9 +99,9 @@ namespace ValneTro
 				int iIdx = 0;
 				
 				// Add a default icon
-				if (!m_shellIconManager.GetIconForThisFile("wibble.log", ref iIdx))
+				if (!m_shellIconManager.GetIconForThisFile("wibble.log", ref iIdx, out _))
 				{
-					m_shellIconManager.AddIcon("wibble.log", this.imageListFiles, ref iIdx);
+					m_shellIconManager.AddIcon("wibble.log", this.imageListFiles, ref iIdx, out _);
 				}
 
 				this.radListView.Items.Clear();
