@@ -1,11 +1,10 @@
 using System.ServiceProcess;
-using AlmeVoAppLib;
 
 namespace AlmeVo
 {
 	public class AlmeVoMain
 	{
-		private DDSScheduleWorker	m_ddsScheduleWorker = new DDSScheduleWorker();
+		private WELDAVIKScheduleWorker	m_ddsScheduleWorker = new WELDAVIKScheduleWorker();
 
 		private object _lock = new object();
 

@@ -452,11 +452,11 @@ namespace AlmeVo
 		/// result is worked out once, from the first path seen, and then used for every later path.
 		/// For example, with a share of \\srv\data mapped to Z: and a native root of D:\Data, the
 		/// path Z:\a.txt becomes D:\Data\a.txt. A non-share drive leaves the path unchanged. Paths
-		/// without a drive letter are rejected.
+		/// without a drive letter are rejected, unless rooted at '/' as under Mono.
 		/// </summary>
 		private bool GetTrueLocalPathname(string szPathname, ref string szTrueLocalPathname)
 		{
-			if (szPathname.Length < 3 || szPathname[1] != ':')
+			if (szPathname.Length < 3 || (szPathname[1] != ':' && szPathname[0] != '/'))
 			{
 				return false;
 			}
@@ -872,13 +872,13 @@ namespace AlmeVo
 				szResult = rgszResult[0];
 			}
 
-			var result = DDSErrors.GetErrorString(DDSErrors.DDSERROR.DDS_BATCH_FAILED);
+			var result = DDSErrors.GetErrorString(DDSErrors.DDSERROR.GENERAL_ERROR);
 		    if (!DDSErrors.IsError(szResult) && 
-                !DDSErrors.IsErrorString(szResult, DDSErrors.DDSERROR.DDS_NO_ERROR) &&
+                !DDSErrors.IsErrorString(szResult, DDSErrors.DDSERROR.SUCCESS) &&
                 szResult.Length > 0)
 			{
 				filesReturnedNotExisting = szResult.Split('\t');
-				result = DDSErrors.GetErrorString(DDSErrors.DDSERROR.DDS_NO_ERROR);
+				result = DDSErrors.GetErrorString(DDSErrors.DDSERROR.SUCCESS);
 			}
             else
             {

@@ -11,8 +11,8 @@ using System.Runtime.InteropServices;
 using System.Xml;
 using Microsoft.Win32;
 
-using WELDAVIKErrorLib;
-using WELDAVIKClientServices;
+using DDSErrorLib;
+using DDSClientServices;
 using WelbeTix;
 using AlneMex;
 using System.ServiceProcess;
@@ -973,7 +973,7 @@ namespace AlmeVo
 						if( task.m_ClientTaskStage == stage )
 							{
 							string szMsg = "Running " + stage + " task: " + task.m_szTarget + " " + task.m_szParameters;
-							m_log.Log( LBLogger.Level.Verbose, szMsg );
+							m_log.Log( LBLogger.Level.Debug, szMsg );
 							WriteLogEntry( szMsg );
 						
 							Win32.ProcessInfo ProcessInfo = new Win32.ProcessInfo();
@@ -992,7 +992,7 @@ namespace AlmeVo
 								si,
 								ref ProcessInfo ) )
 								{
-								m_log.Log( LBLogger.Level.Verbose, "Waiting...." );
+								m_log.Log( LBLogger.Level.Debug, "Waiting...." );
 								// The wait is split into 2-second slices so a cancel is noticed.
 								// Example: 3 minutes gives 90 slices, but the pre-decrement runs
 								// only 89 waits, about 178 seconds. A value of 0 or 1 minute gives
@@ -1004,7 +1004,7 @@ namespace AlmeVo
 									if( uiWait != Win32.WAIT_TIMEOUT || m_bCancelling )
 										break;
 									}
-								m_log.Log( LBLogger.Level.Verbose, "Wait complete." );
+								m_log.Log( LBLogger.Level.Debug, "Wait complete." );
 
 								// The task is not killed when the wait ends. It keeps running
 								// after its handles are closed.
@@ -1012,7 +1012,7 @@ namespace AlmeVo
 								Win32.CloseHandle( ProcessInfo.hThread );
 							}
 							else
-								m_log.Log( LBLogger.Level.Verbose, "Failed to run process" );
+								m_log.Log( LBLogger.Level.Debug, "Failed to run process" );
 							}
 						}
 				}

@@ -7,7 +7,7 @@ using System.ServiceProcess;
 using System.Timers;
 
 using AlmeVo;
-using WELDAVIKErrorLib;
+using DDSErrorLib;
 
 namespace PribeTix
 {
