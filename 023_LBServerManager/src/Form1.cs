@@ -1794,8 +1794,8 @@ namespace LBServerManager
             // Empty or blank values clear the boxes instead.
             if(_nas.sEncryptedNASSharePassword.Trim().Length > 0)
             {
-                F2FEncrypt.F2FStringEncrypt _myStringEncrypt;
-                _myStringEncrypt = new F2FEncrypt.F2FStringEncrypt();
+                CYDARIAEncrypt.CYDARIAStringEncrypt _myStringEncrypt;
+                _myStringEncrypt = new CYDARIAEncrypt.CYDARIAStringEncrypt();
                 _myStringEncrypt.EncryptedText = _nas.sEncryptedNASSharePassword;
                 _myStringEncrypt.Decrypt();
                 NASPasswordTextBox.Text = _myStringEncrypt.PlainText;
@@ -1807,8 +1807,8 @@ namespace LBServerManager
 
             if (_nas.sEncryptedNASShareUsername.Trim().Length > 0)
             {
-                F2FEncrypt.F2FStringEncrypt _myStringEncrypt;
-                _myStringEncrypt = new F2FEncrypt.F2FStringEncrypt();
+                CYDARIAEncrypt.CYDARIAStringEncrypt _myStringEncrypt;
+                _myStringEncrypt = new CYDARIAEncrypt.CYDARIAStringEncrypt();
                 _myStringEncrypt.EncryptedText = _nas.sEncryptedNASShareUsername;
                 _myStringEncrypt.Decrypt();
                 NASUsernameTextBox.Text = _myStringEncrypt.PlainText;
@@ -2993,7 +2993,7 @@ namespace LBServerManager
                 string sStatus = "";
                 // SelectedItem is null when the free-letter list is empty. The resulting exception
                 // is logged, and neither result label is shown.
-                bool bNASOK = _myNAS.TestNASConnection(NASUseCredentialsCheckBox.Checked, NASDriveLetterradDropDownList.SelectedItem.Text, NASShareUNCTextBox.Text, NASPasswordTextBox.Text, NASUsernameTextBox.Text, out sStatus);
+                bool bNASOK = _myNAS.TestNASConnection(NASUseCredentialsCheckBox.Checked, NASDriveLetterradDropDownList.SelectedItem.Text, NASShareUNCTextBox.Text, NASPasswordTextBox.Text, NASUsernameTextBox.Text, ref sStatus);
                 if (bNASOK == true)
                 {
                     MAPWorkedLabel.Visible = true;
@@ -3042,8 +3042,8 @@ namespace LBServerManager
 
             // The same encrypter is reused for both values. EncryptedText is cleared between them
             // so the username result is not mixed with the password.
-            F2FEncrypt.F2FStringEncrypt _myStringEncrypt;
-            _myStringEncrypt = new F2FEncrypt.F2FStringEncrypt();
+            CYDARIAEncrypt.CYDARIAStringEncrypt _myStringEncrypt;
+            _myStringEncrypt = new CYDARIAEncrypt.CYDARIAStringEncrypt();
             _myStringEncrypt.PlainText = NASPasswordTextBox.Text;
             _myStringEncrypt.Encrypt();
             _nas.sEncryptedNASSharePassword = _myStringEncrypt.EncryptedText;
