@@ -60,6 +60,15 @@ namespace WelbeTix.Tests
 		}
 
 		[Fact]
+		public void ServerPolicy_DataPathEditorSuggestsAFolderOnEachFixedDrive()
+		{
+			ICollection suggestions = new ServerPolicyManager.FileNameConverter().GetStandardValues(null);
+			Assert.NotEmpty(suggestions);
+			foreach (string szPath in suggestions)
+				Assert.EndsWith(@"\RS4", szPath);
+		}
+
+		[Fact]
 		public void ServerPolicy_GridEditIsTrackedCommittedAndCanBeRefused()
 		{
 			ServerPolicyManager spm = new ServerPolicyManager(false, true);
