@@ -458,7 +458,7 @@ namespace DBackupCommsEngine
 			definition = null;
 			MsgHeader answer = new MsgHeader();
 			if (!SendRequest(netStream, DBackupMsgType.DBackupMsgType_DDSClient_FileExistsRequest,
-				"FN=" + szDDSPathname + "\nMT=" + szModifiedDate + "\nOS=" + szFileSize + "\nSI=" + uiSetID, ref answer))
+				"FN=" + szDDSPathname + "\nMT=" + szModifiedDate + "\nOS=" + szFileSize + "\nSI=" + uiSetID.ToString("X"), ref answer))
 			{
 				return DDSErrors.DDSERROR.ERROR_COMMS_FAILURE;
 			}
@@ -483,7 +483,7 @@ namespace DBackupCommsEngine
 			return (DDSErrors.DDSERROR)answer.lDataSize;
 		}
 
-		/// <summary>Opens a backup set on the server; its ID, or an error code (below zero).</summary>
+		/// <summary>Opens a backup set on the server; its ID (the answer's lDataSize), or an error code (below zero).</summary>
 		public int RequestCreateBackupSet(NetStream netStream, string szClientName, string szSetName, uint uiSetType)
 		{
 			MsgHeader answer = new MsgHeader();
@@ -492,17 +492,7 @@ namespace DBackupCommsEngine
 			{
 				return (int)DDSErrors.DDSERROR.ERROR_COMMS_FAILURE;
 			}
-			if (DDSErrors.IsError(answer.lDataSize))
-			{
-				return (int)answer.lDataSize;
-			}
-			byte[] data = new byte[answer.lDataSize];
-			if (data.Length > 0 && !ReadExactly(netStream.Stream, data, data.Length))
-			{
-				netStream.Close();
-				return (int)DDSErrors.DDSERROR.ERROR_COMMS_FAILURE;
-			}
-			return (data.Length >= 4) ? BitConverter.ToInt32(data, 0) : (int)answer.lDataSize;
+			return (int)answer.lDataSize;
 		}
 
 		/// <summary>Closes a backup set on the server (szOptions: COMPLETE or INCOMPLETE).</summary>

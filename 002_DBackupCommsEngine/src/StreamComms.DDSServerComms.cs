@@ -348,6 +348,20 @@ namespace DBackupCommsEngine
                     string szExistingLBDTempFilename;
                     CreateTempFile(szBasePath, out szExistingLBDTempFilename);
                     string szTempFilePathname = Path.Combine(workingPath, szExistingLBDTempFilename);
+                    int iExistingStatus;
+                    string szExistingDefName, szExistingDefFile;
+                    UInt64 ulDefOffset, ulDefLength, ulDefPlainLength;
+                    IntPtr hDefFile;
+                    if (m_BackupDataManager.DoesFileExist("$ROOT\\" + szHeader, "", "", 0, true, out iExistingStatus, out szExistingDefName) == 80
+                        && m_BackupDataManager.GetDEFFileStreamData("$ROOT\\" + szHeader, szExistingDefName, "FileData", out szExistingDefFile, out ulDefOffset, out ulDefLength, out ulDefPlainLength, out hDefFile) == 0)
+                    {
+                        CryptoStreamWrapper existingDef = new CryptoStreamWrapper(hDefFile, (long)ulDefOffset, m_rijn.CreateDecryptor(m_Key, m_IV), FileAccess.Read);
+                        using (FileStream lbd = File.Create(szTempFilePathname))
+                        {
+                            existingDef.m_encStream.CopyTo(lbd);
+                        }
+                        existingDef.Close();
+                    }
 
                     // First get version number
                     int iVersionNumStart;
@@ -519,7 +533,7 @@ namespace DBackupCommsEngine
             {
                 _rxBufferStream = new System.IO.MemoryStream(_bufferStreamRxBuffer);
 
-                _stream.BeginRead(_rawBuffer, 0, _BufferSize, new AsyncCallback(ReadCallback), this);
+                _stream.BeginRead(_rawBuffer, 0, m_iHeaderSizeInBytes, new AsyncCallback(ReadCallback), this);
             }
             catch (Exception e)
             {
@@ -754,7 +768,7 @@ namespace DBackupCommsEngine
 
                     if (m_lTotalBytesReceived < currentMsgHeader.lDataSize)
                     {
-                        _stream.BeginRead(_rawBuffer, 0, _BufferSize, new AsyncCallback(ReadCallback), this);
+                        _stream.BeginRead(_rawBuffer, 0, (int)Math.Min(_BufferSize, currentMsgHeader.lDataSize - m_lTotalBytesReceived), new AsyncCallback(ReadCallback), this);
                         bContinueRx = true;
                     }
                     else
@@ -820,7 +834,7 @@ namespace DBackupCommsEngine
             m_lTotalBytesInBufferTxed = 0;
             m_lTotalBytesInBufferToTx = 0;
 
-            _stream.BeginRead(_rawBuffer, 0, _BufferSize, new AsyncCallback(ReadCallback), this);
+            _stream.BeginRead(_rawBuffer, 0, m_iHeaderSizeInBytes, new AsyncCallback(ReadCallback), this);
         }
 
         private bool ReadMsgHeader(IAsyncResult ar, int bytesRead, ref MsgHeader msgHeader, ref bool bRxSuccessful)
@@ -844,7 +858,7 @@ namespace DBackupCommsEngine
                         {
                             byte[] ExtraDataBuffer = new byte[currentMsgHeader.szExtraDataLength];
                             int sizeOfTxdExtraData;
-                            sizeOfTxdExtraData = _stream.Read(ExtraDataBuffer, 0, currentMsgHeader.szExtraDataLength);
+                            sizeOfTxdExtraData = ReadExactly(_stream, ExtraDataBuffer, currentMsgHeader.szExtraDataLength) ? currentMsgHeader.szExtraDataLength : 0;
 
                             currentMsgHeader.szExtraData = Encoding.Unicode.GetString(ExtraDataBuffer);
 
@@ -859,7 +873,7 @@ namespace DBackupCommsEngine
                     }
                     else
                     {
-                        _stream.BeginRead(_rawBuffer, 0, (int)(BufferSize - m_lTotalBytesReceived), new AsyncCallback(ReadCallback), this);
+                        _stream.BeginRead(_rawBuffer, 0, (int)(m_iHeaderSizeInBytes - m_lTotalBytesReceived), new AsyncCallback(ReadCallback), this);
                     }
 
                 }
@@ -1015,7 +1029,7 @@ namespace DBackupCommsEngine
                 if (m_lTotalBytesReceived != currentMsgHeader.lDataSize)
                 {
                     currentState = States.State_ReceiveBinaryData;
-                    _stream.BeginRead(_rawBuffer, 0, _BufferSize, new AsyncCallback(ReadCallback), this);
+                    _stream.BeginRead(_rawBuffer, 0, (int)Math.Min(_BufferSize, currentMsgHeader.lDataSize - m_lTotalBytesReceived), new AsyncCallback(ReadCallback), this);
                 }
                 else
                 {
@@ -1055,7 +1069,7 @@ namespace DBackupCommsEngine
                 if (m_lTotalBytesReceived != currentMsgHeader.lDataSize)
                 {
                     currentState = States.State_ReceiveBinaryData;
-                    _stream.BeginRead(_rawBuffer, 0, _BufferSize, new AsyncCallback(ReadCallback), this);
+                    _stream.BeginRead(_rawBuffer, 0, (int)Math.Min(_BufferSize, currentMsgHeader.lDataSize - m_lTotalBytesReceived), new AsyncCallback(ReadCallback), this);
                 }
                 else
                 {
@@ -1666,7 +1680,7 @@ namespace DBackupCommsEngine
                     currentState = States.State_ReceiveMsgHeader;
                     m_lTotalBytesReceived = 0;
                     _rxBufferStream.Seek(0, SeekOrigin.Begin);
-                    _stream.BeginRead(_rawBuffer, 0, _BufferSize, new AsyncCallback(ReadCallback), this);
+                    _stream.BeginRead(_rawBuffer, 0, m_iHeaderSizeInBytes, new AsyncCallback(ReadCallback), this);
                     ret = true;
                 }                
             }
@@ -4225,7 +4239,7 @@ namespace DBackupCommsEngine
                     m_lTotalBytesInBufferTxed = 0;
                     m_lTotalBytesInBufferToTx = 0;
 
-                    _stream.BeginRead(_rawBuffer, 0, _BufferSize, new AsyncCallback(ReadCallback), this);
+                    _stream.BeginRead(_rawBuffer, 0, m_iHeaderSizeInBytes, new AsyncCallback(ReadCallback), this);
                 }
             }
 

@@ -354,24 +354,21 @@ namespace DDSClient
 			});
 		}
 
-		/// <summary>"CLIENT\c$\dir\file" is c:\dir\file; a path without a drive share is rooted at "/".</summary>
+		/// <summary>"$ROOT\CLIENT\c:\dir\file" is c:\dir\file; a path without a drive is rooted at "/".</summary>
 		private static string LocalPathFromDDSPath(string szDDSPath)
 		{
 			string[] parts = szDDSPath.Split(new char[] { '\\' }, 3);
-			if (parts.Length == 3 && parts[1].Length == 2 && parts[1][1] == '$')
-			{
-				return parts[1][0] + ":\\" + parts[2];
-			}
-			return "/" + szDDSPath.Substring(parts[0].Length + 1).Replace('\\', '/');
+			string szPath = parts[parts.Length - 1];
+			return (szPath.Length > 1 && szPath[1] == ':') ? szPath : "/" + szPath.Replace('\\', '/');
 		}
 
-		/// <summary>This client's backup path of a local file: "CLIENT\c$\dir\file" for c:\dir\file.</summary>
+		/// <summary>
+		/// This client's backup path of a local file: "CLIENT\c:\dir\file" for c:\dir\file, as the
+		/// store request names it; the other requests name it under "$ROOT\".
+		/// </summary>
 		private string DDSPathFromLocalPath(string szPathname)
 		{
-			string szPath = (szPathname.Length > 1 && szPathname[1] == ':')
-				? szPathname.Substring(0, 1) + "$" + szPathname.Substring(2)
-				: szPathname.Replace('/', '\\').TrimStart('\\');
-			return m_szComputerName + "\\" + szPath.TrimStart('\\');
+			return m_szComputerName + "\\" + szPathname.Replace('/', '\\').TrimStart('\\');
 		}
 
 		private static string HiLo(long lValue)
@@ -396,7 +393,7 @@ namespace DDSClient
 			{
 				int iVersion;
 				byte[] definition;
-				DDSErrors.DDSERROR exists = engine.RequestFileExists(netStream, szDDSPath, HiLo(fi.LastWriteTime.ToFileTime()),
+				DDSErrors.DDSERROR exists = engine.RequestFileExists(netStream, "$ROOT\\" + szDDSPath, HiLo(fi.LastWriteTime.ToFileTime()),
 					HiLo(fi.Length), uiSetID, out iVersion, out definition);
 				if (exists == DDSErrors.DDSERROR.DDS_OK)
 				{
@@ -428,7 +425,7 @@ namespace DDSClient
 				}
 				try
 				{
-					string szDataInfo = "OP=" + szDDSPath + "|" + szFileInfo + "|SI=" + uiSetID + "|T=lbx|V=" + (iVersion + 1) + "|";
+					string szDataInfo = "OP=" + szDDSPath + "|" + szFileInfo + "|SI=" + uiSetID.ToString("X") + "|T=lbx|V=" + (iVersion + 1) + "|";
 					return DDSErrors.GetErrorString(engine.StoreFile(netStream, szDataInfo, objSD as byte[], diffStream));
 				}
 				finally
@@ -463,7 +460,7 @@ namespace DDSClient
 			{
 				return BadRequest();
 			}
-			uint uiSetType = (fields[0] == "CREATESCHEDULEDBACKUPSET_JOB") ? 0u : 1u;
+			uint uiSetType = (fields[0] == "CREATESCHEDULEDBACKUPSET_JOB") ? Globals.BackupSetGlobals.m_uiBackupSetFlags_Scheduled : Globals.BackupSetGlobals.m_uiBackupSetFlags_OnDemand;
 			return WithServer("", (engine, netStream) =>
 			{
 				int iSetID = engine.RequestCreateBackupSet(netStream, m_szComputerName, fields[1], uiSetType);

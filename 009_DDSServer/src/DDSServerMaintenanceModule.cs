@@ -43,6 +43,7 @@ namespace DDSServer
 				LoadPolicySettings();
 				m_backupDataManager = new BackupDataManager(m_szDataPath);
 				m_backupDataManager.OpenDatabase(m_uiMaxRTVersions, computerName);
+				UpdateVolumeStatus();
 				_roundTimer = new Timer(new TimerCallback(RunRound), null, 0, RoundIntervalMs);
 				_checkTimer = new Timer(new TimerCallback(RunIntegrityCheck), null, CheckIntervalMs, CheckIntervalMs);
 			}
@@ -113,6 +114,7 @@ namespace DDSServer
 						m_backupDataManager.DoDataDiscard((m_ulMinFreeDiskSpaceMB + m_ulMinDiscardMB) * 1024 * 1024, out bOnlyPrimaryBackupSetsRemain);
 					}
 				}
+				UpdateVolumeStatus();
 				m_backupDataManager.DoMaintenance("DDSMaintenance1", m_szBackupSetLimits, ref szError);
 				m_backupDataManager.DoMaintenance("DDSMaintenance2", "", ref szError);
 
@@ -126,6 +128,22 @@ namespace DDSServer
 			{
 				Monitor.Exit(_lock);
 			}
+		}
+
+		/// <summary>
+		/// The "VolumeStatus" statistic that a connection checks before it opens or closes a
+		/// backup set: Full below the policy's minimum free space, else Normal; Unknown when the
+		/// free space cannot be read.
+		/// </summary>
+		private void UpdateVolumeStatus()
+		{
+			uint uiFreeHigh, uiFreeLow;
+			string szStatus = "Unknown";
+			if (m_backupDataManager.GetFreeDiskSpace(m_szDataPath, out uiFreeHigh, out uiFreeLow))
+			{
+				szStatus = ((((ulong)uiFreeHigh << 32) + uiFreeLow) < m_ulMinFreeDiskSpaceMB * 1024 * 1024) ? "Full" : "Normal";
+			}
+			DDSServerCommsEngineAsync.m_Stats.SetStat("VolumeStatus", szStatus);
 		}
 
 		private void RunIntegrityCheck(object state)

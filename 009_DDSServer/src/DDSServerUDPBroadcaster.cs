@@ -16,7 +16,7 @@ namespace DDSServer
 	/// at once at start, or when a resync is asked for) it sends "DDS_SERVER_ALIVE:" and its
 	/// announcement to the multicast group that the clients' UDPListener (012) listens on; at stop
 	/// "DDS_SERVER_SHUTDOWN:" and its address. The announcement is the eight lines the client
-	/// reads: address, free space (high, low 32 bits), protocol version 9, primary (0), the LAN
+	/// reads: address, free space (high, low 32 bits), protocol version 9, the resync flag, the LAN
 	/// group name of the server policy, the server's name and its SNS. Settings (instance key):
 	/// UDPMulticastAddress (224.0.1.0), UDPMulticastPort (8080), NICAffinity (an address to
 	/// announce), BroadcastIntervalSeconds (30).
@@ -28,6 +28,7 @@ namespace DDSServer
 		private readonly LBLogger m_log = new LBLogger("DDSServerUDPBroadcaster");
 		private readonly object _lock = new object();
 		private Timer _timer;
+		private bool _bResyncRequested;
 		private UdpClient _client;
 		private IPEndPoint _group;
 		private string _szComputerName = "";
@@ -97,11 +98,15 @@ namespace DDSServer
 			}
 		}
 
-		/// <summary>A client asked the clients to resync: announce at once, so they all hear it now.</summary>
+		/// <summary>
+		/// A client asked the clients to resync: the next announcement, sent at once, carries the
+		/// flag (field 4, "1") on which the clients whose primary this server is restart.
+		/// </summary>
 		public void FlagResyncRequest()
 		{
 			lock (_lock)
 			{
+				_bResyncRequested = true;
 				if (_timer != null)
 				{
 					_timer.Change(0, _iIntervalMs);
@@ -160,12 +165,13 @@ namespace DDSServer
 					(ulFree >> 32).ToString(),
 					(ulFree & 0xFFFFFFFF).ToString(),
 					ProtocolVersion.ToString(),
-					"0",
+					_bResyncRequested ? "1" : "0",
 					_szNetworkName,
 					_szComputerName,
 					_szSNS,
 				};
 				Send("DDS_SERVER_ALIVE:" + string.Join("\n", fields));
+				_bResyncRequested = false;
 			}
 		}
 

@@ -215,6 +215,11 @@ namespace DDSClientServices
 
         private void InitFromRegistry()
         {
+            // The CNS comes first: a zero WAN load delay sends it at once.
+            if (FindPrimaryServer)
+            {
+                InitFromPrivilegedRegistryKey();
+            }
             RegistryKey key = null;
             try
             {
@@ -306,11 +311,6 @@ namespace DDSClientServices
                 {
                     key.Close();
                 }
-            }
-
-            if (FindPrimaryServer)
-            {
-                InitFromPrivilegedRegistryKey();
             }
         }
 

@@ -122,7 +122,9 @@ namespace DDSClientServices
 
                 // Allow a required number of hops - otherwise only LAN available
                 m_log.Log("Calling JoinMulticastGroup");
-                _listener.JoinMulticastGroup(m_GroupAddress, 100);
+                // A group setting that names this machine (a unicast address) needs no join.
+                if ((m_GroupAddress.GetAddressBytes()[0] & 0xF0) == 0xE0)
+                    _listener.JoinMulticastGroup(m_GroupAddress, 100);
                 m_log.Log("JoinMulticastGroup OK");
 
                 // Create an IPEndPoint that represents the Group address on which

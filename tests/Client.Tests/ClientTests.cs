@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using ByteLevelFileLibCPPATLLib;
 using ByteLevelFileLibSupport;
+using ClientWebService;
 using DBackupCommsEngine;
 using DDSClient;
 using DDSClientServices;
@@ -15,7 +16,7 @@ using Microsoft.Win32;
 using WelbeTix;
 using Xunit;
 
-public class ClientTests
+public partial class ClientTests
 {
     static string TempFile(byte[] content)
     {
@@ -29,6 +30,19 @@ public class ClientTests
         MemoryStream ms = new MemoryStream();
         stream.CopyTo(ms);
         return ms.ToArray();
+    }
+
+    /// <summary>
+    /// The fixed addresses that the code names, pointed at this machine by their settings: the
+    /// UDP multicast group and the web service that hands out WAN servers (its stand-in).
+    /// </summary>
+    static void PointFixedAddressesAtThisMachine()
+    {
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client"))
+        {
+            key.SetValue("UDPMulticastAddress", "127.0.0.1");
+            key.SetValue("ClientWebServiceURL", "http://127.0.0.1:18752/WebServiceClientOperations.asmx");
+        }
     }
 
     [Fact]
@@ -147,7 +161,7 @@ public class ClientTests
             byte[] data = Encoding.ASCII.GetBytes(announcement);
             for (int i = 0; i < 80; i++)
             {
-                sender.Send(data, data.Length, new IPEndPoint(IPAddress.Parse("224.0.1.0"), port));
+                sender.Send(data, data.Length, new IPEndPoint(IPAddress.Loopback, port));
                 Thread.Sleep(500);
                 servers.GetDDSServers(ref list, true);
                 if ((list.Length == 0) == announcement.StartsWith("DDS_SERVER_SHUTDOWN")) break;
@@ -164,6 +178,7 @@ public class ClientTests
         ClientPolicyManager policy = new ClientPolicyManager(false);
         policy.CreateDefaultPolicy();
         policy.Save();
+        PointFixedAddressesAtThisMachine();
         using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client"))
         {
             key.SetValue("UDPMulticastPort", 48123);
@@ -183,5 +198,88 @@ public class ClientTests
             listener.Stop();
             servers.Stop();
         }
+    }
+
+    /// <summary>
+    /// In a domain of its own: under the test runner, Mono's settings provider (read for the web
+    /// service's URL setting) leaves a domain reading the runner's .config, without the IPC endpoint.
+    /// </summary>
+    [Fact]
+    public void WanServersOfTheSiteComeFromTheClientWebService()
+    {
+        AppDomain domain = AppDomain.CreateDomain("WAN", null, AppDomain.CurrentDomain.SetupInformation);
+        try
+        {
+            domain.DoCallBack(LoadWanServers);
+            Assert.Equal(new[] { "127.0.0.1;WANSERVER" }, (string[])domain.GetData("servers"));
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    static void LoadWanServers()
+    {
+        Environment.SetEnvironmentVariable("windir", Path.GetTempPath());
+        ClientPolicyManager policy = new ClientPolicyManager(false);
+        policy.CreateDefaultPolicy();
+        policy.Save();
+        PointFixedAddressesAtThisMachine();
+        string sites = TempFile(Encoding.UTF8.GetBytes("<sites><site cns=\"SITE-1\"><server IPAddress=\"127.0.0.1\" Port=\"48999\" GroupName=\""
+            + policy.GetStringValue("LBNetworkNameWAN") + "\" ConfigurationName=\"WANSERVER\" SNS=\"" + Guid.NewGuid() + "\" /></site></sites>"));
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client Service"))
+        {
+            key.SetValue("CNS", "SITE-1");
+        }
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client"))
+        {
+            key.SetValue("WANServerLoadDelay", 0);
+        }
+        ClientWebServiceHost webService = new ClientWebServiceHost("http://127.0.0.1:18752/", sites);
+        webService.Start();
+        DDSClientAliveServers servers = new DDSClientAliveServers(true);
+        try
+        {
+            servers.Start();
+            string[] list = null;
+            servers.GetDDSServers(ref list, true);
+            AppDomain.CurrentDomain.SetData("servers", list);
+        }
+        finally
+        {
+            servers.Stop();
+            webService.Stop();
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client"))
+            {
+                key.DeleteValue("WANServerLoadDelay");
+            }
+        }
+    }
+
+    /// <summary>
+    /// The primary server's announcement that carries the resync flag (a policy change) makes the
+    /// job processor ask the service for a restart of its parts; one without it does not.
+    /// </summary>
+    [Fact]
+    public void PrimaryServersResyncMakesTheJobProcessorAskForARestart()
+    {
+        Environment.SetEnvironmentVariable("windir", Path.GetTempPath());
+        ClientPolicyManager policy = new ClientPolicyManager(false);
+        policy.CreateDefaultPolicy();
+        policy.SetStringValue("PrimaryServer", "TESTSERVER");
+        policy.Save();
+        PointFixedAddressesAtThisMachine();
+        DDSClientAliveServers servers = new DDSClientAliveServers(true);
+        servers.Start();
+        DDSClientJobProcessor processor = new DDSClientJobProcessor(servers, new DDSClientConfig());
+        int restarts = 0;
+        processor.m_eventRestartRequired += (sender, e) => restarts++;
+        string announcement = "127.0.0.1\n0\n1\n9\n{0}\n" + policy.GetStringValue("LBNetworkNameLAN") + "\nTESTSERVER\n" + Guid.NewGuid();
+        servers.ProcessDDSServerAliveIP(string.Format(announcement, 0), false);
+        Assert.Equal(0, restarts);
+        servers.ProcessDDSServerAliveIP(string.Format(announcement, 1), false);
+        servers.Stop();
+        Assert.Equal(1, restarts);
     }
 }

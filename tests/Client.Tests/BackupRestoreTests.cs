@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using DBackupCommsEngine;
+using DDSClient;
+using DDSClientServices;
+using DDSErrorLib;
+using DDSServer;
+using IPCClientLib;
+using Microsoft.Win32;
+using WelbeTix;
+using Xunit;
+
+public partial class ClientTests
+{
+    /// <summary>
+    /// Behind the licence checks: the client's job processor and alive-server list as the client
+    /// service's Start makes them, and a backup server's sessions as its listener makes them for
+    /// a connection that the tracker allowed. A file is backed up in a backup set through the IPC
+    /// requests that the scheduler sends, restored through the admin console's request, and
+    /// comes back byte for byte.
+    /// </summary>
+    [Fact]
+    public void FileBackedUpThroughTheJobProcessorIsRestoredByteForByte()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "BackupRestore_" + Guid.NewGuid().ToString("N"));
+        string dataPath = Path.Combine(folder, "data");
+        Directory.CreateDirectory(dataPath);
+        Environment.SetEnvironmentVariable("windir", folder);
+        PointFixedAddressesAtThisMachine();
+        using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client"))
+        {
+            rk.SetValue("UseSSL", "False");
+        }
+        ClientPolicyManager policy = new ClientPolicyManager(false);
+        policy.CreateDefaultPolicy();
+        policy.SetStringValue("PrimaryServer", "TESTSERVER");
+        policy.Save();
+        ServerPolicyManager serverPolicy = new ServerPolicyManager(false);
+        serverPolicy.CreateDefaultPolicy();
+        serverPolicy.SetStringValue("DataPath", dataPath);
+        serverPolicy.Save();
+        using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(ServerInstanceInfo.InstanceRegistryKey))
+        {
+            rk.SetValue("DatabasePath", folder);
+        }
+
+        RemoteEndPointTracker tracker = new RemoteEndPointTracker();
+        string err = "";
+        Assert.True(tracker.Init(ref err), err);
+        DDSServerMaintenanceModule maintenance = new DDSServerMaintenanceModule();
+        maintenance.Start("TESTSERVER");
+        BackupDataManager manager = maintenance.GetBackupDataManager();
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        listener.BeginAcceptTcpClient(OnAccept, new object[] { listener, manager, tracker });
+
+        DDSClientAliveServers servers = new DDSClientAliveServers(true);
+        servers.Start();
+        servers.ProcessDDSServerAliveIP("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "\n0\n100000000\n9\n0\n"
+            + policy.GetStringValue("LBNetworkNameLAN") + "\nTESTSERVER\n" + Guid.NewGuid(), false);
+        DDSClientJobProcessor processor = new DDSClientJobProcessor(servers, new DDSClientConfig());
+        processor.Start("TESTPC");
+        try
+        {
+            string file = Path.Combine(folder, "file.bin"), target = Path.Combine(folder, "restored.bin");
+            byte[] content = new byte[150000];
+            new Random(11).NextBytes(content);
+            IPCClientEndPoint ipc = new IPCClientEndPoint();
+            // The second backup of the changed file goes as a diff against the definition that
+            // the server holds of the first.
+            for (int version = 1; version <= 2; version++)
+            {
+                content[version * 1000] ^= 0x5A;
+                File.WriteAllBytes(file, content);
+                string setID = ipc.IPCSend("CREATESCHEDULEDBACKUPSET_JOB\nNightly " + version, 30000)[0];
+                Assert.False(DDSErrors.IsError(setID), setID);
+                string result = ipc.IPCSend("BACKUP_JOB\n" + file + "\n" + setID + "\n", 30000)[0];
+                Assert.False(DDSErrors.IsError(result), result);
+                result = ipc.IPCSend("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE", 30000)[0];
+                Assert.False(DDSErrors.IsError(result), result);
+
+                result = ipc.IPCSend("NP_RESTORE_JOB\n127.0.0.1\n$ROOT\\TESTPC\\" + file.TrimStart('/').Replace('/', '\\') + "\n\n0\n0\n"
+                    + content.Length + "\n" + target, 30000)[0];
+                Assert.Equal(target, result);
+                Assert.Equal(content, File.ReadAllBytes(target));
+            }
+        }
+        finally
+        {
+            processor.Stop();
+            servers.Stop();
+            listener.Stop();
+            maintenance.Stop();
+        }
+    }
+
+    /// <summary>Each connection gets its session, as the server's listener gives it to an allowed one.</summary>
+    static void OnAccept(IAsyncResult ar)
+    {
+        object[] state = (object[])ar.AsyncState;
+        TcpListener listener = (TcpListener)state[0];
+        RemoteEndPointTracker tracker = (RemoteEndPointTracker)state[2];
+        TcpClient client;
+        try
+        {
+            client = listener.EndAcceptTcpClient(ar);
+        }
+        catch (ObjectDisposedException)
+        {
+            return;
+        }
+        listener.BeginAcceptTcpClient(OnAccept, state);
+        new DDSServerCommsEngineAsync(client.GetStream(), (BackupDataManager)state[1], true, tracker.Key, tracker.IV,
+            "TESTSERVER", tracker.ProductKey, (IPEndPoint)client.Client.RemoteEndPoint).DoRecieveBackupData();
+    }
+}
