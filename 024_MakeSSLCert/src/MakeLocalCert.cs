@@ -70,8 +70,8 @@ namespace MakeSSLCert
                     }
                     store.Add(serverCert);
                     RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(KeyContainer(cert));
-                    rsa.PersistKeyInCsp = true;
                     rsa.ImportParameters(DotNetUtilities.ToRSAParameters((Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters)serverKeys.Private));
+                    rsa.PersistKeyInCsp = true;
                     rsa.Clear();
                 }
                 finally
