@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Security;
 using System.Text;
+using System.Xml;
 
 using CHServices;
 using DDSErrorLib;
@@ -370,15 +372,28 @@ namespace DBackupCommsEngine
 			return true;
 		}
 
-		/// <summary>Adds an event record (a LOGTONET_JOB's fields) to the server's log.</summary>
-		public DDSErrors.DDSERROR RequestLogToNet(NetStream netStream, string szEventData)
+		/// <summary>
+		/// Adds an event record (a LOGTONET_JOB's fields: error number, level, caption, body) to the
+		/// server's log: the server's log request, under the object ID that the server's object
+		/// info gives for the client szClientName.
+		/// </summary>
+		public DDSErrors.DDSERROR RequestLogToNet(NetStream netStream, string szClientName, string szEventData)
 		{
-			MsgHeader answer = new MsgHeader();
-			if (!SendRequest(netStream, DBackupMsgType.DBackupMsgType_DDSClient_LogToNetRequest, szEventData, ref answer))
+			string szReply = "";
+			string[] fields = szEventData.Split(new char[] { '\n' }, 4);
+			DDSErrors.DDSERROR result = (fields.Length < 4) ? DDSErrors.DDSERROR.DDSERR_BADREQUESTDATA
+				: Request(netStream, DBackupMsgType.DBackupMsgType_DDSClient_GetObjectInfoRequest, "<objectrequest xmlns=\"www.ixranix.com\"><objecttype>3</objecttype>"
+				+ "<scope>policy</scope><clientname>" + SecurityElement.Escape(szClientName) + "</clientname></objectrequest>", out szReply);
+			if (result != DDSErrors.DDSERROR.DDS_OK)
 			{
-				return DDSErrors.DDSERROR.ERROR_COMMS_FAILURE;
+				return result;
 			}
-			return (DDSErrors.DDSERROR)answer.lDataSize;
+			XmlDocument objects = new XmlDocument();
+			objects.LoadXml(szReply);
+			return Request(netStream, DBackupMsgType.DBackupMsgType_DDSClient_LogToNetRequest, "<logrequest xmlns=\"www.ixranix.example\"><oid>"
+				+ objects.GetElementsByTagName("oID")[0].InnerText + "</oid><errornumber>" + SecurityElement.Escape(fields[0]) + "</errornumber><level>"
+				+ SecurityElement.Escape(fields[1]) + "</level><title>" + SecurityElement.Escape(fields[2]) + "</title><body>"
+				+ SecurityElement.Escape(fields[3]) + "</body></logrequest>", out szReply);
 		}
 
 		/// <summary>Deletes a backed up version (szBackupDate) of a file, to the recycle area or for good.</summary>

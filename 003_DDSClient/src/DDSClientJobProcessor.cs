@@ -171,7 +171,7 @@ namespace DDSClient
 					return DDSErrors.GetErrorString(DDSErrors.DDSERROR.SUCCESS);
 				case "LOGTONET_JOB":
 					return WithServer("", (engine, netStream) =>
-						DDSErrors.GetErrorString(engine.RequestLogToNet(netStream, szRequest.Substring(fields[0].Length + 1))));
+						DDSErrors.GetErrorString(engine.RequestLogToNet(netStream, m_szComputerName, szRequest.Substring(fields[0].Length + 1))));
 				case "ENUM_JOB":
 					return HandleEnumJob(fields);
 				case "DELETE_JOB":

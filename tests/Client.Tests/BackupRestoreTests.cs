@@ -2,11 +2,13 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using DBackupCommsEngine;
 using DDSClient;
 using DDSClientServices;
 using DDSErrorLib;
 using DDSServer;
+using DDSServerDataInterface;
 using IPCClientLib;
 using Microsoft.Win32;
 using WelbeTix;
@@ -23,6 +25,64 @@ public partial class ClientTests
     /// </summary>
     [Fact]
     public void FileBackedUpThroughTheJobProcessorIsRestoredByteForByte()
+    {
+        WithClientServiceAndServer(folder =>
+        {
+            string file = Path.Combine(folder, "file.bin"), target = Path.Combine(folder, "restored.bin");
+            byte[] content = new byte[150000];
+            new Random(11).NextBytes(content);
+            IPCClientEndPoint ipc = new IPCClientEndPoint();
+            // The second backup of the changed file goes as a diff against the definition that
+            // the server holds of the first.
+            for (int version = 1; version <= 2; version++)
+            {
+                content[version * 1000] ^= 0x5A;
+                File.WriteAllBytes(file, content);
+                string setID = ipc.IPCSend("CREATESCHEDULEDBACKUPSET_JOB\nNightly " + version, 30000)[0];
+                Assert.False(DDSErrors.IsError(setID), setID);
+                string result = ipc.IPCSend("BACKUP_JOB\n" + file + "\n" + setID + "\n", 30000)[0];
+                Assert.False(DDSErrors.IsError(result), result);
+                result = ipc.IPCSend("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE", 30000)[0];
+                Assert.False(DDSErrors.IsError(result), result);
+
+                result = ipc.IPCSend("NP_RESTORE_JOB\n127.0.0.1\n$ROOT\\TESTPC\\" + file.TrimStart('/').Replace('/', '\\') + "\n\n0\n0\n"
+                    + content.Length + "\n" + target, 30000)[0];
+                Assert.Equal(target, result);
+                Assert.Equal(content, File.ReadAllBytes(target));
+            }
+        });
+    }
+
+    /// <summary>
+    /// Behind the same checks: what the logger sends to the net becomes an event of this client's
+    /// object on the server, as the server's own event read gives it back.
+    /// </summary>
+    [Fact]
+    public void MessageLoggedToTheNetIsAnEventOfTheClientOnTheServer()
+    {
+        WithClientServiceAndServer(folder =>
+        {
+            // The client's object record, as the server's CreateObjectNode request handler adds it.
+            DDSObjectData data = new DDSObjectData("TESTSERVER");
+            int oid = data.AddObjectRecord("<objectrequest xmlns=\"www.ixranix.com\"><clientname>TESTPC</clientname><objecttype>3</objecttype>"
+                + "<parentpath></parentpath><policy></policy></objectrequest>");
+            Assert.True(oid > 0);
+            new LBLogger("ClientTests").Log(7, LBLogger.Level.Warning, "Caption & more", "line1\r\nline2", true);
+
+            StringBuilder sb = new StringBuilder();
+            Assert.Equal(DDSErrors.DDSERROR.SUCCESS, data.GetEventRecords("<eventrequest><levels>3</levels><oids>" + oid + "</oids><startdate>"
+                + DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss") + "</startdate><enddate>"
+                + DateTime.Now.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss") + "</enddate></eventrequest>", ref sb));
+            Assert.Contains("<lErrorNumber>7</lErrorNumber><lLevel>3</lLevel><lTitle>Caption &amp; more</lTitle><lBody>line1&lt;br&gt;line2</lBody>"
+                + "<oName>TESTPC</oName>", sb.ToString());
+        });
+    }
+
+    /// <summary>
+    /// Runs job with the client's job processor and alive-server list as the client service's
+    /// Start makes them, and a backup server whose sessions its listener makes, in a new folder.
+    /// </summary>
+    static void WithClientServiceAndServer(Action<string> job)
     {
         string folder = Path.Combine(Path.GetTempPath(), "BackupRestore_" + Guid.NewGuid().ToString("N"));
         string dataPath = Path.Combine(folder, "data");
@@ -64,28 +124,7 @@ public partial class ClientTests
         processor.Start("TESTPC");
         try
         {
-            string file = Path.Combine(folder, "file.bin"), target = Path.Combine(folder, "restored.bin");
-            byte[] content = new byte[150000];
-            new Random(11).NextBytes(content);
-            IPCClientEndPoint ipc = new IPCClientEndPoint();
-            // The second backup of the changed file goes as a diff against the definition that
-            // the server holds of the first.
-            for (int version = 1; version <= 2; version++)
-            {
-                content[version * 1000] ^= 0x5A;
-                File.WriteAllBytes(file, content);
-                string setID = ipc.IPCSend("CREATESCHEDULEDBACKUPSET_JOB\nNightly " + version, 30000)[0];
-                Assert.False(DDSErrors.IsError(setID), setID);
-                string result = ipc.IPCSend("BACKUP_JOB\n" + file + "\n" + setID + "\n", 30000)[0];
-                Assert.False(DDSErrors.IsError(result), result);
-                result = ipc.IPCSend("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE", 30000)[0];
-                Assert.False(DDSErrors.IsError(result), result);
-
-                result = ipc.IPCSend("NP_RESTORE_JOB\n127.0.0.1\n$ROOT\\TESTPC\\" + file.TrimStart('/').Replace('/', '\\') + "\n\n0\n0\n"
-                    + content.Length + "\n" + target, 30000)[0];
-                Assert.Equal(target, result);
-                Assert.Equal(content, File.ReadAllBytes(target));
-            }
+            job(folder);
         }
         finally
         {
