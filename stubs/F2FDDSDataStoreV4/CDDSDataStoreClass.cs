@@ -506,10 +506,9 @@ namespace F2FDDSDataStoreV4
 				{
 					Dictionary<string, string> set = ReadSet(lbs);
 					long made = File.GetCreationTime(lbs).ToFileTime();
-					m_found.Add(new string[] { set["Name"], "FL=" + set["Flags"], "", "", "0",
-						"MT=" + Convert.ToString(made >> 32, 16) + ":" + Convert.ToString(made & 0xFFFFFFFFL, 16) });
+					m_found.Add(new string[] { set["Name"], "BS_" + set["Flags"] + "\nCT=" + HiLo(made), "", "", "0", "" });
 				}
-				m_found.Add(new string[] { "All Files", "", "", "", "0", "" });
+				m_found.Add(new string[] { "All Files", "BS_0", "", "", "0", "" });
 				return ERROR_SUCCESS;
 			}
 			string folder = Path.Combine(FilesFolder, relative);
@@ -522,17 +521,25 @@ namespace F2FDDSDataStoreV4
 				List<uint> versions = Versions(sub);
 				if (versions.Count == 0)
 				{
-					m_found.Add(new string[] { Path.GetFileName(sub) + "\\", "", "", "", "0", "" });
+					m_found.Add(new string[] { Path.GetFileName(sub), "DIR", "", "", "0", "" });
 					continue;
 				}
-				string newest = Path.Combine(sub, versions[versions.Count - 1].ToString());
-				Dictionary<string, string> fields = ParseTextData(File.ReadAllText(newest + ".txt"));
-				string mt, bt;
-				fields.TryGetValue("MT", out mt);
-				fields.TryGetValue("BT", out bt);
-				m_found.Add(new string[] { Path.GetFileName(sub), mt ?? "", bt ?? "", "", new FileInfo(newest + ".dat").Length.ToString(), "" });
+				foreach (uint version in versions)
+				{
+					string file = Path.Combine(sub, version.ToString());
+					Dictionary<string, string> fields = ParseTextData(File.ReadAllText(file + ".txt"));
+					string mt, bt;
+					fields.TryGetValue("MT", out mt);
+					fields.TryGetValue("BT", out bt);
+					m_found.Add(new string[] { Path.GetFileName(sub), "FILE\nMT=" + mt + "\nBT=" + bt, bt ?? "", "", HiLo(new FileInfo(file + ".dat").Length), "" });
+				}
 			}
 			return ERROR_SUCCESS;
+		}
+
+		static string HiLo(long value)
+		{
+			return Convert.ToString(value >> 32, 16) + ":" + Convert.ToString(value & 0xFFFFFFFFL, 16);
 		}
 
 		bool NextFound(out string szPathname, out string szModifiedTime, out string szBackupTime, out string szOptions, out string szSize, out string szOriginalDatafileExtensionUsed)

@@ -1,0 +1,214 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Windows.Forms;
+using DBackupCommsEngine;
+using DDSClient;
+using DDSClientServices;
+using DDSErrorLib;
+using DDSServer;
+using Microsoft.Win32;
+using WelbeTix;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Behind the licence checks, as the client's end-to-end test starts: the client's job processor
+/// (hosting the IPC service at this assembly's .config endpoint) with the
+/// alive-server list that the client service's Start makes, a backup server's sessions as its
+/// listener makes them for an allowed connection, and a BrowserEngine as it stands once its
+/// registry read has passed. Files under Folder\docs are backed up once into the set "Nightly".
+/// No ProductKey is written.
+/// </summary>
+public static class BehindTheChecks
+{
+    /// <summary>The client's name with its CNS suffix, as the backup server knows it.</summary>
+    public static readonly string Client = SystemInformation.ComputerName + "-" + Guid.NewGuid();
+    public static string Folder;
+    static string s_szAlive;
+    public const string Password = "console-tests";
+    static DDSClientJobProcessor s_processor;
+
+    static Exception s_failure;
+
+    public static void Start()
+    {
+        if (Folder == null)
+        {
+            try
+            {
+                StartOnce();
+            }
+            catch (Exception e)
+            {
+                s_failure = e;
+            }
+        }
+        if (s_failure != null)
+        {
+            throw new Exception("Start failed", s_failure);
+        }
+    }
+
+    static void StartOnce()
+    {
+        Folder = Path.Combine(Path.GetTempPath(), "ConsoleTests_" + Guid.NewGuid().ToString("N"));
+        string dataPath = Path.Combine(Folder, "data");
+        Directory.CreateDirectory(dataPath);
+        Environment.SetEnvironmentVariable("windir", Folder);
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client"))
+        {
+            key.SetValue("UDPMulticastAddress", "127.0.0.1");
+            key.SetValue("ClientWebServiceURL", "http://localhost:18762/WebServiceClientOperations.asmx");
+            key.SetValue("UseSSL", "False");
+        }
+        ClientPolicyManager policy = new ClientPolicyManager(false);
+        policy.CreateDefaultPolicy();
+        policy.SetStringValue("PrimaryServer", "TESTSERVER");
+        policy.Save();
+        ServerPolicyManager serverPolicy = new ServerPolicyManager(false);
+        serverPolicy.CreateDefaultPolicy();
+        serverPolicy.SetStringValue("DataPath", dataPath);
+        serverPolicy.Save();
+        using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(ServerInstanceInfo.InstanceRegistryKey))
+        {
+            rk.SetValue("DatabasePath", Folder);
+            // The administrator password as the server keeps it (its hash), set at install.
+            System.Text.StringBuilder sbHash = new System.Text.StringBuilder();
+            uint[] hash = new uint[6];
+            new CHServices.CHGenerator().GenerateCryptohash(System.Text.Encoding.ASCII.GetBytes(Password), hash);
+            new CHServices.CHGenerator().ConvertHashToString(hash, sbHash, false);
+            rk.SetValue("APW", sbHash.ToString());
+        }
+
+        RemoteEndPointTracker tracker = new RemoteEndPointTracker();
+        string err = "";
+        Assert.True(tracker.Init(ref err), err);
+        DDSServerMaintenanceModule maintenance = new DDSServerMaintenanceModule();
+        maintenance.Start("TESTSERVER");
+        BackupDataManager manager = maintenance.GetBackupDataManager();
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        listener.BeginAcceptTcpClient(OnAccept, new object[] { listener, manager, tracker });
+
+        s_szAlive = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "\n0\n100000000\n9\n0\n"
+            + policy.GetStringValue("LBNetworkNameLAN") + "\nTESTSERVER\n" + Guid.NewGuid();
+        DDSClientAliveServers servers = new DDSClientAliveServers(true);
+        servers.Start();
+        servers.ProcessDDSServerAliveIP(s_szAlive, false);
+        s_processor = new DDSClientJobProcessor(servers, new DDSClientConfig());
+        s_processor.Start(Client);
+        AppDomain.CurrentDomain.DomainUnload += delegate
+        {
+            s_processor.Stop();
+            servers.Stop();
+            listener.Stop();
+            maintenance.Stop();
+        };
+
+        Docs = Path.Combine(Folder, "docs");
+        Directory.CreateDirectory(Path.Combine(Docs, "sub"));
+        File.WriteAllText(Path.Combine(Docs, "a.txt"), "first file");
+        File.WriteAllText(Path.Combine(Docs, "sub", "b.txt"), "second file");
+        string setID = Job("CREATESCHEDULEDBACKUPSET_JOB\nNightly");
+        foreach (string file in new[] { "a.txt", "sub/b.txt" })
+        {
+            Job("BACKUP_JOB\n" + Path.Combine(Docs, file) + "\n" + setID + "\n");
+        }
+        Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
+    }
+
+    static string Job(string szRequest)
+    {
+        string result = s_processor.ProcessJob(szRequest);
+        Assert.False(DDSErrors.IsError(result), szRequest + ": " + result);
+        return result;
+    }
+
+    /// <summary>The backed-up folder of the client.</summary>
+    public static string Docs;
+
+    /// <summary>
+    /// A BrowserEngine past its registry read (its UDP listener not made): its alive-server list
+    /// has heard the backup server's announcement.
+    /// </summary>
+    public static BrowserEngine Engine()
+    {
+        BrowserEngine engine = (BrowserEngine)FormatterServices.GetUninitializedObject(typeof(BrowserEngine));
+        DDSClientAliveServers servers = new DDSClientAliveServers();
+        servers.ProcessDDSServerAliveIP(s_szAlive, false);
+        typeof(BrowserEngine).GetField("m_ddsAliveServers", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(engine, servers);
+        typeof(BrowserEngine).GetField("_productKey", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(engine, "");
+        return engine;
+    }
+
+    /// <summary>Each connection gets its session, as the server's listener gives it to an allowed one.</summary>
+    static void OnAccept(IAsyncResult ar)
+    {
+        object[] state = (object[])ar.AsyncState;
+        TcpListener listener = (TcpListener)state[0];
+        RemoteEndPointTracker tracker = (RemoteEndPointTracker)state[2];
+        TcpClient client;
+        try
+        {
+            client = listener.EndAcceptTcpClient(ar);
+        }
+        catch (ObjectDisposedException)
+        {
+            return;
+        }
+        listener.BeginAcceptTcpClient(OnAccept, state);
+        new DDSServerCommsEngineAsync(client.GetStream(), (BackupDataManager)state[1], true, tracker.Key, tracker.IV,
+            "TESTSERVER", tracker.ProductKey, (IPEndPoint)client.Client.RemoteEndPoint).DoRecieveBackupData();
+    }
+}
+
+/// <summary>Reflection on the programs' private members, and the answer to their login prompt.</summary>
+public static class Drive
+{
+    const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+    public static object Get(object o, string szName)
+    {
+        return o.GetType().GetField(szName, Flags).GetValue(o);
+    }
+
+    public static void Set(object o, string szName, object value)
+    {
+        o.GetType().GetField(szName, Flags).SetValue(o, value);
+    }
+
+    public static object Call(object o, string szName, params object[] args)
+    {
+        return o.GetType().GetMethods(Flags).First(m => m.Name == szName && m.GetParameters().Length == args.Length).Invoke(o, args);
+    }
+
+    /// <summary>
+    /// Runs work while a timer on this thread answers the console's server login prompt with the
+    /// administrator password, as a user at the screen would.
+    /// </summary>
+    public static void LoggingIn(Action work)
+    {
+        using (Timer timer = new Timer { Interval = 200 })
+        {
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    if (f.Text == "Server Login")
+                    {
+                        f.Controls.OfType<TextBox>().Single().Text = BehindTheChecks.Password;
+                        f.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                    }
+                }
+            };
+            timer.Start();
+            work();
+        }
+    }
+}
