@@ -115,10 +115,13 @@ public static class BehindTheChecks
         Directory.CreateDirectory(Path.Combine(Docs, "sub"));
         File.WriteAllText(Path.Combine(Docs, "a.txt"), "first file");
         File.WriteAllText(Path.Combine(Docs, "sub", "b.txt"), "second file");
+        // A file of its own for the delete test, outside the browsed folder.
+        Directory.CreateDirectory(Path.Combine(Folder, "spare"));
+        File.WriteAllText(Path.Combine(Folder, "spare", "c.txt"), "spare file");
         string setID = Job("CREATESCHEDULEDBACKUPSET_JOB\nNightly");
-        foreach (string file in new[] { "a.txt", "sub/b.txt" })
+        foreach (string file in new[] { Path.Combine(Docs, "a.txt"), Path.Combine(Docs, "sub", "b.txt"), Path.Combine(Folder, "spare", "c.txt") })
         {
-            Job("BACKUP_JOB\n" + Path.Combine(Docs, file) + "\n" + setID + "\n");
+            Job("BACKUP_JOB\n" + file + "\n" + setID + "\n");
         }
         Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
     }

@@ -65,4 +65,86 @@ public class JobTests
             Assert.Equal(BehindTheChecks.Client, file.OwnerNode.GetFullDDSPath().Split('\\')[1]);
         }
     }
+
+    /// <summary>The client's folder szPath in its "All Files" set, fetched and selected as the user opens it.</summary>
+    static BaseTreeNode Select(MainForm form, string szPath)
+    {
+        BaseTreeNode node = new ClientTreeNode(BehindTheChecks.Client);
+        form.m_btnWorkstations.Nodes.Add(node);
+        Drive.LoggingIn(() =>
+        {
+            foreach (string szText in ("All Files" + szPath).Split('/'))
+            {
+                node = Child(form, node, szText);
+            }
+            ((TreeView)Drive.Get(form, "treeView")).SelectedNode = node;
+        });
+        return node;
+    }
+
+    [Fact]
+    public void AdminConsoleRestoresABackedUpFile()
+    {
+        using (MainForm form = AdminConsole())
+        {
+            BaseTreeNode docs = Select(form, BehindTheChecks.Docs);
+            RadListView list = ((FolderContentsListViewUC)Drive.Get(form, "folderContentsListViewUC")).ListView;
+            list.SelectedItem = list.Items.Single(i => ((BaseFolderEntry)i.Tag).m_szName == "a.txt");
+            string szTarget = Path.Combine(BehindTheChecks.Folder, "restored" + Guid.NewGuid().ToString("N")) + "/";
+            Directory.CreateDirectory(szTarget);
+            using (RestoreProgressDlg dlg = new RestoreProgressDlg((DDSClientPeerRemotingServices)Drive.Get(form, "m_peerServices")))
+            {
+                // As the dialog's Browse leaves it for one file kept under its name.
+                dlg.m_szRestoreRootPath = szTarget;
+                dlg.m_szTargetFilename = "a.txt";
+                dlg.m_node = docs;
+                dlg.m_SelectedItems = list.SelectedItems;
+                dlg.m_BrowserEngine = (BrowserEngine)Drive.Get(form, "m_BrowserEngine");
+                dlg.m_MainForm = form;
+                ((CheckBox)Drive.Get(dlg, "checkBoxOpenFolderAfterRestore")).Checked = false;
+                dlg.Show(form);
+                Button cancel = (Button)Drive.Get(dlg, "radButtonCancel");
+                Drive.Call(dlg, "radButtonRestore_Click", null, EventArgs.Empty);
+                DateTime end = DateTime.Now.AddSeconds(60);
+                while (cancel.Text != "Close" && DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+                Assert.Equal("Close", cancel.Text);
+            }
+            Assert.Equal(File.ReadAllBytes(Path.Combine(BehindTheChecks.Docs, "a.txt")), File.ReadAllBytes(Path.Combine(szTarget, "a.txt")));
+        }
+    }
+
+    [Fact]
+    public void AdminConsoleDeletesABackedUpFile()
+    {
+        using (MainForm form = AdminConsole())
+        {
+            BaseTreeNode spare = Select(form, BehindTheChecks.Folder + "/spare");
+            RadListView list = ((FolderContentsListViewUC)Drive.Get(form, "folderContentsListViewUC")).ListView;
+            list.SelectedItem = list.Items.Single(i => ((BaseFolderEntry)i.Tag).m_szName == "c.txt");
+            using (DeleteProgressDlg dlg = new DeleteProgressDlg((DDSClientPeerRemotingServices)Drive.Get(form, "m_peerServices")))
+            {
+                dlg.m_SelectedItems = list.SelectedItems;
+                dlg.m_BrowserEngine = (BrowserEngine)Drive.Get(form, "m_BrowserEngine");
+                dlg.m_MainForm = form;
+                // The user has already answered Yes to the named-set warning.
+                Drive.Set(dlg, "m_bFTFileWarningShown", true);
+                Drive.LoggingIn(() =>
+                {
+                    dlg.Show(form);
+                    DateTime end = DateTime.Now.AddSeconds(60);
+                    while (dlg.DialogResult != DialogResult.Yes && DateTime.Now < end)
+                    {
+                        Application.DoEvents();
+                        System.Threading.Thread.Sleep(20);
+                    }
+                });
+                Assert.Equal(DialogResult.Yes, dlg.DialogResult);
+            }
+            Assert.Null(spare.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, "c.txt"));
+        }
+    }
 }
