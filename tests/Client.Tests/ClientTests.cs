@@ -142,7 +142,14 @@ public partial class ClientTests
         try
         {
             string path = "";
-            Assert.True(new DDSBrowserCommsEngine().GetDDSClientNativeDriveLetter(Dns.GetHostName(), "CLIENTTESTSHARE", ref path));
+            // Start returns before the listener has bound its socket, so the first tries may be refused.
+            bool found = false;
+            for (int i = 0; i < 50 && !found; i++)
+            {
+                found = new DDSBrowserCommsEngine().GetDDSClientNativeDriveLetter(Dns.GetHostName(), "CLIENTTESTSHARE", ref path);
+                if (!found) Thread.Sleep(100);
+            }
+            Assert.True(found);
             Assert.Equal(folder, path);
             Assert.False(new DDSBrowserCommsEngine().GetDDSClientNativeDriveLetter(Dns.GetHostName(), "NOSUCHSHARE", ref path));
         }
