@@ -114,7 +114,7 @@ public partial class ClientTests
         BackupDataManager manager = maintenance.GetBackupDataManager();
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        listener.BeginAcceptTcpClient(OnAccept, new object[] { listener, manager, tracker });
+        listener.BeginAcceptTcpClient(ServerSessions.OnAccept, new object[] { listener, manager, tracker });
 
         DDSClientAliveServers servers = new DDSClientAliveServers(true);
         servers.Start();
@@ -133,25 +133,5 @@ public partial class ClientTests
             listener.Stop();
             maintenance.Stop();
         }
-    }
-
-    /// <summary>Each connection gets its session, as the server's listener gives it to an allowed one.</summary>
-    static void OnAccept(IAsyncResult ar)
-    {
-        object[] state = (object[])ar.AsyncState;
-        TcpListener listener = (TcpListener)state[0];
-        RemoteEndPointTracker tracker = (RemoteEndPointTracker)state[2];
-        TcpClient client;
-        try
-        {
-            client = listener.EndAcceptTcpClient(ar);
-        }
-        catch (ObjectDisposedException)
-        {
-            return;
-        }
-        listener.BeginAcceptTcpClient(OnAccept, state);
-        new DDSServerCommsEngineAsync(client.GetStream(), (BackupDataManager)state[1], true, tracker.Key, tracker.IV,
-            "TESTSERVER", tracker.ProductKey, (IPEndPoint)client.Client.RemoteEndPoint).DoRecieveBackupData();
     }
 }

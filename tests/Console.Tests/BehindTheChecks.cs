@@ -94,7 +94,7 @@ public static class BehindTheChecks
         BackupDataManager manager = maintenance.GetBackupDataManager();
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        listener.BeginAcceptTcpClient(OnAccept, new object[] { listener, manager, tracker });
+        listener.BeginAcceptTcpClient(ServerSessions.OnAccept, new object[] { listener, manager, tracker });
 
         s_szAlive = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "\n0\n100000000\n9\n0\n"
             + policy.GetStringValue("LBNetworkNameLAN") + "\nTESTSERVER\n" + Guid.NewGuid();
@@ -148,26 +148,6 @@ public static class BehindTheChecks
         typeof(BrowserEngine).GetField("m_ddsAliveServers", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(engine, servers);
         typeof(BrowserEngine).GetField("_productKey", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(engine, "");
         return engine;
-    }
-
-    /// <summary>Each connection gets its session, as the server's listener gives it to an allowed one.</summary>
-    static void OnAccept(IAsyncResult ar)
-    {
-        object[] state = (object[])ar.AsyncState;
-        TcpListener listener = (TcpListener)state[0];
-        RemoteEndPointTracker tracker = (RemoteEndPointTracker)state[2];
-        TcpClient client;
-        try
-        {
-            client = listener.EndAcceptTcpClient(ar);
-        }
-        catch (ObjectDisposedException)
-        {
-            return;
-        }
-        listener.BeginAcceptTcpClient(OnAccept, state);
-        new DDSServerCommsEngineAsync(client.GetStream(), (BackupDataManager)state[1], true, tracker.Key, tracker.IV,
-            "TESTSERVER", tracker.ProductKey, (IPEndPoint)client.Client.RemoteEndPoint).DoRecieveBackupData();
     }
 }
 
