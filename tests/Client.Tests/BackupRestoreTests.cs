@@ -85,41 +85,18 @@ public partial class ClientTests
     static void WithClientServiceAndServer(Action<string> job)
     {
         string folder = Path.Combine(Path.GetTempPath(), "BackupRestore_" + Guid.NewGuid().ToString("N"));
-        string dataPath = Path.Combine(folder, "data");
-        Directory.CreateDirectory(dataPath);
-        Environment.SetEnvironmentVariable("windir", folder);
         PointFixedAddressesAtThisMachine();
         using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client"))
         {
             rk.SetValue("UseSSL", "False");
         }
-        ClientPolicyManager policy = new ClientPolicyManager(false);
-        policy.CreateDefaultPolicy();
-        policy.SetStringValue("PrimaryServer", "TESTSERVER");
-        policy.Save();
-        ServerPolicyManager serverPolicy = new ServerPolicyManager(false);
-        serverPolicy.CreateDefaultPolicy();
-        serverPolicy.SetStringValue("DataPath", dataPath);
-        serverPolicy.Save();
-        using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(ServerInstanceInfo.InstanceRegistryKey))
-        {
-            rk.SetValue("DatabasePath", folder);
-        }
-
-        RemoteEndPointTracker tracker = new RemoteEndPointTracker();
-        string err = "";
-        Assert.True(tracker.Init(ref err), err);
-        DDSServerMaintenanceModule maintenance = new DDSServerMaintenanceModule();
-        maintenance.Start("TESTSERVER");
-        BackupDataManager manager = maintenance.GetBackupDataManager();
-        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        listener.BeginAcceptTcpClient(ServerSessions.OnAccept, new object[] { listener, manager, tracker });
+        TcpListener listener;
+        DDSServerMaintenanceModule maintenance;
+        string alive = ServerSessions.StartServer(folder, out listener, out maintenance);
 
         DDSClientAliveServers servers = new DDSClientAliveServers(true);
         servers.Start();
-        servers.ProcessDDSServerAliveIP("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "\n0\n100000000\n9\n0\n"
-            + policy.GetStringValue("LBNetworkNameLAN") + "\nTESTSERVER\n" + Guid.NewGuid(), false);
+        servers.ProcessDDSServerAliveIP(alive, false);
         DDSClientJobProcessor processor = new DDSClientJobProcessor(servers, new DDSClientConfig());
         processor.Start("TESTPC");
         try

@@ -58,26 +58,17 @@ public static class BehindTheChecks
     static void StartOnce()
     {
         Folder = Path.Combine(Path.GetTempPath(), "ConsoleTests_" + Guid.NewGuid().ToString("N"));
-        string dataPath = Path.Combine(Folder, "data");
-        Directory.CreateDirectory(dataPath);
-        Environment.SetEnvironmentVariable("windir", Folder);
         using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client"))
         {
             key.SetValue("UDPMulticastAddress", "127.0.0.1");
             key.SetValue("ClientWebServiceURL", "http://localhost:18762/WebServiceClientOperations.asmx");
             key.SetValue("UseSSL", "False");
         }
-        ClientPolicyManager policy = new ClientPolicyManager(false);
-        policy.CreateDefaultPolicy();
-        policy.SetStringValue("PrimaryServer", "TESTSERVER");
-        policy.Save();
-        ServerPolicyManager serverPolicy = new ServerPolicyManager(false);
-        serverPolicy.CreateDefaultPolicy();
-        serverPolicy.SetStringValue("DataPath", dataPath);
-        serverPolicy.Save();
+        TcpListener listener;
+        DDSServerMaintenanceModule maintenance;
+        s_szAlive = ServerSessions.StartServer(Folder, out listener, out maintenance);
         using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(ServerInstanceInfo.InstanceRegistryKey))
         {
-            rk.SetValue("DatabasePath", Folder);
             // The administrator password as the server keeps it (its hash), set at install.
             System.Text.StringBuilder sbHash = new System.Text.StringBuilder();
             uint[] hash = new uint[6];
@@ -86,18 +77,6 @@ public static class BehindTheChecks
             rk.SetValue("APW", sbHash.ToString());
         }
 
-        RemoteEndPointTracker tracker = new RemoteEndPointTracker();
-        string err = "";
-        Assert.True(tracker.Init(ref err), err);
-        DDSServerMaintenanceModule maintenance = new DDSServerMaintenanceModule();
-        maintenance.Start("TESTSERVER");
-        BackupDataManager manager = maintenance.GetBackupDataManager();
-        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        listener.BeginAcceptTcpClient(ServerSessions.OnAccept, new object[] { listener, manager, tracker });
-
-        s_szAlive = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "\n0\n100000000\n9\n0\n"
-            + policy.GetStringValue("LBNetworkNameLAN") + "\nTESTSERVER\n" + Guid.NewGuid();
         DDSClientAliveServers servers = new DDSClientAliveServers(true);
         servers.Start();
         servers.ProcessDDSServerAliveIP(s_szAlive, false);
