@@ -14,7 +14,9 @@ namespace DDSServer
 	/// (DDSMaintenance3); at start and then every hour the full round: space is freed down to the
 	/// policy's minimum (data discard), surplus and old backup sets are flagged and removed
 	/// (DDSMaintenance1), the second pass (DDSMaintenance2), and events older than the policy's
-	/// MaxEventAgeWeeks are purged from the database.
+	/// MaxEventAgeWeeks are purged from the database. With the policy's VolumeReportsEnabled, the
+	/// round also mails the backup-set summary (the latest BackupSetReportMaxSetsPerClient
+	/// scheduled sets of each client) at start and then every BackupSetReportReportPeriodDays.
 	/// </summary>
 	public class DDSServerMaintenanceModule
 	{
@@ -34,6 +36,10 @@ namespace DDSServer
 		private ulong m_ulMinDiscardMB = 200;
 		private uint m_uiMaxEventAgeWeeks = 4;
 		private string m_szBackupSetLimits = "7\n0\n0\n2";
+		private bool m_bVolumeReportsEnabled;
+		private int m_iReportMaxSetsPerClient = 1;
+		private uint m_uiReportPeriodDays = 7;
+		private DateTime m_dtNextVolumeReport = DateTime.MinValue;
 
 		public void Start(string computerName)
 		{
@@ -89,6 +95,9 @@ namespace DDSServer
 				+ pm.GetStringValue("MaxNumberOfOnDemandBackupSetsPerClient") + "\n"
 				+ pm.GetStringValue("MaxAgeWeeksScheduledBackupSets") + "\n"
 				+ pm.GetStringValue("MaxAgeWeeksOnDemandBackupSets");
+			m_bVolumeReportsEnabled = pm.GetBoolValue("VolumeReportsEnabled");
+			m_iReportMaxSetsPerClient = pm.GetInt32Value("BackupSetReportMaxSetsPerClient");
+			m_uiReportPeriodDays = pm.GetUInt32Value("BackupSetReportReportPeriodDays");
 		}
 
 		private void RunRound(object state)
@@ -119,6 +128,12 @@ namespace DDSServer
 				m_backupDataManager.DoMaintenance("DDSMaintenance2", "", ref szError);
 
 				new DDSObjectData(m_szComputerName).DoMaintenance(m_uiMaxEventAgeWeeks);
+
+				if (m_bVolumeReportsEnabled && DateTime.Now >= m_dtNextVolumeReport)
+				{
+					m_dtNextVolumeReport = DateTime.Now.AddDays(m_uiReportPeriodDays);
+					new ServerEMailer().SendBackupSetReportEMail(m_backupDataManager.GetBackupSetSummaryXML(m_szComputerName, m_iReportMaxSetsPerClient));
+				}
 			}
 			catch (Exception ex)
 			{

@@ -7,7 +7,7 @@ using WelbeTix;
 namespace DDSServer
 {
 	/// <summary>
-	/// Mails the server's notifications (it started, it stopped) from the server policy's
+	/// Mails the server's notifications (it started, it stopped, the backup-set report) from the server policy's
 	/// NotificationFrom to its NotificationTo addresses (';' separated) through its SMTPServer.
 	/// With no SMTP server set, nothing is sent.
 	/// </summary>
@@ -23,6 +23,11 @@ namespace DDSServer
 		public void SendServerStopEMail()
 		{
 			Send("ObnoTra Server stopped", "The ObnoTra backup server on " + Environment.MachineName + " stopped at " + DateTime.Now.ToString() + ".");
+		}
+
+		public void SendBackupSetReportEMail(string szSummaryXml)
+		{
+			Send("ObnoTra Server backup set report", szSummaryXml);
 		}
 
 		private void Send(string szSubject, string szBody)

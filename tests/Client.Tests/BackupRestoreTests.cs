@@ -79,6 +79,56 @@ public partial class ClientTests
     }
 
     /// <summary>
+    /// Behind the same checks: with an SMTP server in the server policy, the maintenance round
+    /// mails the backup-set report, which names the client's latest scheduled set and its status
+    /// (mail goes to this assembly's .config pickup folder).
+    /// </summary>
+    [Fact]
+    public void MaintenanceMailsTheBackupSetReport()
+    {
+        WithClientServiceAndServer(folder =>
+        {
+            string file = Path.Combine(folder, "report.txt");
+            File.WriteAllText(file, "reported");
+            IPCClientEndPoint ipc = new IPCClientEndPoint();
+            string setID = ipc.IPCSend("CREATESCHEDULEDBACKUPSET_JOB\nWeekly", 30000)[0];
+            Assert.False(DDSErrors.IsError(ipc.IPCSend("BACKUP_JOB\n" + file + "\n" + setID + "\n", 30000)[0]));
+            Assert.False(DDSErrors.IsError(ipc.IPCSend("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE", 30000)[0]));
+            ServerPolicyManager policy = new ServerPolicyManager(false);
+            policy.Load();
+            policy.SetStringValue("SMTPServer", "localhost");
+            policy.Save();
+            // The SMTP server at this assembly's .config port: takes one mail.
+            TcpListener smtp = new TcpListener(IPAddress.Loopback, 18725);
+            smtp.Start();
+            var mail = System.Threading.Tasks.Task.Run(() =>
+            {
+                using (TcpClient c = smtp.AcceptTcpClient())
+                {
+                    StreamReader r = new StreamReader(c.GetStream());
+                    StreamWriter w = new StreamWriter(c.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+                    StringBuilder data = new StringBuilder();
+                    w.WriteLine("220 test");
+                    for (string line; (line = r.ReadLine()) != null && !line.StartsWith("QUIT"); )
+                    {
+                        if (line.StartsWith("DATA")) { w.WriteLine("354 go"); while ((line = r.ReadLine()) != ".") data.AppendLine(line); }
+                        w.WriteLine("250 ok");
+                    }
+                    return data.ToString();
+                }
+            });
+
+            DDSServerMaintenanceModule maintenance = new DDSServerMaintenanceModule();
+            maintenance.Start("TESTSERVER");
+            Assert.True(mail.Wait(20000));
+            maintenance.Stop();
+            smtp.Stop();
+            Assert.Contains("Subject: ObnoTra Server backup set report", mail.Result);
+            Assert.Contains("<BackupSetName>Weekly</BackupSetName><BackupSetCompleteStatus>", mail.Result);
+        });
+    }
+
+    /// <summary>
     /// Runs job with the client's job processor and alive-server list as the client service's
     /// Start makes them, and a backup server whose sessions its listener makes, in a new folder.
     /// </summary>
