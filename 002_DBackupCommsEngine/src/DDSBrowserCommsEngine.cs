@@ -185,8 +185,8 @@ namespace DBackupCommsEngine
 		public DDSErrors.DDSERROR GetDDSChildObjectInfo(NetStream netStream, int iObjectType, int iInfoLevel, ref StringBuilder sbData)
 		{
 			string szReply;
-			DDSErrors.DDSERROR result = Request(netStream, DBackupMsgType.DBackupMsgType_DDSClient_GetChildObjectInfoRequest,
-				iObjectType.ToString() + "\n" + iInfoLevel.ToString(), out szReply);
+			DDSErrors.DDSERROR result = Request(netStream, DBackupMsgType.DBackupMsgType_DDSClient_GetChildObjectInfoRequest, "<objectrequest xmlns=\"www.ixranix.com\"><objecttype>"
+				+ iObjectType + "</objecttype><infolevel>" + iInfoLevel + "</infolevel></objectrequest>", out szReply);
 			sbData.Append(szReply);
 			return result;
 		}
@@ -221,8 +221,9 @@ namespace DBackupCommsEngine
 			string szStartDate, string szEndDate, ref StringBuilder sbData)
 		{
 			string szReply;
-			DDSErrors.DDSERROR result = Request(netStream, DBackupMsgType.DBackupMsgType_DDSClient_GetEventInfoRequest,
-				szObjectID + "\n" + szInfoLevels + "\n" + szStartDate + "\n" + szEndDate, out szReply);
+			DDSErrors.DDSERROR result = Request(netStream, DBackupMsgType.DBackupMsgType_DDSClient_GetEventInfoRequest, "<eventrequest xmlns=\"www.ixranix.com\"><oids>"
+				+ SecurityElement.Escape(szObjectID) + "</oids><levels>" + SecurityElement.Escape(szInfoLevels) + "</levels><startdate>"
+				+ SecurityElement.Escape(szStartDate) + "</startdate><enddate>" + SecurityElement.Escape(szEndDate) + "</enddate></eventrequest>", out szReply);
 			sbData.Append(szReply);
 			return result;
 		}

@@ -276,7 +276,7 @@ namespace DDSClient
 			return WithServer("", (engine, netStream) =>
 			{
 				StringBuilder sb = new StringBuilder();
-				DDSErrors.DDSERROR result = engine.GetDDSFolderData(netStream, fields[1], ref sb);
+				DDSErrors.DDSERROR result = engine.GetDDSFolderData(netStream, FullDDSPath(fields[1]), ref sb);
 				if (result != DDSErrors.DDSERROR.DDS_OK)
 				{
 					return DDSErrors.GetErrorString(result);
@@ -293,7 +293,7 @@ namespace DDSClient
 				return BadRequest();
 			}
 			return WithServer(fields[1], (engine, netStream) =>
-				DDSErrors.GetErrorString(engine.RequestFileDelete(netStream, fields[2], fields[3], true)));
+				DDSErrors.GetErrorString(engine.RequestFileDelete(netStream, FullDDSPath(fields[2]), fields[3], true)));
 		}
 
 		private string HandleGetFileSDJob(string[] fields)
@@ -305,7 +305,7 @@ namespace DDSClient
 			return WithServer(fields[1], (engine, netStream) =>
 			{
 				byte[] sd;
-				DDSErrors.DDSERROR result = engine.RequestFileSD(netStream, fields[2], fields[3], out sd);
+				DDSErrors.DDSERROR result = engine.RequestFileSD(netStream, FullDDSPath(fields[2]), fields[3], out sd);
 				return (result == DDSErrors.DDSERROR.DDS_OK) ? Encoding.Default.GetString(sd) : DDSErrors.GetErrorString(result);
 			});
 		}
@@ -322,6 +322,7 @@ namespace DDSClient
 				return BadRequest();
 			}
 			bool bPreview = (fields[0] == "PREVIEW_JOB");
+			fields[2] = FullDDSPath(fields[2]);
 			string szTarget = (fields.Length > 7 && fields[7].Length > 0) ? fields[7]
 				: bPreview ? Path.Combine(Path.GetTempPath(), Path.GetFileName(fields[2].Replace('\\', '/')))
 				: LocalPathFromDDSPath(fields[2]);
@@ -352,6 +353,12 @@ namespace DDSClient
 				}
 				return szTarget;
 			});
+		}
+
+		/// <summary>A path in this client's sets, as a peer browsing them names it ("All Files\c:\dir"), under "$ROOT\CLIENT\"; a full path stays.</summary>
+		private string FullDDSPath(string szPath)
+		{
+			return szPath.StartsWith("$ROOT") ? szPath : ("$ROOT\\" + m_szComputerName + "\\" + szPath).TrimEnd('\\');
 		}
 
 		/// <summary>"$ROOT\CLIENT\c:\dir\file" is c:\dir\file; a path without a drive is rooted at "/".</summary>

@@ -102,7 +102,7 @@ namespace LorneNex
 				lock(m_htStats.SyncRoot)
 				{
 					xtw.WriteStartDocument(true);
-					xtw.WriteStartElement("Stats","http://stats.example");
+					xtw.WriteStartElement("Stats","http://www.ixranix.com");
 					de = m_htStats.GetEnumerator();
 	
 					while (de.MoveNext())

@@ -5,8 +5,8 @@
 // into 014's own assembly, where they take precedence over the framework's. 014's SQL runs as
 // given; only Jet's spellings are turned into SQLite's on the way: positional parameters ('?'
 // and '@name' placeholders, bound in the order they were added), #date# literals,
-// SELECT @@IDENTITY. The database file is the one the connection string names; a new one gets
-// the schema that ships with 014 (LBServerDB_V3.sql).
+// SELECT @@IDENTITY, a selected column's name as the SELECT spells it. The database file is the
+// one the connection string names; a new one gets the schema that ships with 014 (LBServerDB_V3.sql).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,6 +14,7 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
 namespace System.Data.OleDb
@@ -193,6 +194,13 @@ namespace System.Data.OleDb
 				throw new InvalidOperationException("The connection is not open.");
 			}
 			string sql = CommandText.Replace("@@IDENTITY", "last_insert_rowid()");
+			// Jet names a selected column as the SELECT spells it ("oid"), SQLite as its table does ("oID").
+			Match select = Regex.Match(sql, @"^\s*SELECT\s+(.*?)\s+FROM\s", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			if (select.Success)
+			{
+				Group list = select.Groups[1];
+				sql = sql.Substring(0, list.Index) + Regex.Replace(list.Value, @"(?<=^|,)\s*(\w+)\s*(?=,|$)", " $1 AS $1") + sql.Substring(list.Index + list.Length);
+			}
 			StringBuilder sb = new StringBuilder();
 			int iParam = 0;
 			for (int i = 0; i < sql.Length; i++)

@@ -1,0 +1,299 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DDSClientServices;
+using SysaRia;
+using Telerik.WinControls.UI;
+using Xunit;
+
+/// <summary>
+/// The admin console's screens (properties, verification, find, overwrite, delete) behind the
+/// licence checks (see BehindTheChecks), started as MainForm starts them.
+/// </summary>
+public class ScreenTests
+{
+    // As JobTests.AdminConsole, Child and Select.
+    static MainForm AdminConsole()
+    {
+        BehindTheChecks.Start();
+        MainForm form = new MainForm();
+        Assert.NotEqual(IntPtr.Zero, form.Handle);
+        BrowserEngine engine = BehindTheChecks.Engine();
+        Drive.Set(form, "m_BrowserEngine", engine);
+        engine.LoginRequiredEH += (ServerLoginRequiredEventHandler)Delegate.CreateDelegate(typeof(ServerLoginRequiredEventHandler), form, "OnServerLoginRequired");
+        string szErr = "";
+        Assert.True(((DDSClientPeerRemotingServices)Drive.Get(form, "m_peerServices")).Init(SystemInformation.ComputerName, ref szErr), szErr);
+        Drive.LoggingIn(() => form.BuildTree((string[][])Drive.Call(form, "GetActiveServers")));
+        return form;
+    }
+
+    static BaseTreeNode Select(MainForm form, string szPath)
+    {
+        BaseTreeNode node = new ClientTreeNode(BehindTheChecks.Client);
+        form.m_btnWorkstations.Nodes.Add(node);
+        Drive.LoggingIn(() =>
+        {
+            foreach (string szText in ("All Files" + szPath).Split('/').Where(s => s.Length != 0))
+            {
+                form.PopulateTreeNodes(node);
+                node = node.Nodes.Cast<BaseTreeNode>().Single(n => n.Text == szText);
+            }
+            ((TreeView)Drive.Get(form, "treeView")).SelectedNode = node;
+        });
+        return node;
+    }
+
+    /// <summary>
+    /// Runs work while a timer on this thread hands each open dialog to answer (and the server
+    /// login prompt to Drive.LoggingIn), as the user at the screen would; after a minute it
+    /// cancels what is still open.
+    /// </summary>
+    static void Answering(Action work, Action<Form> answer)
+    {
+        DateTime end = DateTime.Now.AddSeconds(60);
+        using (Timer timer = new Timer { Interval = 200 })
+        {
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
+                {
+                    if (DateTime.Now > end) f.DialogResult = DialogResult.Cancel;
+                    else answer(f);
+                }
+            };
+            timer.Start();
+            Drive.LoggingIn(work);
+        }
+    }
+
+    /// <summary>Selects the named entries of the folder contents list and takes its menu action szHandler.</summary>
+    static void Act(MainForm form, string szHandler, Action<Form> answer, params string[] names)
+    {
+        FolderContentsListViewUC uc = (FolderContentsListViewUC)Drive.Get(form, "folderContentsListViewUC");
+        foreach (ListViewDataItem item in uc.ListView.Items)
+        {
+            item.Selected = names.Contains(((BaseFolderEntry)item.Tag).m_szName);
+        }
+        Answering(() => Drive.Call(uc, szHandler, null, EventArgs.Empty), answer);
+    }
+
+    static string Text(object o, string szControl)
+    {
+        return ((Control)Drive.Get(o, szControl)).Text;
+    }
+
+    /// <summary>Runs a client job as BehindTheChecks does, through its job processor.</summary>
+    static string Job(string szRequest)
+    {
+        object processor = typeof(BehindTheChecks).GetField("s_processor", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        string result = ((DDSClient.DDSClientJobProcessor)processor).ProcessJob(szRequest);
+        Assert.False(DDSErrorLib.DDSErrors.IsError(result), szRequest + ": " + result);
+        return result;
+    }
+
+    [Fact]
+    public void PropertiesTotalTheSelectedFilesAndFolders()
+    {
+        using (MainForm form = AdminConsole())
+        {
+            Select(form, BehindTheChecks.Docs);
+            string szContains = null, szSize = null;
+            Act(form, "propertiesToolStripMenuItem_Click", f =>
+            {
+                if (f is FilePropertiesDlg && Text(f, "radButtonCancel") == "Close")
+                {
+                    szContains = Text(f, "ContainsLabel");
+                    szSize = Text(f, "SizeBytesLabel");
+                    ((Button)Drive.Get(f, "radButtonCancel")).PerformClick();
+                }
+            }, "a.txt", "sub");
+            Assert.Equal("1 folders containing...\r\n\r\n2 current version files\r\n0 previous version files\r\n2 files in total.", szContains);
+            Assert.EndsWith("(21 bytes)", szSize);
+        }
+    }
+
+    [Fact]
+    public void FindListsTheMatchingFilesUnderTheSelectedFolder()
+    {
+        using (MainForm form = AdminConsole())
+        {
+            Select(form, BehindTheChecks.Docs);
+            Answering(() => Drive.Call(form, "menuFind_Click", null, EventArgs.Empty), f =>
+            {
+                if (f.Text == "Find")
+                {
+                    f.Controls.OfType<TextBox>().Single().Text = "*.TXT";
+                    f.DialogResult = DialogResult.OK;
+                }
+            });
+            FindResultsUC find = (FindResultsUC)Drive.Get(form, "findResultsUC");
+            Assert.Equal(new[] { "a.txt", "b.txt" }, find.ListView.ListView.Items.Select(i => ((BaseFolderEntry)i.Tag).m_szName).OrderBy(n => n));
+        }
+    }
+
+    [Fact]
+    public void VerificationListsEachClientsLatestScheduledSetAndTakesNewCriteria()
+    {
+        const string szKey = @"Software\TelroLin Software\ObnoTra\ObnoTra Network Explorer";
+        // The key as the installer leaves it.
+        using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(szKey))
+        {
+            key.SetValue("WarningDays", "2");
+            key.SetValue("MaxWarnings", "1");
+        }
+        try
+        {
+            using (MainForm form = AdminConsole())
+            {
+                // As the client parser files a workstation.
+                ClientTreeNode client = new ClientTreeNode(BehindTheChecks.Client) { ImageIndex = MainForm.WORKSTATION_ICON_INDEX };
+                form.m_btnWorkstations.Nodes.Add(client);
+                string[] row = null;
+                string szCriteria = null;
+                int iStep = 0;
+                Answering(() =>
+                {
+                    ((TreeView)Drive.Get(form, "treeView")).SelectedNode = client;
+                    form.Menu.MenuItems[1].MenuItems[1].PerformClick();
+                }, f =>
+                {
+                    ClientCheckerCriteriaDlg criteria = f as ClientCheckerCriteriaDlg;
+                    if (criteria != null)
+                    {
+                        criteria.Days = 5;
+                        criteria.Warnings = 3;
+                        f.DialogResult = DialogResult.OK;
+                        iStep = 2;
+                    }
+                    else if (f is ClientCheckerDlg && iStep != 1 && Text(f, "radButtonStop") == "Close" && !((System.ComponentModel.BackgroundWorker)Drive.Get(f, "_bgWorker")).IsBusy)
+                    {
+                        row = ((RadListView)Drive.Get(f, "radListViewSets")).Items.Single().SubItems.Select(i => i.Text).ToArray();
+                        szCriteria = Text(f, "labelBody2");
+                        // After this tick: a dialog opened within it would get no answer.
+                        f.BeginInvoke((MethodInvoker)((Button)Drive.Get(f, iStep == 0 ? "radButtonChangeWarningCriteria" : "radButtonStop")).PerformClick);
+                        iStep = 1;
+                    }
+                });
+                Assert.Equal(new[] { client.Text, "Nightly" }, row.Take(2));
+                Assert.Contains(" 5 or more days old or has 3 or more warnings", szCriteria);
+                Assert.Equal("5", Microsoft.Win32.Registry.LocalMachine.OpenSubKey(szKey).GetValue("WarningDays"));
+            }
+        }
+        finally
+        {
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(szKey);
+        }
+    }
+
+    [Fact]
+    public void RestoreOverAnExistingFileAsksFirstAndItsLogShowsDetail()
+    {
+        using (MainForm form = AdminConsole())
+        {
+            BaseTreeNode docs = Select(form, BehindTheChecks.Docs);
+            RadListView list = ((FolderContentsListViewUC)Drive.Get(form, "folderContentsListViewUC")).ListView;
+            list.SelectedItem = list.Items.Single(i => ((BaseFolderEntry)i.Tag).m_szName == "a.txt");
+            string szTarget = Path.Combine(BehindTheChecks.Folder, "over" + Guid.NewGuid().ToString("N")) + "/";
+            Directory.CreateDirectory(szTarget);
+            File.WriteAllText(szTarget + "a.txt", "older");
+            string szAsked = null, szDetail = null;
+            int iStep = 0;
+            using (RestoreProgressDlg dlg = new RestoreProgressDlg((DDSClientPeerRemotingServices)Drive.Get(form, "m_peerServices")))
+            {
+                // As MainForm's Restore action and the dialog's Browse leave it for one file kept under its name.
+                dlg.m_szRestoreRootPath = szTarget;
+                dlg.m_szTargetFilename = "a.txt";
+                dlg.m_node = docs;
+                dlg.m_SelectedItems = list.SelectedItems;
+                dlg.m_BrowserEngine = (BrowserEngine)Drive.Get(form, "m_BrowserEngine");
+                dlg.m_MainForm = form;
+                ((CheckBox)Drive.Get(dlg, "checkBoxOpenFolderAfterRestore")).Checked = false;
+                Answering(() => dlg.ShowDialog(form), f =>
+                {
+                    if (f is FileOverwriteDlg)
+                    {
+                        szAsked = Text(f, "FileNameLabel");
+                        ((Button)Drive.Get(f, "radButtonYes")).PerformClick();
+                    }
+                    else if (f is RestoreDetailDlg)
+                    {
+                        szDetail = Text(f, "radTextBoxDetails");
+                        f.DialogResult = DialogResult.OK;
+                    }
+                    else if (f == dlg && iStep == 0)
+                    {
+                        iStep++;
+                        Drive.Call(dlg, "radButtonRestore_Click", null, EventArgs.Empty);
+                    }
+                    else if (f == dlg && Text(dlg, "radButtonCancel") == "Close" && iStep == 1)
+                    {
+                        iStep++;
+                        ((ListView)Drive.Get(dlg, "listViewLog")).Items[0].Selected = true;
+                        dlg.BeginInvoke((MethodInvoker)(() => Drive.Call(dlg, "listViewLog_DoubleClick", null, EventArgs.Empty)));
+                    }
+                    else if (f == dlg && szDetail != null)
+                    {
+                        ((Button)Drive.Get(dlg, "radButtonCancel")).PerformClick();
+                    }
+                });
+            }
+            Assert.Equal("This folder already contains a file named 'a.txt'.", szAsked);
+            Assert.Equal("first file", File.ReadAllText(szTarget + "a.txt"));
+            Assert.EndsWith("Restore started.", szDetail);
+        }
+    }
+
+    [Fact]
+    public void DeletesAFolderAndABackupSet()
+    {
+        // Files of this test's own, in a set of its own.
+        BehindTheChecks.Start();
+        string szName = "gone" + Guid.NewGuid().ToString("N");
+        string szFile = Path.Combine(BehindTheChecks.Folder, szName, "sub", "d.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(szFile));
+        File.WriteAllText(szFile, "doomed");
+        string setID = Job("CREATESCHEDULEDBACKUPSET_JOB\nScreens");
+        Job("BACKUP_JOB\n" + szFile + "\n" + setID + "\n");
+        Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
+        try
+        {
+            using (MainForm form = AdminConsole())
+            {
+                BaseTreeNode folder = Select(form, BehindTheChecks.Folder);
+                Act(form, "deleteToolStripMenuItem_Click", f =>
+                {
+                    if (f is DeleteConfirmDlg || f.Text == "File Delete") f.DialogResult = DialogResult.Yes;
+                }, szName);
+                BaseTreeNode sub = folder;
+                Drive.LoggingIn(() =>
+                {
+                    foreach (string szText in new[] { szName, "sub" })
+                    {
+                        form.PopulateTreeNodes(sub);
+                        sub = sub.Nodes.Cast<BaseTreeNode>().Single(n => n.Text == szText);
+                    }
+                    form.PopulateTreeNodes(sub);
+                });
+                Assert.Null(sub.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, "d.txt"));
+
+                BaseTreeNode client = folder;
+                while (!(client is ClientTreeNode)) client = (BaseTreeNode)client.Parent;
+                Drive.LoggingIn(() => ((TreeView)Drive.Get(form, "treeView")).SelectedNode = client);
+                Act(form, "toggleDeleteToolStripMenuItem_Click", f =>
+                {
+                    if (f.Text == "Confirm Delete") f.DialogResult = DialogResult.Yes;
+                }, "Screens");
+                BackupSetFileFolderEntry set = (BackupSetFileFolderEntry)client.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_DIR, "Screens");
+                Assert.NotEqual(0u, set.m_uiFlags & Globals.BackupSetGlobals.m_uiBackupSetFlags_PendingDelete);
+            }
+        }
+        finally
+        {
+            // The server's maintenance removes the flagged set (the other tests list the client's sets).
+            string szError = "";
+            new DBackupCommsEngine.BackupDataManager(Path.Combine(BehindTheChecks.Folder, "data")).DoMaintenance("DDSMaintenance1", "", ref szError);
+        }
+    }
+}
