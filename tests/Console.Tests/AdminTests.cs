@@ -22,16 +22,7 @@ public class AdminTests
     /// <summary>The admin console's main window once its BrowserEngine has passed the check (as JobTests), with its clients.</summary>
     static MainForm AdminConsole()
     {
-        BehindTheChecks.Start();
-        MainForm form = new MainForm();
-        Assert.NotEqual(IntPtr.Zero, form.Handle);
-        BrowserEngine engine = BehindTheChecks.Engine();
-        Drive.Set(form, "m_BrowserEngine", engine);
-        engine.LoginRequiredEH += (ServerLoginRequiredEventHandler)Delegate.CreateDelegate(typeof(ServerLoginRequiredEventHandler), form, "OnServerLoginRequired");
-        foreach (string szControl in new[] { "eventsControl", "reportingControl", "statsUC" })
-        {
-            Drive.Set(Drive.Get(form, szControl), "m_BrowserEngine", engine);
-        }
+        MainForm form = JobTests.AdminConsole();
         if (!s_bRegistered)
         {
             // The client's object record with its policy, as the server's CreateObjectNode request handler adds it.
@@ -40,11 +31,7 @@ public class AdminTests
             s_bRegistered = new DDSServerDataInterface.DDSObjectData("TESTSERVER").AddObjectRecord("<objectrequest><clientname>" + BehindTheChecks.Client
                 + "</clientname><objecttype>3</objecttype><parentpath></parentpath><policy>" + SecurityElement.Escape(policy.AsString()) + "</policy></objectrequest>") > 0;
         }
-        Drive.LoggingIn(() =>
-        {
-            form.BuildTree((string[][])Drive.Call(form, "GetActiveServers"));
-            Drive.Call(form, "PopulateClients");
-        });
+        Drive.LoggingIn(() => Drive.Call(form, "PopulateClients"));
         return form;
     }
 

@@ -14,7 +14,7 @@ using Xunit;
 public class JobTests
 {
     /// <summary>The admin console's main window once its BrowserEngine has passed the check.</summary>
-    static MainForm AdminConsole()
+    internal static MainForm AdminConsole()
     {
         BehindTheChecks.Start();
         MainForm form = new MainForm();
@@ -57,7 +57,9 @@ public class JobTests
                 }
                 ((TreeView)Drive.Get(form, "treeView")).SelectedNode = docs;
             });
-            Assert.Equal(new[] { "Nightly", "All Files" }, client.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            // The named sets (other tests add their own), then "All Files".
+            Assert.Equal(new[] { "Nightly", "All Files" }, client.Nodes.Cast<TreeNode>().Select(n => n.Text).Where(n => n == "Nightly" || n == "All Files"));
+            Assert.Equal("All Files", client.Nodes.Cast<TreeNode>().Last().Text);
             RadListView list = ((FolderContentsListViewUC)Drive.Get(form, "folderContentsListViewUC")).ListView;
             Assert.Equal(new[] { "a.txt", "sub" }, list.Items.Select(i => ((BaseFolderEntry)i.Tag).m_szName).OrderBy(n => n));
             PrimaryFileFolderEntry file = (PrimaryFileFolderEntry)docs.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, "a.txt");
@@ -67,7 +69,7 @@ public class JobTests
     }
 
     /// <summary>The client's folder szPath in its "All Files" set, fetched and selected as the user opens it.</summary>
-    static BaseTreeNode Select(MainForm form, string szPath)
+    internal static BaseTreeNode Select(MainForm form, string szPath)
     {
         BaseTreeNode node = new ClientTreeNode(BehindTheChecks.Client);
         form.m_btnWorkstations.Nodes.Add(node);

@@ -14,37 +14,6 @@ using Xunit;
 /// </summary>
 public class ScreenTests
 {
-    // As JobTests.AdminConsole, Child and Select.
-    static MainForm AdminConsole()
-    {
-        BehindTheChecks.Start();
-        MainForm form = new MainForm();
-        Assert.NotEqual(IntPtr.Zero, form.Handle);
-        BrowserEngine engine = BehindTheChecks.Engine();
-        Drive.Set(form, "m_BrowserEngine", engine);
-        engine.LoginRequiredEH += (ServerLoginRequiredEventHandler)Delegate.CreateDelegate(typeof(ServerLoginRequiredEventHandler), form, "OnServerLoginRequired");
-        string szErr = "";
-        Assert.True(((DDSClientPeerRemotingServices)Drive.Get(form, "m_peerServices")).Init(SystemInformation.ComputerName, ref szErr), szErr);
-        Drive.LoggingIn(() => form.BuildTree((string[][])Drive.Call(form, "GetActiveServers")));
-        return form;
-    }
-
-    static BaseTreeNode Select(MainForm form, string szPath)
-    {
-        BaseTreeNode node = new ClientTreeNode(BehindTheChecks.Client);
-        form.m_btnWorkstations.Nodes.Add(node);
-        Drive.LoggingIn(() =>
-        {
-            foreach (string szText in ("All Files" + szPath).Split('/').Where(s => s.Length != 0))
-            {
-                form.PopulateTreeNodes(node);
-                node = node.Nodes.Cast<BaseTreeNode>().Single(n => n.Text == szText);
-            }
-            ((TreeView)Drive.Get(form, "treeView")).SelectedNode = node;
-        });
-        return node;
-    }
-
     /// <summary>
     /// Runs work while a timer on this thread hands each open dialog to answer (and the server
     /// login prompt to Drive.LoggingIn), as the user at the screen would; after a minute it
@@ -96,9 +65,9 @@ public class ScreenTests
     [Fact]
     public void PropertiesTotalTheSelectedFilesAndFolders()
     {
-        using (MainForm form = AdminConsole())
+        using (MainForm form = JobTests.AdminConsole())
         {
-            Select(form, BehindTheChecks.Docs);
+            JobTests.Select(form, BehindTheChecks.Docs);
             string szContains = null, szSize = null;
             Act(form, "propertiesToolStripMenuItem_Click", f =>
             {
@@ -117,9 +86,9 @@ public class ScreenTests
     [Fact]
     public void FindListsTheMatchingFilesUnderTheSelectedFolder()
     {
-        using (MainForm form = AdminConsole())
+        using (MainForm form = JobTests.AdminConsole())
         {
-            Select(form, BehindTheChecks.Docs);
+            JobTests.Select(form, BehindTheChecks.Docs);
             Answering(() => Drive.Call(form, "menuFind_Click", null, EventArgs.Empty), f =>
             {
                 if (f.Text == "Find")
@@ -145,7 +114,7 @@ public class ScreenTests
         }
         try
         {
-            using (MainForm form = AdminConsole())
+            using (MainForm form = JobTests.AdminConsole())
             {
                 // As the client parser files a workstation.
                 ClientTreeNode client = new ClientTreeNode(BehindTheChecks.Client) { ImageIndex = MainForm.WORKSTATION_ICON_INDEX };
@@ -190,9 +159,9 @@ public class ScreenTests
     [Fact]
     public void RestoreOverAnExistingFileAsksFirstAndItsLogShowsDetail()
     {
-        using (MainForm form = AdminConsole())
+        using (MainForm form = JobTests.AdminConsole())
         {
-            BaseTreeNode docs = Select(form, BehindTheChecks.Docs);
+            BaseTreeNode docs = JobTests.Select(form, BehindTheChecks.Docs);
             RadListView list = ((FolderContentsListViewUC)Drive.Get(form, "folderContentsListViewUC")).ListView;
             list.SelectedItem = list.Items.Single(i => ((BaseFolderEntry)i.Tag).m_szName == "a.txt");
             string szTarget = Path.Combine(BehindTheChecks.Folder, "over" + Guid.NewGuid().ToString("N")) + "/";
@@ -259,9 +228,9 @@ public class ScreenTests
         Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
         try
         {
-            using (MainForm form = AdminConsole())
+            using (MainForm form = JobTests.AdminConsole())
             {
-                BaseTreeNode folder = Select(form, BehindTheChecks.Folder);
+                BaseTreeNode folder = JobTests.Select(form, BehindTheChecks.Folder);
                 Act(form, "deleteToolStripMenuItem_Click", f =>
                 {
                     if (f is DeleteConfirmDlg || f.Text == "File Delete") f.DialogResult = DialogResult.Yes;

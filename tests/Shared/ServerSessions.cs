@@ -62,7 +62,11 @@ public static class ServerSessions
             return;
         }
         listener.BeginAcceptTcpClient(OnAccept, state);
-        new DDSServerCommsEngineAsync(client.GetStream(), (BackupDataManager)state[1], true, tracker.Key, tracker.IV,
-            "TESTSERVER", tracker.ProductKey, (IPEndPoint)client.Client.RemoteEndPoint).DoRecieveBackupData();
+        DDSServerCommsEngineAsync comms = new DDSServerCommsEngineAsync(client.GetStream(), (BackupDataManager)state[1], true, tracker.Key, tracker.IV,
+            "TESTSERVER", tracker.ProductKey, (IPEndPoint)client.Client.RemoteEndPoint);
+        // The server's listener also hears these (its policy reload, a client resync); here nothing follows them.
+        comms.m_eventClientResyncEvent += delegate { };
+        comms.m_eventServerPolicyChangedEvent += delegate { };
+        comms.DoRecieveBackupData();
     }
 }
