@@ -249,10 +249,14 @@ namespace DBackupCommsEngine
 			return Request(netStream, DBackupMsgType.DBackupMsgType_DDSClient_SetServerPropertyRequest, szProperty + "\n" + szData, out szReply);
 		}
 
-		/// <summary>Deletes a backup folder on the server at szIP, over a connection of its own.</summary>
+		/// <summary>
+		/// Deletes a backup folder on the server at szIP (its default port), over a connection of
+		/// its own: SSL unless the client's UseSSL setting says False, as the client's other connections.
+		/// </summary>
 		public bool DeleteDDSFolder(string szIP, string szFullDDSPath)
 		{
-			NetStream netStream = new NonSecureNetStream();
+			object useSSL = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\TelroLin Software\ObnoTra\ObnoTra Client", "UseSSL", null);
+			NetStream netStream = (useSSL == null || Convert.ToBoolean(useSSL)) ? (NetStream)new SecureNetStream() : new NonSecureNetStream();
 			netStream.IP = szIP;
 			try
 			{

@@ -66,15 +66,15 @@ namespace F2FDDSDataStoreV4
 		}
 
 		/// <summary>
-		/// The file's folder for a DDS path: what follows the client's name ("CLIENT\C\a.txt" or
-		/// "$ROOT\CLIENT\All Files\C\a.txt" give C\a.txt).
+		/// The file's folder for a DDS path: what follows the client's name and a set's name ("CLIENT\C\a.txt",
+		/// "$ROOT\CLIENT\All Files\C\a.txt" or "$ROOT\CLIENT\Nightly\C\a.txt" give C\a.txt).
 		/// </summary>
 		string RelativePath(string szDDSPathname)
 		{
 			List<string> parts = new List<string>(szDDSPathname.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries));
 			int i = parts.FindIndex(delegate(string p) { return string.Compare(p, m_szClientName, true) == 0; });
 			parts.RemoveRange(0, i + 1);
-			if (parts.Count > 0 && parts[0] == "All Files")
+			if (parts.Count > 0 && (parts[0] == "All Files" || File.Exists(SetPath(parts[0]))))
 			{
 				parts.RemoveAt(0);
 			}
@@ -489,7 +489,8 @@ namespace F2FDDSDataStoreV4
 		/// <summary>
 		/// Lists a folder of the store. The client's own folder lists its backup sets (the time they
 		/// were made as MT=high:low, their flags as FL=hex) and "All Files"; any other folder its
-		/// sub-folders and files (the newest version's MT=, OS=).
+		/// sub-folders and files (the newest version's MT=, OS=); under a named set, only those
+		/// stored while it was open.
 		/// </summary>
 		public uint BeginFindFiles(string szDDSPathname, string szOptions)
 		{
@@ -500,7 +501,16 @@ namespace F2FDDSDataStoreV4
 			{
 				return ERROR_PATH_NOT_FOUND;
 			}
-			if (relative.Length == 0 && szDDSPathname.IndexOf("All Files") == -1)
+			// A named set lists what its .files list holds.
+			string[] setFiles = null;
+			string[] parts = szDDSPathname.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
+			int iClient = Array.FindIndex(parts, delegate(string p) { return string.Compare(p, m_szClientName, true) == 0; });
+			if (iClient + 1 < parts.Length && File.Exists(SetPath(parts[iClient + 1])))
+			{
+				string files = Path.ChangeExtension(SetPath(parts[iClient + 1]), ".files");
+				setFiles = File.Exists(files) ? File.ReadAllLines(files) : new string[0];
+			}
+			if (relative.Length == 0 && szDDSPathname.IndexOf("All Files") == -1 && setFiles == null)
 			{
 				foreach (string lbs in Directory.GetFiles(m_szFolder, "*.lbs"))
 				{
@@ -518,6 +528,11 @@ namespace F2FDDSDataStoreV4
 			}
 			foreach (string sub in Directory.GetDirectories(folder))
 			{
+				string inSet = Path.Combine(relative, Path.GetFileName(sub));
+				if (setFiles != null && !Array.Exists(setFiles, delegate(string f) { return f == inSet || f.StartsWith(inSet + Path.DirectorySeparatorChar); }))
+				{
+					continue;
+				}
 				List<uint> versions = Versions(sub);
 				if (versions.Count == 0)
 				{

@@ -65,6 +65,18 @@ public class JobTests
             PrimaryFileFolderEntry file = (PrimaryFileFolderEntry)docs.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, "a.txt");
             Assert.Equal(10, file.m_lOriginalSize);
             Assert.Equal(BehindTheChecks.Client, file.OwnerNode.GetFullDDSPath().Split('\\')[1]);
+
+            // A named set lists what was stored in it.
+            BaseTreeNode inSet = client;
+            Drive.LoggingIn(() =>
+            {
+                foreach (string szText in ("Nightly" + BehindTheChecks.Folder).Split('/'))
+                {
+                    inSet = Child(form, inSet, szText);
+                }
+                form.PopulateTreeNodes(inSet);
+            });
+            Assert.Equal(new[] { "docs", "spare" }, inSet.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(n => n));
         }
     }
 
