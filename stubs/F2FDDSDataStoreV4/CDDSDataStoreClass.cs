@@ -449,7 +449,7 @@ namespace F2FDDSDataStoreV4
 			return ERROR_SUCCESS;
 		}
 
-		/// <summary>Deletes the version backed up at szFileBackupTime, or every version when it is empty.</summary>
+		/// <summary>Deletes the version backed up at szFileBackupTime, or every version when it is empty; a file without versions is gone.</summary>
 		public uint DeleteDDSFile(string szDDSPathname, string szFileBackupTime, bool bRecycle)
 		{
 			string folder = FileFolder(szDDSPathname);
@@ -468,6 +468,11 @@ namespace F2FDDSDataStoreV4
 				return ERROR_FILE_NOT_FOUND;
 			}
 			DeleteVersion(folder, uiVersion);
+			if (Versions(folder).Count == 0)
+			{
+				// The file's last version is gone: so is the file.
+				Directory.Delete(folder, true);
+			}
 			return ERROR_SUCCESS;
 		}
 

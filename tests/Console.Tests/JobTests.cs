@@ -159,6 +159,7 @@ public class JobTests
                 Assert.Equal(DialogResult.Yes, dlg.DialogResult);
             }
             Assert.Null(spare.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, "c.txt"));
+            Assert.Null(spare.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_DIR, "c.txt"));
         }
     }
 }
