@@ -251,16 +251,19 @@ namespace DBackupCommsEngine
 
 		/// <summary>
 		/// Deletes a backup folder on the server at szIP (its default port), over a connection of
-		/// its own: SSL unless the client's UseSSL setting says False, as the client's other connections.
+		/// its own, logged in with the client's ProductKey: SSL unless the client's UseSSL setting
+		/// says False, as the client's other connections.
 		/// </summary>
 		public bool DeleteDDSFolder(string szIP, string szFullDDSPath)
 		{
-			object useSSL = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\TelroLin Software\ObnoTra\ObnoTra Client", "UseSSL", null);
+			const string szKey = @"HKEY_LOCAL_MACHINE\Software\TelroLin Software\ObnoTra\ObnoTra Client";
+			object useSSL = Microsoft.Win32.Registry.GetValue(szKey, "UseSSL", null);
 			NetStream netStream = (useSSL == null || Convert.ToBoolean(useSSL)) ? (NetStream)new SecureNetStream() : new NonSecureNetStream();
 			netStream.IP = szIP;
 			try
 			{
-				return RequestFolderDelete(netStream, szFullDDSPath) == DDSErrors.DDSERROR.DDS_OK;
+				return RequestServerLogin(netStream, (Microsoft.Win32.Registry.GetValue(szKey, "ProductKey", null) as string) ?? "", null) == DDSErrors.DDSERROR.DDS_OK
+					&& RequestFolderDelete(netStream, szFullDDSPath) == DDSErrors.DDSERROR.DDS_OK;
 			}
 			finally
 			{

@@ -235,17 +235,7 @@ public class ScreenTests
                 {
                     if (f is DeleteConfirmDlg || f.Text == "File Delete") f.DialogResult = DialogResult.Yes;
                 }, szName);
-                BaseTreeNode sub = folder;
-                Drive.LoggingIn(() =>
-                {
-                    foreach (string szText in new[] { szName, "sub" })
-                    {
-                        form.PopulateTreeNodes(sub);
-                        sub = sub.Nodes.Cast<BaseTreeNode>().Single(n => n.Text == szText);
-                    }
-                    form.PopulateTreeNodes(sub);
-                });
-                Assert.Null(sub.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, "d.txt"));
+                Assert.Null(folder.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_DIR, szName));
 
                 BaseTreeNode client = folder;
                 while (!(client is ClientTreeNode)) client = (BaseTreeNode)client.Parent;

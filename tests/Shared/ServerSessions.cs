@@ -39,7 +39,8 @@ public static class ServerSessions
         maintenance = new DDSServerMaintenanceModule();
         maintenance.Start("TESTSERVER");
         BackupDataManager manager = maintenance.GetBackupDataManager();
-        listener = new TcpListener(IPAddress.Loopback, 0);
+        // The server's default port, where a folder delete (which knows only the server's address) connects.
+        listener = new TcpListener(IPAddress.Loopback, 48998);
         listener.Start();
         listener.BeginAcceptTcpClient(OnAccept, new object[] { listener, manager, tracker });
         return "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "\n0\n100000000\n9\n0\n"
