@@ -185,10 +185,7 @@ namespace SysaRia
                                     break;
                                  }
                                  {
-                                    // The primary entry's m_szHostDDSName is passed here as the
-                                    // address of the earlier version, while other calls pass the
-                                    // entry's own ServerIP.
-                                    string szDDSErrorString = DeleteFileX(bffe.m_szHostDDSName, strFullDDSPath + bffe.m_szName, bffe.m_szBackupTime, true, ipcClient);
+                                    string szDDSErrorString = DeleteFileX(bffe.ServerIP, strFullDDSPath + bffe.m_szName, bffe.m_szBackupTime, true, ipcClient);
                                           
                                     if (DDSErrors.IsError(szDDSErrorString))
                                     {

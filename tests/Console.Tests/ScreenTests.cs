@@ -215,6 +215,34 @@ public class ScreenTests
     }
 
     [Fact]
+    public void DeletesAFileWithItsEarlierVersions()
+    {
+        BehindTheChecks.Start();
+        string szFolder = Path.Combine(BehindTheChecks.Folder, "versions" + Guid.NewGuid().ToString("N"));
+        string szFile = Path.Combine(szFolder, "e.txt");
+        Directory.CreateDirectory(szFolder);
+        foreach (string szContent in new[] { "first", "second, longer" })
+        {
+            File.WriteAllText(szFile, szContent);
+            string setID = Job("CREATEONDEMANDBACKUPSET_JOB\nTwice" + szContent.Length);
+            Job("BACKUP_JOB\n" + szFile + "\n" + setID + "\n");
+            Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
+        }
+        using (MainForm form = JobTests.AdminConsole())
+        {
+            BaseTreeNode folder = JobTests.Select(form, szFolder);
+            Assert.Single(((PrimaryFileFolderEntry)folder.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, "e.txt")).m_alEarlierVersionFileDescriptors);
+            Act(form, "deleteToolStripMenuItem_Click", f =>
+            {
+                if (f is DeleteConfirmDlg) ((CheckBox)Drive.Get(f, "DeleteAllVersionsCB")).Checked = true;
+                if (f is DeleteConfirmDlg || f.Text == "File Delete") f.DialogResult = DialogResult.Yes;
+            }, "e.txt");
+            Assert.Null(folder.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, "e.txt"));
+            Assert.Null(folder.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_DIR, "e.txt"));
+        }
+    }
+
+    [Fact]
     public void DeletesAFolderAndABackupSet()
     {
         // Files of this test's own, in a set of its own.
