@@ -105,7 +105,8 @@ public static class BehindTheChecks
         Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
     }
 
-    static string Job(string szRequest)
+    /// <summary>Runs a client job through the job processor; it must not answer with an error.</summary>
+    internal static string Job(string szRequest)
     {
         string result = s_processor.ProcessJob(szRequest);
         Assert.False(DDSErrors.IsError(result), szRequest + ": " + result);

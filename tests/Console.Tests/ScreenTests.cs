@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DDSClientServices;
 using SysaRia;
@@ -51,15 +50,6 @@ public class ScreenTests
     static string Text(object o, string szControl)
     {
         return ((Control)Drive.Get(o, szControl)).Text;
-    }
-
-    /// <summary>Runs a client job as BehindTheChecks does, through its job processor.</summary>
-    static string Job(string szRequest)
-    {
-        object processor = typeof(BehindTheChecks).GetField("s_processor", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        string result = ((DDSClient.DDSClientJobProcessor)processor).ProcessJob(szRequest);
-        Assert.False(DDSErrorLib.DDSErrors.IsError(result), szRequest + ": " + result);
-        return result;
     }
 
     [Fact]
@@ -224,9 +214,9 @@ public class ScreenTests
         foreach (string szContent in new[] { "first", "second, longer" })
         {
             File.WriteAllText(szFile, szContent);
-            string setID = Job("CREATEONDEMANDBACKUPSET_JOB\nTwice" + szContent.Length);
-            Job("BACKUP_JOB\n" + szFile + "\n" + setID + "\n");
-            Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
+            string setID = BehindTheChecks.Job("CREATEONDEMANDBACKUPSET_JOB\nTwice" + szContent.Length);
+            BehindTheChecks.Job("BACKUP_JOB\n" + szFile + "\n" + setID + "\n");
+            BehindTheChecks.Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
         }
         using (MainForm form = JobTests.AdminConsole())
         {
@@ -251,9 +241,9 @@ public class ScreenTests
         string szFile = Path.Combine(BehindTheChecks.Folder, szName, "sub", "d.txt");
         Directory.CreateDirectory(Path.GetDirectoryName(szFile));
         File.WriteAllText(szFile, "doomed");
-        string setID = Job("CREATESCHEDULEDBACKUPSET_JOB\nScreens");
-        Job("BACKUP_JOB\n" + szFile + "\n" + setID + "\n");
-        Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
+        string setID = BehindTheChecks.Job("CREATESCHEDULEDBACKUPSET_JOB\nScreens");
+        BehindTheChecks.Job("BACKUP_JOB\n" + szFile + "\n" + setID + "\n");
+        BehindTheChecks.Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
         try
         {
             using (MainForm form = JobTests.AdminConsole())
