@@ -71,11 +71,20 @@ namespace F2FDDSDataStoreV4
 		/// </summary>
 		string RelativePath(string szDDSPathname)
 		{
+			string szSetName;
+			return RelativePath(szDDSPathname, out szSetName);
+		}
+
+		/// <summary>As RelativePath; szSetName gets the named set that the path goes through, or null.</summary>
+		string RelativePath(string szDDSPathname, out string szSetName)
+		{
+			szSetName = null;
 			List<string> parts = new List<string>(szDDSPathname.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries));
 			int i = parts.FindIndex(delegate(string p) { return string.Compare(p, m_szClientName, true) == 0; });
 			parts.RemoveRange(0, i + 1);
 			if (parts.Count > 0 && (parts[0] == "All Files" || File.Exists(SetPath(parts[0]))))
 			{
+				szSetName = (parts[0] == "All Files") ? null : parts[0];
 				parts.RemoveAt(0);
 			}
 			return string.Join(Path.DirectorySeparatorChar.ToString(), parts.ToArray());
@@ -501,18 +510,17 @@ namespace F2FDDSDataStoreV4
 		{
 			m_found = new List<string[]>();
 			m_iFound = 0;
-			string relative = RelativePath(szDDSPathname);
+			string szSetName;
+			string relative = RelativePath(szDDSPathname, out szSetName);
 			if (!Directory.Exists(m_szFolder))
 			{
 				return ERROR_PATH_NOT_FOUND;
 			}
 			// A named set lists what its .files list holds.
 			string[] setFiles = null;
-			string[] parts = szDDSPathname.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
-			int iClient = Array.FindIndex(parts, delegate(string p) { return string.Compare(p, m_szClientName, true) == 0; });
-			if (iClient + 1 < parts.Length && File.Exists(SetPath(parts[iClient + 1])))
+			if (szSetName != null)
 			{
-				string files = Path.ChangeExtension(SetPath(parts[iClient + 1]), ".files");
+				string files = Path.ChangeExtension(SetPath(szSetName), ".files");
 				setFiles = File.Exists(files) ? File.ReadAllLines(files) : new string[0];
 			}
 			if (relative.Length == 0 && szDDSPathname.IndexOf("All Files") == -1 && setFiles == null)
