@@ -296,6 +296,11 @@ namespace DDSClient
 				DDSErrors.GetErrorString(engine.RequestFileDelete(netStream, FullDDSPath(fields[2]), fields[3], true)));
 		}
 
+		/// <summary>
+		/// GETFILESD_JOB: server IP, backup path, backup date. The answer is the version's stored
+		/// security descriptor; when it has none, or the server fails, it is the result code in its
+		/// DDS_ERROR_LENGTH bytes (an empty answer reads as an IPC error), as ValidateSecurity reads it.
+		/// </summary>
 		private string HandleGetFileSDJob(string[] fields)
 		{
 			if (fields.Length < 4)
@@ -306,13 +311,14 @@ namespace DDSClient
 			{
 				byte[] sd;
 				DDSErrors.DDSERROR result = engine.RequestFileSD(netStream, FullDDSPath(fields[2]), fields[3], out sd);
-				return (result == DDSErrors.DDSERROR.DDS_OK) ? Encoding.Default.GetString(sd) : DDSErrors.GetErrorString(result);
+				return (result == DDSErrors.DDSERROR.DDS_OK && sd.Length > 0) ? Encoding.Default.GetString(sd)
+					: Encoding.Default.GetString(BitConverter.GetBytes((int)result));
 			});
 		}
 
 		/// <summary>
-		/// RESTORE_JOB (with permissions), NP_RESTORE_JOB (without) and PREVIEW_JOB (to a temporary
-		/// file): server IP, backup path, backup date, creation and last write ticks, size, and
+		/// RESTORE_JOB (with permissions), NP_RESTORE_JOB (without) and PREVIEW_JOB (to a file of its
+		/// own): server IP, backup path, backup date, creation and last write ticks, size, and
 		/// optionally the target. The answer is the restored file's name.
 		/// </summary>
 		private string HandleRestoreJob(string[] fields)
@@ -323,9 +329,14 @@ namespace DDSClient
 			}
 			bool bPreview = (fields[0] == "PREVIEW_JOB");
 			fields[2] = FullDDSPath(fields[2]);
-			string szTarget = (fields.Length > 7 && fields[7].Length > 0) ? fields[7]
-				: bPreview ? Path.Combine(Path.GetTempPath(), Path.GetFileName(fields[2].Replace('\\', '/')))
-				: LocalPathFromDDSPath(fields[2]);
+			string szTarget = (fields.Length > 7 && fields[7].Length > 0) ? fields[7] : LocalPathFromDDSPath(fields[2]);
+			if (bPreview)
+			{
+				// Beside the original under a name of its own: a peer browsing this client's share
+				// opens it there (027 puts the answer's name in the folder it shows).
+				int iName = szTarget.LastIndexOfAny(new char[] { '\\', '/' }) + 1;
+				szTarget = szTarget.Substring(0, iName) + "~Preview " + DateTime.Now.Ticks.ToString("x") + " " + szTarget.Substring(iName);
+			}
 
 			return WithServer(fields[1], (engine, netStream) =>
 			{
@@ -343,13 +354,14 @@ namespace DDSClient
 					return DDSErrors.GetErrorString(result);
 				}
 				long lTicks;
+				string szNative = szTarget.Replace('\\', Path.DirectorySeparatorChar);
 				if (long.TryParse(fields[4], out lTicks) && lTicks > 0)
 				{
-					File.SetCreationTime(szTarget, new DateTime(lTicks));
+					File.SetCreationTime(szNative, new DateTime(lTicks));
 				}
 				if (long.TryParse(fields[5], out lTicks) && lTicks > 0)
 				{
-					File.SetLastWriteTime(szTarget, new DateTime(lTicks));
+					File.SetLastWriteTime(szNative, new DateTime(lTicks));
 				}
 				return szTarget;
 			});
@@ -361,12 +373,16 @@ namespace DDSClient
 			return szPath.StartsWith("$ROOT") ? szPath : ("$ROOT\\" + m_szComputerName + "\\" + szPath).TrimEnd('\\');
 		}
 
-		/// <summary>"$ROOT\CLIENT\c:\dir\file" is c:\dir\file; a path without a drive is rooted at "/".</summary>
+		/// <summary>
+		/// "$ROOT\CLIENT\c:\dir\file", or a peer's "$ROOT\CLIENT\All Files\c:\dir\file", is c:\dir\file;
+		/// a path without a drive is rooted at "/".
+		/// </summary>
 		private static string LocalPathFromDDSPath(string szDDSPath)
 		{
 			string[] parts = szDDSPath.Split(new char[] { '\\' }, 3);
 			string szPath = parts[parts.Length - 1];
-			return (szPath.Length > 1 && szPath[1] == ':') ? szPath : "/" + szPath.Replace('\\', '/');
+			int iColon = szPath.IndexOf(':');
+			return (iColon > 0) ? szPath.Substring(iColon - 1) : "/" + szPath.Replace('\\', '/');
 		}
 
 		/// <summary>

@@ -450,11 +450,13 @@ namespace F2FDDSDataStoreV4
 			objSDData = null;
 			string folder = FileFolder(szDDSPathname);
 			uint uiVersion;
-			if (!FindVersion(folder, szFileBackupTime, out uiVersion) || !File.Exists(Path.Combine(folder, uiVersion + ".sd")))
+			if (!FindVersion(folder, szFileBackupTime, out uiVersion))
 			{
 				return ERROR_FILE_NOT_FOUND;
 			}
-			objSDData = File.ReadAllBytes(Path.Combine(folder, uiVersion + ".sd"));
+			// A version backed up without a security descriptor has an empty one.
+			string szSD = Path.Combine(folder, uiVersion + ".sd");
+			objSDData = File.Exists(szSD) ? File.ReadAllBytes(szSD) : new byte[0];
 			return ERROR_SUCCESS;
 		}
 
@@ -503,8 +505,8 @@ namespace F2FDDSDataStoreV4
 		/// <summary>
 		/// Lists a folder of the store. The client's own folder lists its backup sets (the time they
 		/// were made as MT=high:low, their flags as FL=hex) and "All Files"; any other folder its
-		/// sub-folders and files (the newest version's MT=, OS=); under a named set, only those
-		/// stored while it was open.
+		/// sub-folders and each version of its files (MT=, BT=, the size; RTF for a real-time one);
+		/// under a named set, only those stored while it was open.
 		/// </summary>
 		public uint BeginFindFiles(string szDDSPathname, string szOptions)
 		{
@@ -556,10 +558,12 @@ namespace F2FDDSDataStoreV4
 				{
 					string file = Path.Combine(sub, version.ToString());
 					Dictionary<string, string> fields = ParseTextData(File.ReadAllText(file + ".txt"));
-					string mt, bt;
+					string mt, bt, si;
 					fields.TryGetValue("MT", out mt);
 					fields.TryGetValue("BT", out bt);
-					m_found.Add(new string[] { Path.GetFileName(sub), "FILE\nMT=" + mt + "\nBT=" + bt, bt ?? "", "", HiLo(new FileInfo(file + ".dat").Length), "" });
+					// A version stored outside any backup set (SI=0) came from the client's real-time monitor.
+					string type = (fields.TryGetValue("SI", out si) && si == "0") ? "RTF" : "FILE";
+					m_found.Add(new string[] { Path.GetFileName(sub), type + "\nMT=" + mt + "\nBT=" + bt, bt ?? "", "", HiLo(new FileInfo(file + ".dat").Length), "" });
 				}
 			}
 			return ERROR_SUCCESS;

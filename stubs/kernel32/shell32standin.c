@@ -24,6 +24,8 @@ void *ShellExecute(void *hwnd, const char *operation, const char *file, const ch
         free(path);
         return (void *)2; /* ERROR_FILE_NOT_FOUND */
     }
+    char *full = realpath(path, NULL); /* xdg-open takes a relative "c:/dir/f" for a URL */
+    if (full) { free(path); path = full; }
     size_t len = strlen(path);
     const char *script = len > 4 && strcasecmp(path + len - 4, ".exe") == 0
         ? "exec mono \"$0\" $1"

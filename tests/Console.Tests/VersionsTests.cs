@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using DDSClientServices;
@@ -55,6 +56,10 @@ public class VersionsTests
         File.WriteAllText(Local + "/sub/b.txt", "b file");
         Assert.True(engine.BackupRemoteFile(peer, Local + "/sub/b.txt", uint.Parse(szSet), out szDone), szDone);
         Assert.True(engine.CloseNamedBackupSet(peer, uint.Parse(szSet), false, true, out szDone), szDone);
+        // Folder + "rt"\d.txt as the client's real-time monitor backs it up: outside any set.
+        Directory.CreateDirectory(Local + "rt");
+        File.WriteAllText(Local + "rt/d.txt", "d file");
+        Assert.True(engine.BackupRemoteFile(peer, Local + "rt/d.txt", 0, out szDone), szDone);
         s_bBackedUp = true;
     }
 
@@ -184,6 +189,83 @@ public class VersionsTests
             Assert.Equal("", szErr);
             Assert.Equal("\\" + Dns.GetHostName() + "\\" + Folder, ((string[])Drive.Get(form, "m_szaCommandLineParams"))[0]);
             Assert.Equal(new[] { "a.txt", "sub" }, List(form, "radListViewFolderContents").Items.Select(i => i.Text).OrderBy(n => n));
+        }
+    }
+
+    /// <summary>Runs work answering f's dialogs with answer, and any other with No; the others' texts come back.</summary>
+    static string[] Unexpected(Form1 form, Func<Form, bool> answer, Action work)
+    {
+        var others = new System.Collections.Generic.List<string>();
+        Answering(form, f =>
+        {
+            if (!answer(f) && f.Modal && !(f is SFVARestoreProgressDlg) && !(f is SFVADeleteProgressDlg))
+            {
+                // Mono's message box paints its text, kept in msgbox_text.
+                others.Add(AllText(f) + f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f));
+                f.DialogResult = DialogResult.No;
+            }
+        }, work);
+        return others.ToArray();
+    }
+
+    static string AllText(Control c)
+    {
+        return c.Text + " " + string.Join(" ", c.Controls.Cast<Control>().Select(AllText));
+    }
+
+    [Fact]
+    public void PreviewRestoresTheVersionBesideTheOriginalAndOpensIt()
+    {
+        string szErr;
+        using (Form1 form = Open(Folder, out szErr))
+        {
+            Select(form, "a.txt");
+            List(form, "radListViewFileVersions").Items.Single().Selected = true;
+            Assert.Empty(Unexpected(form, f => false, () => Drive.Call(form, "FVCM_PreviewMenuItem_Click", null, EventArgs.Empty)));
+            string szPreview = ((ArrayList)Drive.Get(form, "m_alTempPreviewPathnames")).Cast<string>().Single();
+            Assert.StartsWith(Folder + "\\~Preview ", szPreview);
+            Assert.Equal("old a", File.ReadAllText(szPreview.Replace('\\', '/')));
+        }
+    }
+
+    [Fact]
+    public void RestorePutsTheSelectedFilesAndFoldersBack()
+    {
+        BackUp();
+        File.WriteAllText(Local + "/a.txt", "changed");
+        File.Delete(Local + "/sub/b.txt");
+        string szErr;
+        using (Form1 form = Open(Folder, out szErr))
+        {
+            Select(form, "a.txt", "sub");
+            Assert.Empty(Unexpected(form, f =>
+            {
+                if (f.Text != "Confirm Restore") return false;
+                f.DialogResult = DialogResult.Yes;
+                return true;
+            }, () => Drive.Call(form, "FCCM_Restore_Click", null, EventArgs.Empty)));
+        }
+        Assert.Equal("new a file", File.ReadAllText(Local + "/a.txt"));
+        Assert.Equal("b file", File.ReadAllText(Local + "/sub/b.txt"));
+    }
+
+    [Fact]
+    public void DeleteAsksThenDeletesTheSelectedRealTimeFile()
+    {
+        string szErr;
+        using (Form1 form = Open(Folder + "rt", out szErr))
+        {
+            Select(form, "d.txt");
+            bool bAsked = false;
+            Assert.Empty(Unexpected(form, f =>
+            {
+                if (!(f is SFVADeleteConfirmDlg)) return false;
+                bAsked = true;
+                f.DialogResult = DialogResult.Yes;
+                return true;
+            }, () => Drive.Call(form, "FCCM_Delete_Click", null, EventArgs.Empty)));
+            Assert.True(bAsked);
+            Assert.Empty(List(form, "radListViewFolderContents").Items);
         }
     }
 
