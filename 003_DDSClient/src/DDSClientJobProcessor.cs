@@ -186,7 +186,7 @@ namespace DDSClient
 				case "PREVIEW_JOB":
 					return HandleRestoreJob(fields);
 				case "BACKUP_JOB":
-					return (fields.Length > 2) ? BackupFile(fields[1], ParseSetID(fields[2])) : BadRequest();
+					return (fields.Length > 2) ? BackupFile(fields[1], ParseSetID(fields[2]), (fields.Length > 3) ? fields[3].Trim() : "") : BadRequest();
 				case "BACKUPBATCH_JOB":
 					return HandleBackupBatchJob(fields);
 				case "CREATESCHEDULEDBACKUPSET_JOB":
@@ -400,16 +400,17 @@ namespace DDSClient
 		}
 
 		/// <summary>
-		/// Backs a file up into the set uiSetID: asks the server whether it holds the file, diffs the
-		/// file against the definition of the version it holds, and stores the diff.
+		/// Backs a file up into the set uiSetID, under szRemoteAlias when one is given (the scheduler's
+		/// "Logs\<job>.xml"): asks the server whether it holds the file, diffs the file against the
+		/// definition of the version it holds, and stores the diff.
 		/// </summary>
-		public string BackupFile(string szPathname, uint uiSetID)
+		public string BackupFile(string szPathname, uint uiSetID, string szRemoteAlias)
 		{
 			if (!File.Exists(szPathname))
 			{
 				return DDSErrors.GetErrorString(DDSErrors.DDSERROR.DDSERR_FILENOTFOUND);
 			}
-			string szDDSPath = DDSPathFromLocalPath(szPathname);
+			string szDDSPath = (szRemoteAlias.Length > 0) ? m_szComputerName + "\\" + szRemoteAlias : DDSPathFromLocalPath(szPathname);
 			FileInfo fi = new FileInfo(szPathname);
 
 			return WithServer("", (engine, netStream) =>
@@ -469,7 +470,7 @@ namespace DDSClient
 			List<string> failed = new List<string>();
 			foreach (string szPathname in fields[1].Split('|'))
 			{
-				if (szPathname.Length > 0 && DDSErrors.IsError(BackupFile(szPathname, uiSetID)))
+				if (szPathname.Length > 0 && DDSErrors.IsError(BackupFile(szPathname, uiSetID, "")))
 				{
 					failed.Add(szPathname);
 				}
@@ -531,7 +532,7 @@ namespace DDSClient
 			}
 			ThreadPool.QueueUserWorkItem(state =>
 			{
-				string szResult = BackupFile(szTruePathname, 0);
+				string szResult = BackupFile(szTruePathname, 0, "");
 				if (DDSErrors.IsError(szResult))
 				{
 					m_log.Log(LBLogger.Level.ALWAYS, "Real-time backup of " + szTruePathname + ": " + szResult);

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -353,7 +354,7 @@ namespace SysaRia
                     m_log.Log(LBLogger.Level.Warning, "Failed to get folder data for " + szPath + " from " + entry.Key, szData);
                     continue;
                 }
-                ParseFolderData(node, DecryptData(szData, entry.Key.ToString()), entry.Key.ToString(), m_htSetLogs);
+                ParseFolderData(node, DecryptData(szData, entry.Key.ToString()), entry.Key.ToString());
             }
             foreach (BaseTreeNode child in node.Nodes)
             {
@@ -384,7 +385,7 @@ namespace SysaRia
         /// Parses one server's listing (key=value lines, an entry ending with "x"). Under a client
         /// the entries are backup sets; below, folders and the versions of files.
         /// </summary>
-        internal static void ParseFolderData(BaseTreeNode parentNode, string szFolderData, string szServerIP, Hashtable htSetLogs)
+        internal static void ParseFolderData(BaseTreeNode parentNode, string szFolderData, string szServerIP)
         {
             Dictionary<string, string> entry = new Dictionary<string, string>();
             string szFriendlyName = szServerIP;
@@ -409,7 +410,7 @@ namespace SysaRia
                 }
                 else if (szKey == "x")
                 {
-                    AddFolderEntry(parentNode, entry, szServerIP, szFriendlyName, szHostName, htSetLogs);
+                    AddFolderEntry(parentNode, entry, szServerIP, szFriendlyName, szHostName);
                     entry.Clear();
                 }
                 else if (szKey.Length != 0)
@@ -419,7 +420,7 @@ namespace SysaRia
             }
         }
 
-        private static void AddFolderEntry(BaseTreeNode parentNode, Dictionary<string, string> entry, string szServerIP, string szFriendlyName, string szHostName, Hashtable htSetLogs)
+        private static void AddFolderEntry(BaseTreeNode parentNode, Dictionary<string, string> entry, string szServerIP, string szFriendlyName, string szHostName)
         {
             string szName, szType;
             entry.TryGetValue("N", out szName);
@@ -487,12 +488,7 @@ namespace SysaRia
                 ffe.ServerFriendlyName = szFriendlyName;
                 if (ffe.m_szMasterExtension == "lbd")
                 {
-                    // The set's job log: kept with the set, never listed.
-                    BackupSetTreeNode setNode = parentNode as BackupSetTreeNode;
-                    if (setNode != null)
-                    {
-                        htSetLogs[setNode] = ffe;
-                    }
+                    // Never listed, as in the file versions browser.
                     return;
                 }
                 PrimaryFileFolderEntry primary = (PrimaryFileFolderEntry)parentNode.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, szName);
@@ -511,8 +507,6 @@ namespace SysaRia
                 }
             }
         }
-
-        private Hashtable m_htSetLogs = new Hashtable();
 
         #endregion
 
@@ -561,7 +555,8 @@ namespace SysaRia
         }
 
         /// <summary>
-        /// Restores the scheduled set's job log (the set's "lbd" entry) to a temporary file.
+        /// Restores the scheduled set's job data (the scheduler backs it up into the set as
+        /// "Logs\<job>.xml") to a temporary file.
         /// </summary>
         public bool GetScheduledSetLogXmlFile(BackupSetTreeNode setNode, out string szPathname)
         {
@@ -570,12 +565,17 @@ namespace SysaRia
             {
                 PopulateTreeNodes(setNode);
             }
-            BaseFileFolderEntry log = (BaseFileFolderEntry)m_htSetLogs[setNode];
+            BaseTreeNode logs = setNode.Nodes.Cast<BaseTreeNode>().FirstOrDefault(n => n.Text == "Logs");
+            if (logs == null || (logs.m_tnStatus == BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED && !PopulateTreeNodes(logs)))
+            {
+                return false;
+            }
+            BaseFileFolderEntry log = logs.m_alFolderContents.OfType<BaseFileFolderEntry>().FirstOrDefault(e => e.m_szName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase));
             if (log == null)
             {
                 return false;
             }
-            if (!RestoreToTempFile(setNode, log, out szPathname))
+            if (!RestoreToTempFile(logs, log, out szPathname))
             {
                 m_log.Log(LBLogger.Level.Warning, "Failed to restore the log of " + setNode.Text, szPathname);
                 szPathname = null;

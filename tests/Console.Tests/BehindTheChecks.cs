@@ -22,7 +22,8 @@ using Xunit;
 /// (hosting the IPC service at this assembly's .config endpoint) with the
 /// alive-server list that the client service's Start makes, a backup server's sessions as its
 /// listener makes them for an allowed connection, and a BrowserEngine as it stands once its
-/// registry read has passed. Files under Folder\docs are backed up once into the set "Nightly".
+/// registry read has passed. Files under Folder\docs are backed up once into the set "Nightly",
+/// with the scheduler's job data.
 /// No ProductKey is written.
 /// </summary>
 public static class BehindTheChecks
@@ -102,6 +103,11 @@ public static class BehindTheChecks
         {
             Job("BACKUP_JOB\n" + file + "\n" + setID + "\n");
         }
+        // The scheduler's job data, backed up into the set under its alias as the scheduler ends a job.
+        string szJobData = Path.Combine(Folder, "JobData.xml");
+        File.WriteAllText(szJobData, "<IxraNixJobData xmlns=\"http://www.ixranix.com/\"><IxraNixJob><TotalFiles>3</TotalFiles>"
+            + "<TotalErrors>1</TotalErrors></IxraNixJob></IxraNixJobData>");
+        Job("BACKUP_JOB\n" + szJobData + "\n" + setID + "\nLogs\\JobData.xml");
         Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
     }
 

@@ -51,20 +51,19 @@ public class ConsoleTests
     {
         ClientTreeNode client = new ClientTreeNode("PC1" + Guid1);
         MainForm.ParseFolderData(client, "IP=10.0.0.5\nServerFriendlyName=Primary\nDDSServer=SRV\n"
-            + "N=All Files\nT=BS_0\nx\nN=Monday\nT=BS_1\nCT=1d0:0\nx\n", "10.0.0.5", new System.Collections.Hashtable());
+            + "N=All Files\nT=BS_0\nx\nN=Monday\nT=BS_1\nCT=1d0:0\nx\n", "10.0.0.5");
         BackupSetTreeNode set = (BackupSetTreeNode)client.Nodes[1];
         set.Nodes.Clear();
         Assert.Equal(new[] { "All Files", "Monday" }, client.Nodes.Cast<TreeNode>().Select(n => n.Text));
         Assert.Equal("10.0.0.5", set.Server);
 
-        MainForm.ParseFolderData(set, "DDSServer=SRV\nN=c:\nT=DIR\nx\n", "10.0.0.5", new System.Collections.Hashtable());
+        MainForm.ParseFolderData(set, "DDSServer=SRV\nN=c:\nT=DIR\nx\n", "10.0.0.5");
         BaseTreeNode drive = (BaseTreeNode)set.Nodes[0];
         drive.Nodes.Clear();
         Assert.Equal(BaseTreeNode.TREENODE_TYPE.TNT_DRIVE, drive.Type);
         Assert.Equal("$ROOT\\PC1" + Guid1 + "\\Monday\\c:", drive.GetFullDDSPath());
 
-        System.Collections.Hashtable logs = new System.Collections.Hashtable();
-        MainForm.ParseFolderData(drive, "DDSServer=SRV\nN=a.txt\nT=FILE\nS=0:10\nMT=1d0:0\nx\nN=A.TXT\nT=FILE\nS=0:20\nMT=1d1:0\nx\nN=job.lbd\nT=FILE\nET=lbd\nx\nN=docs\nT=DIR\nx\n", "10.0.0.5", logs);
+        MainForm.ParseFolderData(drive, "DDSServer=SRV\nN=a.txt\nT=FILE\nS=0:10\nMT=1d0:0\nx\nN=A.TXT\nT=FILE\nS=0:20\nMT=1d1:0\nx\nN=job.lbd\nT=FILE\nET=lbd\nx\nN=docs\nT=DIR\nx\n", "10.0.0.5");
         PrimaryFileFolderEntry file = (PrimaryFileFolderEntry)drive.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, "a.txt");
         Assert.Equal(0x20, file.m_lOriginalSize);
         Assert.Equal("SRV", file.m_szHostDDSName);
@@ -77,7 +76,7 @@ public class ConsoleTests
     public void FolderContentsListFoldersAheadOfFiles()
     {
         BaseTreeNode folder = new BaseTreeNode("data");
-        MainForm.ParseFolderData(folder, "N=aaa.txt\nT=FILE\nS=0:10\nx\nN=zeta\nT=DIR\nx\n", "10.0.0.5", new System.Collections.Hashtable());
+        MainForm.ParseFolderData(folder, "N=aaa.txt\nT=FILE\nS=0:10\nx\nN=zeta\nT=DIR\nx\n", "10.0.0.5");
         using (FolderContentsListViewUC list = new FolderContentsListViewUC())
         {
             var items = new System.Collections.Generic.List<Telerik.WinControls.UI.ListViewDataItem>();

@@ -102,6 +102,7 @@ public class ScreenTests
             key.SetValue("WarningDays", "2");
             key.SetValue("MaxWarnings", "1");
         }
+        File.Delete(Path.Combine(Path.GetTempPath(), "JobData.xml"));
         try
         {
             using (MainForm form = JobTests.AdminConsole())
@@ -128,14 +129,24 @@ public class ScreenTests
                     }
                     else if (f is ClientCheckerDlg && iStep != 1 && Text(f, "radButtonStop") == "Close" && !((System.ComponentModel.BackgroundWorker)Drive.Get(f, "_bgWorker")).IsBusy)
                     {
-                        row = ((RadListView)Drive.Get(f, "radListViewSets")).Items.Single().SubItems.Select(i => i.Text).ToArray();
+                        RadListView sets = (RadListView)Drive.Get(f, "radListViewSets");
+                        row = sets.Items.Single().SubItems.Select(i => i.Text).ToArray();
                         szCriteria = Text(f, "labelBody2");
+                        if (iStep == 2)
+                        {
+                            // View Log on the row (the verification's own reads delete their copies).
+                            sets.SelectedItem = sets.Items.Single();
+                            f.BeginInvoke((MethodInvoker)(() => Drive.Call(f, "viewLogToolStripMenuItem_Click", null, EventArgs.Empty)));
+                        }
                         // After this tick: a dialog opened within it would get no answer.
                         f.BeginInvoke((MethodInvoker)((Button)Drive.Get(f, iStep == 0 ? "radButtonChangeWarningCriteria" : "radButtonStop")).PerformClick);
                         iStep = 1;
                     }
                 });
                 Assert.Equal(new[] { client.Text, "Nightly" }, row.Take(2));
+                // Files and warnings from the set's job data, which View Log restored to open it.
+                Assert.Equal(new[] { "3", "1" }, row.Skip(4));
+                Assert.Contains("<TotalFiles>3", File.ReadAllText(Path.Combine(Path.GetTempPath(), "JobData.xml")));
                 Assert.Contains(" 5 or more days old or has 3 or more warnings", szCriteria);
                 Assert.Equal("5", Microsoft.Win32.Registry.LocalMachine.OpenSubKey(szKey).GetValue("WarningDays"));
             }
