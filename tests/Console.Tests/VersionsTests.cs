@@ -192,6 +192,21 @@ public class VersionsTests
         }
     }
 
+    [Fact]
+    public void BackGoesUpOneFolder()
+    {
+        string szErr;
+        using (Form1 form = Open(Folder, out szErr))
+        {
+            Select(form, "sub");
+            Drive.Call(form, "radListViewFolderContents_ItemMouseDoubleClick", null, null);
+            Assert.Equal(new[] { "b.txt" }, List(form, "radListViewFolderContents").Items.Select(i => i.Text));
+            Drive.Call(form, "radButtonUpFolder_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { "a.txt", "sub" }, List(form, "radListViewFolderContents").Items.Select(i => i.Text).OrderBy(n => n));
+            Assert.Equal(Folder, Drive.Get(form, "m_szOriginalPath"));
+        }
+    }
+
     /// <summary>Runs work answering f's dialogs with answer, and any other with No; the others' texts come back.</summary>
     static string[] Unexpected(Form1 form, Func<Form, bool> answer, Action work)
     {
