@@ -284,7 +284,7 @@ namespace DBackupCommsEngine
                                     xmlDoc.Load(textReader);
                                 {
                                     XmlNamespaceManager xmlNSManager = new XmlNamespaceManager(xmlDoc.NameTable);
-                                    xmlNSManager.AddNamespace("x", "http://www.backupvendor.example/");
+                                    xmlNSManager.AddNamespace("x", "http://www.ixranix.com/");
 
                                     // Get stat nodes
                                     XmlNode nodeIxraNixJob = xmlDoc.SelectSingleNode("/x:IxraNixJobData/x:IxraNixJob", xmlNSManager);

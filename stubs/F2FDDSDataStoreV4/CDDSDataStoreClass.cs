@@ -281,7 +281,7 @@ namespace F2FDDSDataStoreV4
 				}
 				if (bAddToDataset)
 				{
-					AddToOpenSet(RelativePath(szOriginalPathname));
+					AddToOpenSet(RelativePath(szOriginalPathname), name + ".dat");
 				}
 
 				// Keep the newest version and MaxPreviousVersions before it.
@@ -657,18 +657,25 @@ namespace F2FDDSDataStoreV4
 			return null;
 		}
 
-		void AddToOpenSet(string relativePath)
+		/// <summary>Lists a stored file in the open sets; the scheduler's job data (Logs\*.xml) becomes their Log.</summary>
+		void AddToOpenSet(string relativePath, string szDataPathname)
 		{
 			if (!Directory.Exists(m_szFolder))
 			{
 				return;
 			}
+			bool bLog = relativePath.StartsWith("Logs" + Path.DirectorySeparatorChar) && relativePath.EndsWith(".xml", StringComparison.OrdinalIgnoreCase);
 			foreach (string lbs in Directory.GetFiles(m_szFolder, "*.lbs"))
 			{
 				Dictionary<string, string> set = ReadSet(lbs);
 				if (set["Closed"] == "False")
 				{
 					File.AppendAllText(Path.ChangeExtension(lbs, ".files"), relativePath + Environment.NewLine);
+					if (bLog)
+					{
+						set["Log"] = szDataPathname;
+						WriteSet(lbs, set);
+					}
 				}
 			}
 		}

@@ -80,8 +80,8 @@ public partial class ClientTests
 
     /// <summary>
     /// Behind the same checks: with an SMTP server in the server policy, the maintenance round
-    /// mails the backup-set report, which names the client's latest scheduled set and its status
-    /// (mail goes to this assembly's .config pickup folder).
+    /// mails the backup-set report, which names the client's latest scheduled set, its status and
+    /// the stats of its job data (mail goes to this assembly's .config pickup folder).
     /// </summary>
     [Fact]
     public void MaintenanceMailsTheBackupSetReport()
@@ -93,6 +93,10 @@ public partial class ClientTests
             IPCClientEndPoint ipc = new IPCClientEndPoint();
             string setID = ipc.IPCSend("CREATESCHEDULEDBACKUPSET_JOB\nWeekly", 30000)[0];
             Assert.False(DDSErrors.IsError(ipc.IPCSend("BACKUP_JOB\n" + file + "\n" + setID + "\n", 30000)[0]));
+            // The scheduler's job data, as it backs it up into the set under its alias at the job's end.
+            string jobData = Path.Combine(folder, "JobData.xml");
+            File.WriteAllText(jobData, "<IxraNixJobData xmlns=\"http://www.ixranix.com/\"><IxraNixJob><TotalFiles>1</TotalFiles></IxraNixJob></IxraNixJobData>");
+            Assert.False(DDSErrors.IsError(ipc.IPCSend("BACKUP_JOB\n" + jobData + "\n" + setID + "\nLogs\\JobData.xml", 30000)[0]));
             Assert.False(DDSErrors.IsError(ipc.IPCSend("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE", 30000)[0]));
             ServerPolicyManager policy = new ServerPolicyManager(false);
             policy.Load();
@@ -125,6 +129,7 @@ public partial class ClientTests
             smtp.Stop();
             Assert.Contains("Subject: ObnoTra Server backup set report", mail.Result);
             Assert.Contains("<BackupSetName>Weekly</BackupSetName><BackupSetCompleteStatus>", mail.Result);
+            Assert.Contains("<BackupSetStats><TotalFiles>1</TotalFiles></BackupSetStats>", mail.Result);
         });
     }
 
