@@ -101,21 +101,10 @@ public class JobTests
     {
         using (MainForm form = AdminConsole())
         {
-            BaseTreeNode docs = Select(form, BehindTheChecks.Docs);
-            RadListView list = ((FolderContentsListViewUC)Drive.Get(form, "folderContentsListViewUC")).ListView;
-            list.SelectedItem = list.Items.Single(i => ((BaseFolderEntry)i.Tag).m_szName == "a.txt");
             string szTarget = Path.Combine(BehindTheChecks.Folder, "restored" + Guid.NewGuid().ToString("N")) + "/";
             Directory.CreateDirectory(szTarget);
-            using (RestoreProgressDlg dlg = new RestoreProgressDlg((DDSClientPeerRemotingServices)Drive.Get(form, "m_peerServices")))
+            using (RestoreProgressDlg dlg = RestoreDialog(form, szTarget))
             {
-                // As the dialog's Browse leaves it for one file kept under its name.
-                dlg.m_szRestoreRootPath = szTarget;
-                dlg.m_szTargetFilename = "a.txt";
-                dlg.m_node = docs;
-                dlg.m_SelectedItems = list.SelectedItems;
-                dlg.m_BrowserEngine = (BrowserEngine)Drive.Get(form, "m_BrowserEngine");
-                dlg.m_MainForm = form;
-                ((CheckBox)Drive.Get(dlg, "checkBoxOpenFolderAfterRestore")).Checked = false;
                 dlg.Show(form);
                 Button cancel = (Button)Drive.Get(dlg, "radButtonCancel");
                 Drive.Call(dlg, "radButtonRestore_Click", null, EventArgs.Empty);
@@ -129,6 +118,26 @@ public class JobTests
             }
             Assert.Equal(File.ReadAllBytes(Path.Combine(BehindTheChecks.Docs, "a.txt")), File.ReadAllBytes(Path.Combine(szTarget, "a.txt")));
         }
+    }
+
+    /// <summary>
+    /// The restore dialog for docs\a.txt, selected in the folder list, as MainForm's Restore action and
+    /// the dialog's Browse leave it for one file kept under its name in szTarget.
+    /// </summary>
+    internal static RestoreProgressDlg RestoreDialog(MainForm form, string szTarget)
+    {
+        BaseTreeNode docs = Select(form, BehindTheChecks.Docs);
+        RadListView list = ((FolderContentsListViewUC)Drive.Get(form, "folderContentsListViewUC")).ListView;
+        list.SelectedItem = list.Items.Single(i => ((BaseFolderEntry)i.Tag).m_szName == "a.txt");
+        RestoreProgressDlg dlg = new RestoreProgressDlg((DDSClientPeerRemotingServices)Drive.Get(form, "m_peerServices"));
+        dlg.m_szRestoreRootPath = szTarget;
+        dlg.m_szTargetFilename = "a.txt";
+        dlg.m_node = docs;
+        dlg.m_SelectedItems = list.SelectedItems;
+        dlg.m_BrowserEngine = (BrowserEngine)Drive.Get(form, "m_BrowserEngine");
+        dlg.m_MainForm = form;
+        ((CheckBox)Drive.Get(dlg, "checkBoxOpenFolderAfterRestore")).Checked = false;
+        return dlg;
     }
 
     [Fact]

@@ -162,24 +162,13 @@ public class ScreenTests
     {
         using (MainForm form = JobTests.AdminConsole())
         {
-            BaseTreeNode docs = JobTests.Select(form, BehindTheChecks.Docs);
-            RadListView list = ((FolderContentsListViewUC)Drive.Get(form, "folderContentsListViewUC")).ListView;
-            list.SelectedItem = list.Items.Single(i => ((BaseFolderEntry)i.Tag).m_szName == "a.txt");
             string szTarget = Path.Combine(BehindTheChecks.Folder, "over" + Guid.NewGuid().ToString("N")) + "/";
             Directory.CreateDirectory(szTarget);
             File.WriteAllText(szTarget + "a.txt", "older");
             string szAsked = null, szDetail = null;
             int iStep = 0;
-            using (RestoreProgressDlg dlg = new RestoreProgressDlg((DDSClientPeerRemotingServices)Drive.Get(form, "m_peerServices")))
+            using (RestoreProgressDlg dlg = JobTests.RestoreDialog(form, szTarget))
             {
-                // As MainForm's Restore action and the dialog's Browse leave it for one file kept under its name.
-                dlg.m_szRestoreRootPath = szTarget;
-                dlg.m_szTargetFilename = "a.txt";
-                dlg.m_node = docs;
-                dlg.m_SelectedItems = list.SelectedItems;
-                dlg.m_BrowserEngine = (BrowserEngine)Drive.Get(form, "m_BrowserEngine");
-                dlg.m_MainForm = form;
-                ((CheckBox)Drive.Get(dlg, "checkBoxOpenFolderAfterRestore")).Checked = false;
                 Answering(() => dlg.ShowDialog(form), f =>
                 {
                     if (f is FileOverwriteDlg)
