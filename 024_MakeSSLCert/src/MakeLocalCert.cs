@@ -34,7 +34,16 @@ namespace MakeSSLCert
                 SecureRandom random = new SecureRandom();
                 RsaKeyPairGenerator keyGenerator = new RsaKeyPairGenerator();
                 keyGenerator.Init(new KeyGenerationParameters(random, 2048));
-                AsymmetricCipherKeyPair serverKeys = keyGenerator.GenerateKeyPair();
+                // A private part with a leading zero byte is stored, but Mono's TLS cannot load such a
+                // key (its certificate then has no private key for the handshake): that pair is made again.
+                AsymmetricCipherKeyPair serverKeys;
+                RSAParameters rsaParameters;
+                do
+                {
+                    serverKeys = keyGenerator.GenerateKeyPair();
+                    rsaParameters = DotNetUtilities.ToRSAParameters((Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters)serverKeys.Private);
+                }
+                while (rsaParameters.D[0] == 0 || rsaParameters.DP[0] == 0 || rsaParameters.DQ[0] == 0 || rsaParameters.InverseQ[0] == 0);
 
                 X509Name subject = new X509Name("CN=" + CN);
                 X509V3CertificateGenerator generator = new X509V3CertificateGenerator();
@@ -70,7 +79,7 @@ namespace MakeSSLCert
                     }
                     store.Add(serverCert);
                     RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(KeyContainer(cert));
-                    rsa.ImportParameters(DotNetUtilities.ToRSAParameters((Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters)serverKeys.Private));
+                    rsa.ImportParameters(rsaParameters);
                     rsa.PersistKeyInCsp = true;
                     rsa.Clear();
                 }
