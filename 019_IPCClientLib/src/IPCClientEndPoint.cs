@@ -68,6 +68,12 @@ namespace IPCClientLib
                 // The same timeout bounds both the service-side work and this client's wait for
                 // the reply.
                 result = _ipcClient.GetResult(timeout);
+                // A cancelled call is still open on this client's channel, and its late reply
+                // would answer the next call: the next call takes a new client.
+                if (result.Length > 0 && result[0] == IPCClient._cancelledErrorMsg)
+                {
+                    _ipcClient = null;
+                }
             }
             catch (TimeoutException )
             {
@@ -169,8 +175,8 @@ namespace IPCClientLib
 
         public void SignalCancel()
         {
-            // Does nothing before the first send or after a failure, because no client exists
-            // then.
+            // Does nothing before the first send or after a failure or a cancel, because no client
+            // exists then.
             if (_ipcClient != null)
             {
                 _ipcClient.SignalCancel();

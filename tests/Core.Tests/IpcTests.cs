@@ -44,6 +44,31 @@ public class IpcTests
         }
     }
 
+    // The scheduler's Stop and the console's Cancel interrupt a call that the service still answers later.
+    [Fact]
+    public void CancelledRequestsLateReplyDoesNotAnswerTheNextRequest()
+    {
+        using (var host = Host())
+        {
+            var client = new IPCClientEndPoint();
+            var worker = new Thread(() =>
+            {
+                bool timedOut;
+                OnDemandJobItem first = IPCServerService.GetNextJob(IPCMessageType.OnDemandIPC, 20000, out timedOut);
+                client.SignalCancel();
+                Thread.Sleep(500);      // meanwhile the next request is sent; it reaches the service once the first is answered
+                first.SetComplete("OK:" + first.Request);
+                OnDemandJobItem second = IPCServerService.GetNextJob(IPCMessageType.OnDemandIPC, 20000, out timedOut);
+                second.SetComplete("OK:" + second.Request);
+            });
+            worker.Start();
+            Assert.Equal(new[] { "Error - The operation was cancelled." }, client.IPCSend("INFO_JOB\n1", 20000));
+            Assert.Equal(new[] { "OK:INFO_JOB\n2" }, client.IPCSend("INFO_JOB\n2", 20000));
+            worker.Join();
+            host.Close();
+        }
+    }
+
     [Fact]
     public void LoggerForwardsToTheLogToNetQueue()
     {
