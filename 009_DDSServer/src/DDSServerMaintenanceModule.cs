@@ -50,9 +50,10 @@ namespace DDSServer
 				m_backupDataManager = new BackupDataManager(m_szDataPath);
 				m_backupDataManager.OpenDatabase(m_uiMaxRTVersions, computerName);
 				UpdateVolumeStatus();
-				_roundTimer = new Timer(new TimerCallback(RunRound), null, 0, RoundIntervalMs);
 				_checkTimer = new Timer(new TimerCallback(RunIntegrityCheck), null, CheckIntervalMs, CheckIntervalMs);
 			}
+			// Started once the lock is free: a round that finds it taken is skipped.
+			_roundTimer = new Timer(new TimerCallback(RunRound), null, 0, RoundIntervalMs);
 		}
 
 		public void Stop()
