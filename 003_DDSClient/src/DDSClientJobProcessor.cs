@@ -8,6 +8,7 @@ using System.ServiceModel.Configuration;
 using System.Text;
 using System.Threading;
 
+using AlneMex;
 using DBackupCommsEngine;
 using DDSClientServices;
 using DDSErrorLib;
@@ -167,7 +168,13 @@ namespace DDSClient
 				case "INFO_JOB":
 					return HandleInfoJob(fields);
 				case "UIMSG_JOB":
-					m_log.Log(LBLogger.Level.ALWAYS, szRequest.Substring(fields[0].Length).Trim('\n'));
+					string szMessage = szRequest.Substring(fields[0].Length).Trim('\n');
+					m_log.Log(LBLogger.Level.ALWAYS, szMessage);
+					// Handed on to the tray monitor, which reads its InfoPopup/InfoFlash messages from this channel.
+					ClientMonitorComms monitorComms = new ClientMonitorComms();
+					if (monitorComms.OpenIPC(true))
+						monitorComms.SetData(szMessage);
+					monitorComms.CloseIPC();
 					return DDSErrors.GetErrorString(DDSErrors.DDSERROR.SUCCESS);
 				case "LOGTONET_JOB":
 					return WithServer("", (engine, netStream) =>

@@ -7,6 +7,9 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using AlneMex;
+using DDSClient;
+using DDSClientServices;
+using DDSErrorLib;
 using Microsoft.CSharp;
 using Microsoft.Win32;
 using Telerik.WinControls.UI;
@@ -83,12 +86,21 @@ public class TrayTests : IDisposable
         return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 
-    // A service's message, as the services send it, then the monitor's status tick.
-    void SendAndTick(string message)
+    // A service's message, as the services send it (the scheduler's UI messages as UIMSG_JOB, which the
+    // client service's job processor hands on), then the monitor's status tick.
+    void SendAndTick(string message, bool uiMessage = false)
     {
         ClientMonitorComms comms = new ClientMonitorComms();
         Assert.True(comms.OpenIPC(true));
-        Assert.True(comms.SetData(message));
+        if (uiMessage)
+        {
+            DDSClientJobProcessor processor = new DDSClientJobProcessor(new DDSClientAliveServers(true), new DDSClientConfig());
+            Assert.False(DDSErrors.IsError(processor.ProcessJob("UIMSG_JOB\n" + message)));
+        }
+        else
+        {
+            Assert.True(comms.SetData(message));
+        }
         PropertyInfo current = typeof(ClientMonitorForm).GetProperty("CurrentMessage", BindingFlags.Instance | BindingFlags.NonPublic);
         for (int i = 0; i != 50 && !((string)current.GetValue(m_form) ?? "").EndsWith(message); i++)
         {
@@ -169,15 +181,22 @@ public class TrayTests : IDisposable
     }
 
     [Fact]
-    public void ShowPopupsGatesThePopupsAndPersists()
+    public void SchedulersMessagesShowInCurrentActivityAndAsPopupsWhenShowPopupsIsOn()
     {
         RadDesktopAlert alert = Field<RadDesktopAlert>(m_form, "radDesktopAlert");
-        SendAndTick("InfoPopup:Backup complete");
-        Assert.Equal("Backup complete", alert.ContentText);
+        SendAndTick("InfoFlash:Starting scheduled backup.", true);
+        Assert.Equal("Starting scheduled backup.", alert.ContentText);
+        using (ActivityLogDlg dialog = new ActivityLogDlg { Owner = m_form })
+        {
+            Call(dialog, "radMenuItemRefresh_Click", null, EventArgs.Empty);
+            RadListView list = Field<RadListView>(dialog, "radListView");
+            Assert.Equal("InfoFlash", list.Items[0][1]);
+            Assert.Equal("Starting scheduled backup.", list.Items[0][2]);
+        }
 
         Call(m_form, "menuItem6_Click", null, EventArgs.Empty);
-        SendAndTick("InfoPopup:Not shown");
-        Assert.Equal("Backup complete", alert.ContentText);
+        SendAndTick("InfoPopup:Not shown", true);
+        Assert.Equal("Starting scheduled backup.", alert.ContentText);
         using (ClientMonitorForm next = new ClientMonitorForm())
         {
             Assert.False(Field<System.Windows.Forms.MenuItem>(next, "menuItem6").Checked);
