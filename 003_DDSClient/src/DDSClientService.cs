@@ -27,6 +27,20 @@ namespace DDSClient
 
         private DDSClientMain m_ddsClient = new DDSClientMain();
 
+        /// <summary>
+        /// The name the backup servers know this client by: the computer's name, "-" and the client's
+        /// CNS (kept under the client service's key), the form that the console and the server's
+        /// reports read.
+        /// </summary>
+        public static string ClientName
+        {
+            get
+            {
+                object cns = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\TelroLin Software\ObnoTra\ObnoTra Client Service", "CNS", null);
+                return System.Windows.Forms.SystemInformation.ComputerName + (cns == null ? "" : "-" + cns);
+            }
+        }
+
         public DDSClientService()
         {
             InitializeComponent();
@@ -68,7 +82,7 @@ namespace DDSClient
         private void doStart()
         {
             string sErr = "";
-            if (!m_ddsClient.Start(System.Windows.Forms.SystemInformation.ComputerName, ref sErr))
+            if (!m_ddsClient.Start(ClientName, ref sErr))
             {
                 LBLogger log = new LBLogger("DDSClient");
                 log.Log(LBLogger.Level.ALWAYS, sErr);

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Security;
 using System.Text;
 using System.Windows.Forms;
 using DDSClientServices;
@@ -17,24 +16,6 @@ using Xunit;
 /// </summary>
 public class AdminTests
 {
-    static bool s_bRegistered;
-
-    /// <summary>The admin console's main window once its BrowserEngine has passed the check (as JobTests), with its clients.</summary>
-    static MainForm AdminConsole()
-    {
-        MainForm form = JobTests.AdminConsole();
-        if (!s_bRegistered)
-        {
-            // The client's object record with its policy, as the server's CreateObjectNode request handler adds it.
-            WelbeTix.ClientPolicyManager policy = new WelbeTix.ClientPolicyManager(false);
-            policy.CreateDefaultPolicy();
-            s_bRegistered = new DDSServerDataInterface.DDSObjectData("TESTSERVER").AddObjectRecord("<objectrequest><clientname>" + BehindTheChecks.Client
-                + "</clientname><objecttype>3</objecttype><parentpath></parentpath><policy>" + SecurityElement.Escape(policy.AsString()) + "</policy></objectrequest>") > 0;
-        }
-        Drive.LoggingIn(() => Drive.Call(form, "PopulateClients"));
-        return form;
-    }
-
     /// <summary>
     /// Runs work (answering the login prompt) while a timer hands each open form to answer from
     /// the message loop, as a user at the screen would act on the dialogs.
@@ -89,7 +70,7 @@ public class AdminTests
     {
         // The reports folder (under local application data) in the test's folder.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", BehindTheChecks.Folder);
-        using (MainForm form = AdminConsole())
+        using (MainForm form = JobTests.AdminConsole())
         {
             // An event of the client, as its programs log one to the backup server.
             new LBLogger("AdminTests").Log(7, LBLogger.Level.Warning, "Console test", "An event of the client", true);
@@ -143,7 +124,7 @@ public class AdminTests
     [Fact]
     public void AdminConsoleShowsTheLiveStatsOfASelectedServer()
     {
-        using (MainForm form = AdminConsole())
+        using (MainForm form = JobTests.AdminConsole())
         {
             Drive.LoggingIn(() => ((TreeView)Drive.Get(form, "treeView")).SelectedNode = form.m_btnServers.Nodes[0]);
             RadListView list = (RadListView)Drive.Get(Drive.Get(form, "statsUC"), "radListView");
@@ -155,7 +136,7 @@ public class AdminTests
     public void AdminConsoleSetsTheServerPolicyAndPasswordAndAClientsPolicyAndShowsAbout()
     {
         const string NewPassword = "console-tests-2";
-        using (MainForm form = AdminConsole())
+        using (MainForm form = JobTests.AdminConsole())
         {
             ServerTreeNode server = (ServerTreeNode)form.m_btnServers.Nodes[0];
             TreeView tree = (TreeView)Drive.Get(form, "treeView");

@@ -28,8 +28,8 @@ using Xunit;
 /// </summary>
 public static class BehindTheChecks
 {
-    /// <summary>The client's name with its CNS suffix, as the backup server knows it.</summary>
-    public static readonly string Client = SystemInformation.ComputerName + "-" + Guid.NewGuid();
+    /// <summary>The client's name with its CNS suffix, as the client service registers it with the backup server.</summary>
+    public static string Client;
     public static string Folder;
     static string s_szAlive;
     public const string Password = "console-tests";
@@ -59,6 +59,11 @@ public static class BehindTheChecks
     static void StartOnce()
     {
         Folder = Path.Combine(Path.GetTempPath(), "ConsoleTests_" + Guid.NewGuid().ToString("N"));
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client Service"))
+        {
+            key.SetValue("CNS", Guid.NewGuid().ToString());
+        }
+        Client = DDSClientService.ClientName;
         using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\TelroLin Software\ObnoTra\ObnoTra Client"))
         {
             key.SetValue("UDPMulticastAddress", "127.0.0.1");
@@ -109,6 +114,11 @@ public static class BehindTheChecks
             + "<TotalErrors>1</TotalErrors></IxraNixJob></IxraNixJobData>");
         Job("BACKUP_JOB\n" + szJobData + "\n" + setID + "\nLogs\\JobData.xml");
         Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
+        // The client's object record with its policy, as the server's CreateObjectNode request handler adds it.
+        ClientPolicyManager clientPolicy = new ClientPolicyManager(false);
+        clientPolicy.CreateDefaultPolicy();
+        Assert.True(new DDSServerDataInterface.DDSObjectData("TESTSERVER").AddObjectRecord("<objectrequest><clientname>" + Client
+            + "</clientname><objecttype>3</objecttype><parentpath></parentpath><policy>" + System.Security.SecurityElement.Escape(clientPolicy.AsString()) + "</policy></objectrequest>") > 0);
     }
 
     /// <summary>Runs a client job through the job processor; it must not answer with an error.</summary>

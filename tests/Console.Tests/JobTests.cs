@@ -13,7 +13,7 @@ using Xunit;
 /// </summary>
 public class JobTests
 {
-    /// <summary>The admin console's main window once its BrowserEngine has passed the check.</summary>
+    /// <summary>The admin console's main window once its BrowserEngine has passed the check, with its servers and clients.</summary>
     internal static MainForm AdminConsole()
     {
         BehindTheChecks.Start();
@@ -30,8 +30,18 @@ public class JobTests
         {
             Drive.Set(Drive.Get(form, szControl), "m_BrowserEngine", engine);
         }
-        Drive.LoggingIn(() => form.BuildTree((string[][])Drive.Call(form, "GetActiveServers")));
+        Drive.LoggingIn(() =>
+        {
+            form.BuildTree((string[][])Drive.Call(form, "GetActiveServers"));
+            Drive.Call(form, "PopulateClients");
+        });
         return form;
+    }
+
+    /// <summary>The client's node, as the console lists it from the server under Workstations.</summary>
+    internal static ClientTreeNode Workstation(MainForm form)
+    {
+        return form.m_btnWorkstations.Nodes.Cast<ClientTreeNode>().Single(n => n.GetFullDDSPath() == "$ROOT\\" + BehindTheChecks.Client);
     }
 
     /// <summary>The child node szText of node, fetched as the tree fetches it on expanding.</summary>
@@ -46,8 +56,8 @@ public class JobTests
     {
         using (MainForm form = AdminConsole())
         {
-            ClientTreeNode client = new ClientTreeNode(BehindTheChecks.Client);
-            form.m_btnWorkstations.Nodes.Add(client);
+            ClientTreeNode client = Workstation(form);
+            Assert.Equal(SystemInformation.ComputerName, client.Text);
             BaseTreeNode docs = client;
             Drive.LoggingIn(() =>
             {
@@ -83,8 +93,7 @@ public class JobTests
     /// <summary>The client's folder szPath in its "All Files" set, fetched and selected as the user opens it.</summary>
     internal static BaseTreeNode Select(MainForm form, string szPath)
     {
-        BaseTreeNode node = new ClientTreeNode(BehindTheChecks.Client);
-        form.m_btnWorkstations.Nodes.Add(node);
+        BaseTreeNode node = Workstation(form);
         Drive.LoggingIn(() =>
         {
             foreach (string szText in ("All Files" + szPath).Split('/'))

@@ -107,9 +107,7 @@ public class ScreenTests
         {
             using (MainForm form = JobTests.AdminConsole())
             {
-                // As the client parser files a workstation.
-                ClientTreeNode client = new ClientTreeNode(BehindTheChecks.Client) { ImageIndex = MainForm.WORKSTATION_ICON_INDEX };
-                form.m_btnWorkstations.Nodes.Add(client);
+                ClientTreeNode client = JobTests.Workstation(form);
                 string[] row = null;
                 string szCriteria = null;
                 int iStep = 0;
