@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Windows.Forms;
 using SysaRia;
 using Xunit;
 
 // The admin console (022) and the file versions browser (027), without the licence key: the
-// tree and folder model they build from the servers' data, the sorter and Back.
+// tree and folder model they build from the servers' data, and the sorter.
 public class ConsoleTests
 {
     const string Guid1 = "-11111111-2222-3333-4444-555555555555";
@@ -90,31 +88,5 @@ public class ConsoleTests
             Assert.True(sorter.Compare(items[1], items[0]) < 0);
             Assert.True(sorter.Compare(items[0], items[1]) > 0);
         }
-    }
-
-    [Fact]
-    public void BackGoesUpOneFolderAndStopsAtTheBrowsingRoot()
-    {
-        Type formType = typeof(ShellFileVersionsApp.ListViewColumnSorter).Assembly.GetType("ShellFileVersionsApp.Form1");
-        object form = FormatterServices.GetUninitializedObject(formType);
-        BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
-        TreeView tree = new TreeView();
-        BaseTreeNode root = new BaseTreeNode("data");
-        BaseTreeNode sub = new BaseTreeNode("sub");
-        tree.Nodes.Add(root);
-        root.Nodes.Add(sub);
-        tree.SelectedNode = sub;
-        formType.GetField("FolderTreeView", flags).SetValue(form, tree);
-        formType.GetField("m_btnRootTreeNode", flags).SetValue(form, root);
-        formType.GetField("m_szOriginalPath", flags).SetValue(form, "c:\\data\\sub");
-        MethodInfo goBack = formType.GetMethod("GoBack", flags);
-
-        goBack.Invoke(form, null);
-        Assert.Same(root, tree.SelectedNode);
-        Assert.Equal("c:\\data", formType.GetField("m_szOriginalPath", flags).GetValue(form));
-
-        goBack.Invoke(form, null);
-        Assert.Same(root, tree.SelectedNode);
-        Assert.Equal("c:\\data", formType.GetField("m_szOriginalPath", flags).GetValue(form));
     }
 }

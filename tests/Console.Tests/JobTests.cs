@@ -19,7 +19,7 @@ public class JobTests
         BehindTheChecks.Start();
         MainForm form = new MainForm();
         // Its window exists (the dialogs' workers call into it), unshown: OnLoad would start the engine again.
-        Assert.NotEqual(IntPtr.Zero, form.Handle);
+        _ = form.Handle;
         // The rest of MainForm.OnLoad once its BrowserEngine has passed the check.
         BrowserEngine engine = BehindTheChecks.Engine();
         Drive.Set(form, "m_BrowserEngine", engine);

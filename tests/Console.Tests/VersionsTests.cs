@@ -193,7 +193,7 @@ public class VersionsTests
     }
 
     [Fact]
-    public void BackGoesUpOneFolder()
+    public void BackGoesUpOneFolderAndStopsAtTheBrowsingRoot()
     {
         string szErr;
         using (Form1 form = Open(Folder, out szErr))
@@ -203,6 +203,9 @@ public class VersionsTests
             Assert.Equal(new[] { "b.txt" }, List(form, "radListViewFolderContents").Items.Select(i => i.Text));
             Drive.Call(form, "radButtonUpFolder_Click", null, EventArgs.Empty);
             Assert.Equal(new[] { "a.txt", "sub" }, List(form, "radListViewFolderContents").Items.Select(i => i.Text).OrderBy(n => n));
+            Assert.Equal(Folder, Drive.Get(form, "m_szOriginalPath"));
+            // At the browsing root, Back stays there.
+            Drive.Call(form, "radButtonUpFolder_Click", null, EventArgs.Empty);
             Assert.Equal(Folder, Drive.Get(form, "m_szOriginalPath"));
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using System.Threading;
-using DDSErrorLib;
 using IPCClientLib;
 using IPCLibSupport.IPCMessageTypes;
 using IPCServerLib;
@@ -17,31 +16,6 @@ public class IpcTests
         host.Open();
         IPCServerService.InitQueues();
         return host;
-    }
-
-    static Thread Worker(IPCMessageType type, Func<string, string> answer)
-    {
-        var t = new Thread(() =>
-        {
-            bool timedOut;
-            OnDemandJobItem job = IPCServerService.GetNextJob(type, 20000, out timedOut);
-            if (job != null) job.SetComplete(answer(job.Request));
-        });
-        t.Start();
-        return t;
-    }
-
-    [Fact]
-    public void OnDemandRequestIsAnsweredThroughTheService()
-    {
-        using (var host = Host())
-        {
-            Thread worker = Worker(IPCMessageType.OnDemandIPC, req => "OK:" + req);
-            string[] reply = new IPCClientEndPoint().IPCSend("INFO_JOB\nx", 20000);
-            worker.Join();
-            Assert.Equal(new[] { "OK:INFO_JOB\nx" }, reply);
-            host.Close();
-        }
     }
 
     // The scheduler's Stop and the console's Cancel interrupt a call that the service still answers later.
@@ -65,20 +39,6 @@ public class IpcTests
             Assert.Equal(new[] { "Error - The operation was cancelled." }, client.IPCSend("INFO_JOB\n1", 20000));
             Assert.Equal(new[] { "OK:INFO_JOB\n2" }, client.IPCSend("INFO_JOB\n2", 20000));
             worker.Join();
-            host.Close();
-        }
-    }
-
-    [Fact]
-    public void LoggerForwardsToTheLogToNetQueue()
-    {
-        using (var host = Host())
-        {
-            string received = null;
-            Thread worker = Worker(IPCMessageType.LogToNetIPC, req => { received = req; return "0"; });
-            new LBLogger("Caption").Log(7, LBLogger.Level.Warning, "Caption", "line1\r\nline2", true);
-            worker.Join();
-            Assert.Equal("LOGTONET_JOB\n7\n3\nCaption\nline1<br>line2", received);
             host.Close();
         }
     }

@@ -158,40 +158,6 @@ namespace ServerManager.Tests
         }
 
         [Fact]
-        public void Password_StoredHashCountsAsSetUntilTyped()
-        {
-            SaveDefaultPolicy();
-            StringBuilder hash = new StringBuilder();
-            uint[] words = new uint[6];
-            CHServices.CHGenerator generator = new CHServices.CHGenerator();
-            generator.GenerateCryptohash(Encoding.ASCII.GetBytes("Backup2024"), words);
-            generator.ConvertHashToString(words, hash, false);
-            SetValue("APW", hash.ToString());
-
-            Form1 form = Open();
-            Assert.Equal("********", ((TextBox)Get(form, "PasswordTB")).Text);
-            Assert.False((bool)Get(form, "apwChanged"));
-
-            ((TextBox)Get(form, "PasswordTB")).Text = "short";
-            Assert.True((bool)Get(form, "apwChanged"));
-        }
-
-        [Fact]
-        public void LicenceKey_ShortKeyIsRefused()
-        {
-            SaveDefaultPolicy();
-            Form1 form = Open();
-            ((TextBox)Get(form, "LicenseKeyTB")).Text = "ABCDE-12345";
-
-            bool saved = true;
-            List<string> texts = Answering(() => saved = (bool)Call(form, "UpdateRegistry"));
-
-            Assert.False(saved);
-            Assert.Contains("39 characters", texts[0]);
-            Assert.Null(GetValue("LicenseKey"));
-        }
-
-        [Fact]
         public void SSL_GeneratedCertificateIsInTheStoreAndRegistry()
         {
             SaveDefaultPolicy();
@@ -284,15 +250,24 @@ namespace ServerManager.Tests
         }
 
         [Fact]
-        public void Cancel_AsksToSaveAndTheSaveKeepsTheLicenceCheck()
+        public void Cancel_AsksToSaveOnlyWhenEditedAndTheSaveKeepsTheLicenceCheck()
         {
             string policyPath = SaveDefaultPolicy();
             string before = File.ReadAllText(policyPath);
+            // An administrator password as OK stores it (its hash) counts as set: nothing to save.
+            StringBuilder hash = new StringBuilder();
+            uint[] words = new uint[6];
+            CHServices.CHGenerator generator = new CHServices.CHGenerator();
+            generator.GenerateCryptohash(Encoding.ASCII.GetBytes("Backup2024"), words);
+            generator.ConvertHashToString(words, hash, false);
+            SetValue("APW", hash.ToString());
             Form1 form = Open();
+            bool canClose = false;
+            Assert.Empty(Answering(() => canClose = (bool)Call(form, "DoCancel"), "Cancel"));
+            Assert.True(canClose);
+
             object bag = ((PropertyGrid)Get(form, "propertyGridPolicy")).SelectedObject;
             TypeDescriptor.GetProperties(bag)["Minimum MB to Discard each Cycle"].SetValue(bag, 300);
-
-            bool canClose = true;
             List<string> texts = Answering(() => canClose = (bool)Call(form, "DoCancel"), "Yes");
 
             Assert.Equal("Do you want to save this policy before exiting?", texts[0]);

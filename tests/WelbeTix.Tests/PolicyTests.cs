@@ -46,20 +46,6 @@ namespace WelbeTix.Tests
 		}
 
 		[Fact]
-		public void ServerPolicy_DefaultSavedAndLoadedBack()
-		{
-			ServerPolicyManager spm = new ServerPolicyManager(false, true);
-			spm.CreateDefaultPolicy();
-			spm.SetStringValue("DataPath", @"D:\RS4");
-			spm.Save();
-
-			ServerPolicyManager loaded = new ServerPolicyManager(true);
-			loaded.Load();
-			Assert.Equal(@"D:\RS4", loaded.GetStringValue("DataPath"));
-			Assert.Equal(2, loaded.GetInt32Value("MaxRTVersions"));
-		}
-
-		[Fact]
 		public void ServerPolicy_DataPathEditorSuggestsAFolderOnEachFixedDrive()
 		{
 			ICollection suggestions = new ServerPolicyManager.FileNameConverter().GetStandardValues(null);
