@@ -114,11 +114,8 @@ public static class BehindTheChecks
             + "<TotalErrors>1</TotalErrors></IxraNixJob></IxraNixJobData>");
         Job("BACKUP_JOB\n" + szJobData + "\n" + setID + "\nLogs\\JobData.xml");
         Job("CLOSENAMEDBACKUPSET_JOB\n" + setID + "\nFalse\nCOMPLETE");
-        // The client's object record with its policy, as the server's CreateObjectNode request handler adds it.
-        ClientPolicyManager clientPolicy = new ClientPolicyManager(false);
-        clientPolicy.CreateDefaultPolicy();
-        Assert.True(new DDSServerDataInterface.DDSObjectData("TESTSERVER").AddObjectRecord("<objectrequest><clientname>" + Client
-            + "</clientname><objecttype>3</objecttype><parentpath></parentpath><policy>" + System.Security.SecurityElement.Escape(clientPolicy.AsString()) + "</policy></objectrequest>") > 0);
+        // The server registers the client whose backups it holds as it opens its data at its next start.
+        maintenance.GetBackupDataManager().OpenDatabase(2, "TESTSERVER");
     }
 
     /// <summary>Runs a client job through the job processor; it must not answer with an error.</summary>
@@ -169,7 +166,7 @@ public static class Drive
 
     /// <summary>
     /// Runs work while a timer on this thread answers the console's server login prompt with the
-    /// administrator password, as a user at the screen would.
+    /// administrator password, and its question about a client without a policy, as a user at the screen would.
     /// </summary>
     public static void LoggingIn(Action work)
     {
@@ -183,6 +180,12 @@ public static class Drive
                     {
                         f.Controls.OfType<TextBox>().Single().Text = BehindTheChecks.Password;
                         f.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                    }
+                    else if (f is SysaRia.InfoDlg)
+                    {
+                        // A client that the server registered has no policy yet: the default, for every such client.
+                        f.Controls.OfType<CheckBox>().Single().Checked = true;
+                        f.DialogResult = DialogResult.OK;
                     }
                 }
             };
