@@ -46,6 +46,7 @@ namespace DDSServer
 			lock (_lock)
 			{
 				m_szComputerName = computerName;
+				DDSServerCommsEngineAsync.m_dtServerStartTime = DateTime.Now;
 				LoadPolicySettings();
 				m_backupDataManager = new BackupDataManager(m_szDataPath);
 				m_backupDataManager.OpenDatabase(m_uiMaxRTVersions, computerName);

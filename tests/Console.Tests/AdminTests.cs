@@ -128,7 +128,7 @@ public class AdminTests
         {
             Drive.LoggingIn(() => ((TreeView)Drive.Get(form, "treeView")).SelectedNode = form.m_btnServers.Nodes[0]);
             RadListView list = (RadListView)Drive.Get(Drive.Get(form, "statsUC"), "radListView");
-            Assert.Contains("Server Running Time", list.Items.Select(i => i.Text));
+            Assert.StartsWith("0 days, ", (string)list.Items.Single(i => i.Text == "Server Running Time")[1]);
         }
     }
 
