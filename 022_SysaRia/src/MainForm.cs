@@ -819,25 +819,15 @@ namespace SysaRia
 
         private void DoRestore(BaseTreeNode node, ListViewSelectedItemCollection items)
         {
-            using (FolderBrowserDialog folderDlg = new FolderBrowserDialog())
+            using (RestoreProgressDlg dlg = new RestoreProgressDlg(m_peerServices))
             {
-                folderDlg.Description = "Restore the selected files and folders to:";
-                if (folderDlg.ShowDialog(this) != DialogResult.OK)
-                {
-                    return;
-                }
-                using (RestoreProgressDlg dlg = new RestoreProgressDlg(m_peerServices))
-                {
-                    string szTarget = folderDlg.SelectedPath;
-                    dlg.m_szRestoreRootPath = szTarget.EndsWith("\\") ? szTarget : szTarget + "\\";
-                    dlg.m_node = node;
-                    dlg.m_SelectedItems = items;
-                    dlg.m_BrowserEngine = m_BrowserEngine;
-                    dlg.m_MainForm = this;
-                    dlg.m_szComputerName = SystemInformation.ComputerName;
-                    dlg.StartPosition = FormStartPosition.CenterParent;
-                    dlg.ShowDialog(this);
-                }
+                dlg.m_node = node;
+                dlg.m_SelectedItems = items;
+                dlg.m_BrowserEngine = m_BrowserEngine;
+                dlg.m_MainForm = this;
+                dlg.m_szComputerName = SystemInformation.ComputerName;
+                dlg.StartPosition = FormStartPosition.CenterParent;
+                dlg.ShowDialog(this);
             }
         }
 

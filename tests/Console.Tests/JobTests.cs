@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DDSClientServices;
 using SysaRia;
@@ -112,41 +113,48 @@ public class JobTests
         {
             string szTarget = Path.Combine(BehindTheChecks.Folder, "restored" + Guid.NewGuid().ToString("N")) + "/";
             Directory.CreateDirectory(szTarget);
-            using (RestoreProgressDlg dlg = RestoreDialog(form, szTarget))
-            {
-                dlg.Show(form);
-                Button cancel = (Button)Drive.Get(dlg, "radButtonCancel");
-                Drive.Call(dlg, "radButtonRestore_Click", null, EventArgs.Empty);
-                DateTime end = DateTime.Now.AddSeconds(60);
-                while (cancel.Text != "Close" && DateTime.Now < end)
-                {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(20);
-                }
-                Assert.Equal("Close", cancel.Text);
-            }
+            Restore(form, szTarget + "a.txt", f => false);
             Assert.Equal(File.ReadAllBytes(Path.Combine(BehindTheChecks.Docs, "a.txt")), File.ReadAllBytes(Path.Combine(szTarget, "a.txt")));
         }
     }
 
     /// <summary>
-    /// The restore dialog for docs\a.txt, selected in the folder list, as MainForm's Restore action and
-    /// the dialog's Browse leave it for one file kept under its name in szTarget.
+    /// Restores docs\a.txt to szPathname as the user does: Restore in the folder list's menu, then in the
+    /// dialog that opens, Browse (its save dialog answered with szPathname) and Restore. answer takes each
+    /// dialog first; the restore dialog is closed once done unless answer takes it.
     /// </summary>
-    internal static RestoreProgressDlg RestoreDialog(MainForm form, string szTarget)
+    internal static void Restore(MainForm form, string szPathname, Func<Form, bool> answer)
     {
-        BaseTreeNode docs = Select(form, BehindTheChecks.Docs);
-        RadListView list = ((FolderContentsListViewUC)Drive.Get(form, "folderContentsListViewUC")).ListView;
-        list.SelectedItem = list.Items.Single(i => ((BaseFolderEntry)i.Tag).m_szName == "a.txt");
-        RestoreProgressDlg dlg = new RestoreProgressDlg((DDSClientPeerRemotingServices)Drive.Get(form, "m_peerServices"));
-        dlg.m_szRestoreRootPath = szTarget;
-        dlg.m_szTargetFilename = "a.txt";
-        dlg.m_node = docs;
-        dlg.m_SelectedItems = list.SelectedItems;
-        dlg.m_BrowserEngine = (BrowserEngine)Drive.Get(form, "m_BrowserEngine");
-        dlg.m_MainForm = form;
-        ((CheckBox)Drive.Get(dlg, "checkBoxOpenFolderAfterRestore")).Checked = false;
-        return dlg;
+        Select(form, BehindTheChecks.Docs);
+        RestoreProgressDlg dlg = null;
+        Func<string, object> save = szField => typeof(FileDialog).GetField(szField, BindingFlags.Instance | BindingFlags.NonPublic)
+            .GetValue(Drive.Get(dlg, "RestoreSaveFileDialog"));
+        ScreenTests.Act(form, "restoreToolStripMenuItem_Click", f =>
+        {
+            if (answer(f))
+            {
+                return;
+            }
+            if (dlg == null && f is RestoreProgressDlg)
+            {
+                dlg = (RestoreProgressDlg)f;
+                ((CheckBox)Drive.Get(dlg, "checkBoxOpenFolderAfterRestore")).Checked = false;
+                dlg.BeginInvoke((MethodInvoker)(() => Drive.Call(dlg, "radButtonBrowse_Click", null, EventArgs.Empty)));
+            }
+            else if (dlg != null && f == save("form"))
+            {
+                ((ComboBox)save("fileNameComboBox")).Text = szPathname;
+                ((Button)save("openSaveButton")).PerformClick();
+            }
+            else if (f == dlg && ((Button)Drive.Get(dlg, "radButtonRestore")).Enabled)
+            {
+                Drive.Call(dlg, "radButtonRestore_Click", null, EventArgs.Empty);
+            }
+            else if (f == dlg && ((Button)Drive.Get(dlg, "radButtonCancel")).Text == "Close")
+            {
+                ((Button)Drive.Get(dlg, "radButtonCancel")).PerformClick();
+            }
+        }, "a.txt");
     }
 
     [Fact]

@@ -37,7 +37,7 @@ public class ScreenTests
     }
 
     /// <summary>Selects the named entries of the folder contents list and takes its menu action szHandler.</summary>
-    static void Act(MainForm form, string szHandler, Action<Form> answer, params string[] names)
+    internal static void Act(MainForm form, string szHandler, Action<Form> answer, params string[] names)
     {
         FolderContentsListViewUC uc = (FolderContentsListViewUC)Drive.Get(form, "folderContentsListViewUC");
         foreach (ListViewDataItem item in uc.ListView.Items)
@@ -164,39 +164,37 @@ public class ScreenTests
             Directory.CreateDirectory(szTarget);
             File.WriteAllText(szTarget + "a.txt", "older");
             string szAsked = null, szDetail = null;
-            int iStep = 0;
-            using (RestoreProgressDlg dlg = JobTests.RestoreDialog(form, szTarget))
+            bool bDetailAsked = false;
+            JobTests.Restore(form, szTarget + "a.txt", f =>
             {
-                Answering(() => dlg.ShowDialog(form), f =>
+                if (f is FileOverwriteDlg)
                 {
-                    if (f is FileOverwriteDlg)
+                    szAsked = Text(f, "FileNameLabel");
+                    ((Button)Drive.Get(f, "radButtonYes")).PerformClick();
+                }
+                else if (f is RestoreDetailDlg)
+                {
+                    szDetail = Text(f, "radTextBoxDetails");
+                    f.DialogResult = DialogResult.OK;
+                }
+                else if (f is RestoreProgressDlg && Text(f, "radButtonCancel") == "Close" && szDetail == null)
+                {
+                    // The restore is done: its log's detail is read before the dialog is closed.
+                    if (!bDetailAsked)
                     {
-                        szAsked = Text(f, "FileNameLabel");
-                        ((Button)Drive.Get(f, "radButtonYes")).PerformClick();
+                        bDetailAsked = true;
+                        ((ListView)Drive.Get(f, "listViewLog")).Items[0].Selected = true;
+                        f.BeginInvoke((MethodInvoker)(() => Drive.Call(f, "listViewLog_DoubleClick", null, EventArgs.Empty)));
                     }
-                    else if (f is RestoreDetailDlg)
-                    {
-                        szDetail = Text(f, "radTextBoxDetails");
-                        f.DialogResult = DialogResult.OK;
-                    }
-                    else if (f == dlg && iStep == 0)
-                    {
-                        iStep++;
-                        Drive.Call(dlg, "radButtonRestore_Click", null, EventArgs.Empty);
-                    }
-                    else if (f == dlg && Text(dlg, "radButtonCancel") == "Close" && iStep == 1)
-                    {
-                        iStep++;
-                        ((ListView)Drive.Get(dlg, "listViewLog")).Items[0].Selected = true;
-                        dlg.BeginInvoke((MethodInvoker)(() => Drive.Call(dlg, "listViewLog_DoubleClick", null, EventArgs.Empty)));
-                    }
-                    else if (f == dlg && szDetail != null)
-                    {
-                        ((Button)Drive.Get(dlg, "radButtonCancel")).PerformClick();
-                    }
-                });
-            }
-            Assert.Equal("This folder already contains a file named 'a.txt'.", szAsked);
+                }
+                else
+                {
+                    return false;
+                }
+                return true;
+            });
+            // The dialog splits the save dialog's name at its last '\'; Mono's has none, so the whole path is named.
+            Assert.Equal("This folder already contains a file named '" + szTarget + "a.txt'.", szAsked);
             Assert.Equal("first file", File.ReadAllText(szTarget + "a.txt"));
             Assert.EndsWith("Restore started.", szDetail);
         }
