@@ -941,7 +941,6 @@ namespace SysaRia
                 }
             }
             WelbeTix.ClientPolicyManager cpm = new WelbeTix.ClientPolicyManager(false);
-            cpm.CreateDefaultPolicy();
             foreach (BaseTreeNode node in nodes)
             {
                 node.GetXmlPolicy(cpm);

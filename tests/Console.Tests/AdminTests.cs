@@ -140,7 +140,8 @@ public class AdminTests
         {
             ServerTreeNode server = (ServerTreeNode)form.m_btnServers.Nodes[0];
             TreeView tree = (TreeView)Drive.Get(form, "treeView");
-            bool bServerAnswered = false, bClientAnswered = false, bAbout = false;
+            bool bServerAnswered = false, bClientAnswered = false, bReopened = false, bAbout = false;
+            string szShown = null;
             Answering(f =>
             {
                 if (f is ServerPropertiesDlg && !bServerAnswered)
@@ -159,6 +160,12 @@ public class AdminTests
                     SetProperty(f.Controls.OfType<ClientPropertyEditControl>().Single(), "Slow Link Threshold (ms)", 432);
                     f.DialogResult = DialogResult.OK;
                 }
+                else if (f.Text == "Client Properties" && bReopened && szShown == null)
+                {
+                    object bag = ((PropertyGrid)Drive.Get(f.Controls.OfType<ClientPropertyEditControl>().Single(), "propertyGrid1")).SelectedObject;
+                    szShown = Convert.ToString(TypeDescriptor.GetProperties(bag)["Slow Link Threshold (ms)"].GetValue(bag));
+                    f.DialogResult = DialogResult.Cancel;
+                }
                 else if (f is AboutDlg)
                 {
                     bAbout = true;
@@ -172,11 +179,15 @@ public class AdminTests
             {
                 tree.SelectedNode = form.m_btnWorkstations;
                 Properties(form, form.m_btnWorkstations.Nodes[0].Text);
+                // Opened again, the client's Properties show the value it now has.
+                bReopened = true;
+                Properties(form, form.m_btnWorkstations.Nodes[0].Text);
                 tree.SelectedNode = form.m_btnServers;
                 Properties(form, server.Text);
                 ((Menu)form.Menu).MenuItems[2].MenuItems[0].PerformClick();
             });
             Assert.True(bAbout);
+            Assert.Equal("432", szShown);
 
             // A new session logs in with the new password, sees the policies set, and puts the old password back.
             BrowserEngine engine = BehindTheChecks.Engine();
