@@ -503,8 +503,9 @@ namespace F2FDDSDataStoreV4
 		#region Finding
 
 		/// <summary>
-		/// Lists a folder of the store. The client's own folder lists its backup sets (the time they
-		/// were made as MT=high:low, their flags as FL=hex) and "All Files"; any other folder its
+		/// Lists a folder of the store. The client's own folder lists its backup sets (their flags as
+		/// BS_hex, the time they were made as CT=high:low and last changed, as their .lbs file was
+		/// rewritten, as MT=high:low) and "All Files"; any other folder its
 		/// sub-folders and each version of its files (MT=, BT=, the size; RTF for a real-time one);
 		/// under a named set, only those stored while it was open.
 		/// </summary>
@@ -531,7 +532,7 @@ namespace F2FDDSDataStoreV4
 				{
 					Dictionary<string, string> set = ReadSet(lbs);
 					long made = File.GetCreationTime(lbs).ToFileTime();
-					m_found.Add(new string[] { set["Name"], "BS_" + set["Flags"] + "\nCT=" + HiLo(made), "", "", "0", "" });
+					m_found.Add(new string[] { set["Name"], "BS_" + set["Flags"] + "\nCT=" + HiLo(made) + "\nMT=" + HiLo(File.GetLastWriteTime(lbs).ToFileTime()), "", "", "0", "" });
 				}
 				m_found.Add(new string[] { "All Files", "BS_0", "", "", "0", "" });
 				return ERROR_SUCCESS;

@@ -76,6 +76,9 @@ public class JobTests
             PrimaryFileFolderEntry file = (PrimaryFileFolderEntry)docs.FindExistingFolderEntry(BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE, "a.txt");
             Assert.Equal(10, file.m_lOriginalSize);
             Assert.Equal(BehindTheChecks.Client, file.OwnerNode.GetFullDDSPath().Split('\\')[1]);
+            // The client's own list dates each set by its last change.
+            Drive.LoggingIn(() => ((TreeView)Drive.Get(form, "treeView")).SelectedNode = client);
+            Assert.StartsWith(DateTime.Today.ToShortDateString() + " ", (string)list.Items.Single(i => i.Text == "Nightly")[4]);
 
             // A named set lists what was stored in it.
             BaseTreeNode inSet = client;
