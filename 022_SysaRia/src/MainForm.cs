@@ -136,9 +136,6 @@ namespace SysaRia
         {
             InitializeComponent();
             m_MachineStats = new MachineStats(this);
-            eventsControl.m_log = m_log;
-            reportingControl.m_log = m_log;
-            reportingControl.mainForm = this;
             statsUC.m_log = m_log;
             findResultsUC.m_log = m_log;
             BuildTree(new string[0][]);
@@ -164,6 +161,14 @@ namespace SysaRia
             folderContentsListViewUC.m_eventAction += new FCLVActionEventHandler(folderContentsListViewUC_m_eventAction);
             eventsControl.Dock = reportingControl.Dock = statsUC.Dock = findResultsUC.Dock = DockStyle.Fill;
             eventsControl.mainForm = this;
+            eventsControl.m_log = m_log;
+            reportingControl.m_log = m_log;
+            reportingControl.mainForm = this;
+            // Loaded before they go on their tabs (a control on an unshown tab loads only when the tab
+            // is first shown): each sets the reports folder, and the Reports control makes it and its
+            // support files, so a report can be saved before the Reports tab is ever opened.
+            eventsControl.CreateControl();
+            reportingControl.CreateControl();
             statsUC.mainForm = this;
             findResultsUC.mainForm = this;
             tabPageContents.Controls.Add(folderContentsListViewUC);
@@ -619,6 +624,11 @@ namespace SysaRia
 
         public void NewReportGenerated(string szFileName)
         {
+            if (szFileName == null)
+            {
+                // The report could not be written; the events control has logged why.
+                return;
+            }
             tabControl.SelectedTab = tabPageReports;
             reportingControl.ActivateNewReport(szFileName);
         }

@@ -468,7 +468,8 @@ namespace Telerik.WinControls.UI
                 {
                     value.Selected = true;
                     value.Focused = true;
-                    if (IsHandleCreated)
+                    // Scrolled to only in a shown list: a hidden one has no room to scroll in.
+                    if (IsHandleCreated && Visible)
                         value.EnsureVisible();
                 }
                 if (!IsHandleCreated)

@@ -68,7 +68,8 @@ public class AdminTests
     [Fact]
     public void AdminConsoleListsEventsWithOptionsAndDetailsAndSavesListsAndDeletesAReport()
     {
-        // The reports folder (under local application data) in the test's folder.
+        // The reports folder (under local application data) in the test's folder, where it does not exist yet.
+        BehindTheChecks.Start();
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", BehindTheChecks.Folder);
         using (MainForm form = JobTests.AdminConsole())
         {
@@ -76,9 +77,6 @@ public class AdminTests
             new LBLogger("AdminTests").Log(7, LBLogger.Level.Warning, "Console test", "An event of the client", true);
             EventsControl events = (EventsControl)Drive.Get(form, "eventsControl");
             ReportingControl reporting = (ReportingControl)Drive.Get(form, "reportingControl");
-            // As each control does on loading.
-            Drive.Call(events, "ReportingControl_Load", null, EventArgs.Empty);
-            Drive.Call(reporting, "ReportingControl_Load", null, EventArgs.Empty);
             RadListView eventList = (RadListView)Drive.Get(events, "listViewReports");
             RadListView reportList = (RadListView)Drive.Get(reporting, "listViewReports");
             string szDetails = null;
@@ -115,6 +113,9 @@ public class AdminTests
                 Assert.Single(reportList.Items);
                 reportList.SelectedItem = reportList.Items[0];
                 Drive.Call(reporting, "deleteToolStripMenuItem_Click", null, EventArgs.Empty);
+                // A report that cannot be written (its folder gone) opens nothing, and the console stays.
+                Directory.Delete(Path.Combine(BehindTheChecks.Folder, "TelroLin", "ObnoTra Server", "Reports"), true);
+                Drive.Call(events, "linkLabelSaveAsReport_LinkClicked", null, null);
             });
             Assert.Equal(SystemInformation.ComputerName, szDetails);
             Assert.Empty(reportList.Items);
