@@ -182,6 +182,7 @@ namespace ByteLevelFileLibSupport
 			if(!m_IsClosed && ByteLevelComCtrl != null)
 			{
 				this.ByteLevelComCtrl.DiffStream_Close();
+				m_IsClosed = true;
 			}
 		}//Dispose
 
