@@ -1650,8 +1650,11 @@ namespace DBackupCommsEngine
                 }
                 string sStoreNameInRegistry = sToBeStored;
                 oKey = Registry.LocalMachine.OpenSubKey(m_strKey, m_bolWritable);
-                // sToBeStored is never null here, so a call that checks no file writes "" and the
-                // next list is walked from the start.
+                // A call that checks no real file keeps the resume point already stored.
+                if (sStoreNameInRegistry == "")
+                {
+                    sStoreNameInRegistry = Convert.ToString(oKey.GetValue("LastFileCRCChecked", ""));
+                }
                 if (sStoreNameInRegistry != null)
                 {
                     oKey.SetValue("LastFileCRCChecked", sStoreNameInRegistry);
