@@ -624,7 +624,7 @@ namespace DBackupCommsEngine
 
                         if (bytesToAppend == 1)
                         {
-                            _rawBuffer[0] = _rawBuffer[bytesRead - 1];
+                            _rawBuffer[0] = _rawBuffer[m_lCurrentBufferContentLength - 1];
                         }
 
                         m_lCurrentBufferContentLength = bytesToAppend;
@@ -3529,9 +3529,9 @@ namespace DBackupCommsEngine
                 return SendSetServerPolicyResponse(DDSErrors.DDSERROR.DDSERROR_AUTH_DENIED);
             }
 
-            SetServerPolicy(m_szTextData);
+            DDSErrors.DDSERROR policyResult = SetServerPolicy(m_szTextData);
 
-            bContinue = SendSetServerPolicyResponse(DDSErrors.DDSERROR.DDSERROR_SUCCESS);
+            bContinue = SendSetServerPolicyResponse(policyResult);
 
             return bContinue;
         }
@@ -4068,7 +4068,7 @@ namespace DBackupCommsEngine
             try
             {
                 currentMsgHeader.szSignature = szDDSMsgSignature;
-                currentMsgHeader.msgType = DBackupMsgType.DBackupMsgType_DDSServer_DeleteBackupSetResponse;
+                currentMsgHeader.msgType = responseType;
                 currentMsgHeader.dataType = DBackupMsgDataType.DBackupMsgDataType_Literal;
                 currentMsgHeader.lDataSize = (int)ddsReturn;
 
