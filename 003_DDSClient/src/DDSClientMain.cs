@@ -22,6 +22,7 @@ namespace DDSClient
 		DDSClientConfig m_ddsClientConfig = new DDSClientConfig();
 
 		private Timer m_timer;
+		private readonly object _timerLock = new object();
 
 		public DDSClientMain()
 		{
@@ -197,20 +198,28 @@ namespace DDSClient
 		public void OnRestartRequiredEvent(object sender, EventArgs e)
 		{
 			// Repeated requests reuse one timer and only push its first tick back to one second.
-			if (m_timer == null)
+			lock (_timerLock)
 			{
-                m_timer = new Timer(m_timerDelegate, this, 1000, Timeout.Infinite);
-			}
+				if (m_timer == null)
+				{
+	                m_timer = new Timer(m_timerDelegate, this, 1000, Timeout.Infinite);
+				}
 
-			// The one-second period is never reached in practice because the callback disposes the
-			// timer first.
-			m_timer.Change(1000, 1000);
+				// The timer fires once; the callback disposes it before restarting.
+				m_timer.Change(1000, Timeout.Infinite);
+			}
 		}
 
 		public void KillRestartTimer()
 		{
-			m_timer.Dispose();
-			m_timer = null;
+			lock (_timerLock)
+			{
+				if (m_timer != null)
+				{
+					m_timer.Dispose();
+					m_timer = null;
+				}
+			}
 		}
 
         TimerCallback m_timerDelegate = new TimerCallback(TimerEventProcessor);
