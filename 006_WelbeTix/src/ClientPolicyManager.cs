@@ -411,7 +411,10 @@ namespace WelbeTix
 					{
 						if(folder.Equals(ckFolder)==false)
 						{
-							if(szCheck.IndexOf(ckFolder.Folder.ToLower())==0)
+							string	szParent = ckFolder.Folder.ToLower();
+							if(szCheck.IndexOf(szParent)==0 &&
+								(szCheck.Length==szParent.Length || szParent.EndsWith("\\") || szParent.EndsWith("/") ||
+								 szCheck[szParent.Length]=='\\' || szCheck[szParent.Length]=='/'))
 								bSFolder = true;
 						}
 					}
