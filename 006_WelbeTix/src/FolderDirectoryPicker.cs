@@ -349,6 +349,7 @@ namespace WelbeTix
 
     public void ClearTree()
     {
+	FolderPickerTreeView.Nodes.Clear();
 	InitializeTree();
     }
 
