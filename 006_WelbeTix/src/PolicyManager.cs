@@ -464,7 +464,7 @@ namespace WelbeTix
             // source does not have are kept.
             foreach( XmlNode attribute in other.Attributes )
 	        {
-                tgtNode.Attributes.SetNamedItem( attribute );
+                tgtNode.Attributes.SetNamedItem( tgtNode.OwnerDocument.ImportNode( attribute, true ) );
 	        }
 
             SetModified();
