@@ -339,6 +339,7 @@ namespace WelbeTix
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex.ToString());
+                m_PropertyTable.ResetChangeTracking();
             }
             // Returned even after a failure, possibly only partly filled.
             return m_PropertyTable; 

@@ -948,6 +948,7 @@ namespace WelbeTix
 			catch ( Exception e )
 			{
 				m_log.LogException( e );
+				m_PropertyTable.ResetChangeTracking();
 			}
 
 			return m_PropertyTable;

@@ -488,6 +488,7 @@ namespace WelbeTix
 			catch (Exception e)
 			{
 				Console.WriteLine(e.ToString());
+				m_PropertyTable.ResetChangeTracking();
 			}
 
 			return m_PropertyTable;
