@@ -784,7 +784,8 @@ namespace AlmeVo
 
                             // Throws if the file is gone. That exception is not caught here and
                             // leaves the batch partly done.
-                            FileInfo fileInfo = new FileInfo(pArray[0]);
+                            int iLocalIndex = trueLocalPathnames.FindIndex(p => string.Equals(p, pArray[0], StringComparison.OrdinalIgnoreCase));
+                            FileInfo fileInfo = new FileInfo(iLocalIndex >= 0 ? szPathnames[iLocalIndex] : pArray[0]);
                             string[] rgszResult = m_HelperIPC.IPCSend(szCommand, IPCTimeouts.CalculateTimeoutFromFileSize(fileInfo.Length));
                             if (rgszResult != null && rgszResult.Length > 0)
                             {
