@@ -231,7 +231,10 @@ namespace AlmeVo
             Cancelling              = false;
 			m_szComputerName        = szComputerName;
 
-            InitWorker( szComputerName );
+            // A failed start waits an hour before its first try, as DoBackup does after a policy
+            // failure.
+            if( !InitWorker( szComputerName ) )
+                m_dtTriggerTime = DateTime.Now.AddHours( 1 );
             m_WorkerThread = new Thread( new ThreadStart( this.WorkerThread ) );
 			m_WorkerThread.Priority = m_WorkerThreadPriority;
 			m_WorkerThread.Start();
@@ -600,7 +603,7 @@ namespace AlmeVo
 									// check.
 									m_backupStopSignaller.Reset();					// Make sure it's Reset.  Above line might reset only client Monitor Pipe.
 
-                                    DoBackup( szActiveBackupServer );
+                                    DoBackup( szActiveBackupServer, bStart );
 
 									m_backupStopSignaller.Reset();					// Make sure it's Reset.  Above line might reset only client Monitor Pipe.
                                     oSchedulerRunning.Reset();
@@ -692,7 +695,7 @@ namespace AlmeVo
 
         private bool IsBackupServerOnline( out string szActiveBackupServer ) { return m_BackupManager.IsBackupServerOnline( out szActiveBackupServer ); }
 
-        private bool DoBackup( string szActiveBackupServer )
+        private bool DoBackup( string szActiveBackupServer, bool bRequested )
 			{
 			bool bRetVal = false;
 
@@ -719,7 +722,8 @@ namespace AlmeVo
 				// SetLogPath runs before InitData, so the log rotation uses the MaxLogs value read
 				// at startup.
 				SetLogPath( szSetName );
-                if( !InitData() )
+                // A scheduler period of None runs only the backups that were asked for.
+                if( !InitData() || ( !bRequested && m_szPeriod == "None" ) )
 					{
 					// A policy failure delays the next attempt by one hour instead of retrying on
 					// every loop.
