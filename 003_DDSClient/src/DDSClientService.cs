@@ -26,6 +26,7 @@ namespace DDSClient
         }
 
         private DDSClientMain m_ddsClient = new DDSClientMain();
+        private bool m_bSuspended = false;
 
         /// <summary>
         /// The name the backup servers know this client by: the computer's name, "-" and the client's
@@ -108,11 +109,17 @@ namespace DDSClient
                 case PowerBroadcastStatus.QuerySuspend:
                 case PowerBroadcastStatus.Suspend:
                     m_ddsClient.Stop();
+                    m_bSuspended = true;
                     break;
                 case PowerBroadcastStatus.QuerySuspendFailed:
                 case PowerBroadcastStatus.ResumeCritical:
                 case PowerBroadcastStatus.ResumeSuspend:
-                    doStart();
+                case PowerBroadcastStatus.ResumeAutomatic:
+                    if (m_bSuspended || powerStatus == PowerBroadcastStatus.ResumeCritical)
+                    {
+                        doStart();
+                        m_bSuspended = false;
+                    }
                     break;
             }
             return base.OnPowerEvent(powerStatus);

@@ -35,6 +35,7 @@ namespace PribeTix
         /////////////////////////////////////////////////////////////////////////
 
         private AlmeVo.AlmeVoMain m_almeVo = new AlmeVoMain();
+        private bool m_bSuspended = false;
         public PribeTix()
         {
             // This call is required by the Windows.Forms Component Designer.
@@ -128,6 +129,7 @@ namespace PribeTix
                 case PowerBroadcastStatus.Suspend:
                     {
                         m_almeVo.Stop();
+                        m_bSuspended = true;
                         break;
                     }
                 // A cancelled suspend follows a QuerySuspend that already stopped the scheduler,
@@ -135,12 +137,16 @@ namespace PribeTix
                 case PowerBroadcastStatus.QuerySuspendFailed:
                 case PowerBroadcastStatus.ResumeCritical:
                 case PowerBroadcastStatus.ResumeSuspend:
+                case PowerBroadcastStatus.ResumeAutomatic:
                     {
-                        doStart();
+                        if (m_bSuspended || powerStatus == PowerBroadcastStatus.ResumeCritical)
+                        {
+                            doStart();
+                            m_bSuspended = false;
+                        }
                         break;
                     }
                 case PowerBroadcastStatus.PowerStatusChange:
-                case PowerBroadcastStatus.ResumeAutomatic:
                 case PowerBroadcastStatus.BatteryLow:
                 default:
                     {
