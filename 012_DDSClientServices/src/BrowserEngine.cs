@@ -199,6 +199,8 @@ namespace DDSClientServices
                     // The request is resent after each login attempt and stops on any result other
                     // than ERROR_SERVER_LOGIN_REQUIRED, or when the handler declines. Nothing caps
                     // the retries, so an accepting handler is what bounds the loop.
+                    try
+                    {
                     while (browserCommsEngine.GetDDSFolderData(netStream, szFullFolderPath, ref sbData)
                             == DDSErrors.DDSERROR.ERROR_SERVER_LOGIN_REQUIRED)
                     {
@@ -210,9 +212,13 @@ namespace DDSClientServices
 
                         hashSeed = browserCommsEngine.RequestServerLogin(netStream, _productKey, serverPass);
                     }
-                    // The stream goes back only on the normal path. If an exception skips this
-                    // line, the catch below also ends the loop for the servers that remain.
+                    }
+                    finally
+                    {
+                    // The stream goes back on every path. After an exception the catch below
+                    // also ends the loop for the servers that remain.
                     m_ddsAliveServers.ReleaseSocket(netStream);
+                    }
 
                     // Whatever sbData holds, login header included, is stored even when the
                     // request failed or login was declined.
@@ -254,8 +260,14 @@ namespace DDSClientServices
                 if (m_ddsAliveServers.GetNamedDDSServerSocket(szNamedServer, ref szIP, ref netStream))//server responding to UDP query
                 {
                     DDSBrowserCommsEngine browserCommsEngine = new DDSBrowserCommsEngine();
+                    try
+                    {
                     browserCommsEngine.GetDDSFolderData(netStream, szFullFolderPath, ref sbData);
+                    }
+                    finally
+                    {
                     m_ddsAliveServers.ReleaseSocket(netStream);
+                    }
                 }
             }
             catch (Exception e)
@@ -286,8 +298,14 @@ namespace DDSClientServices
                 if (m_ddsAliveServers.GetPrimaryDDSServerSocket(ref szIP, ref netStream))//server responding to UDP query
                 {
                     DDSBrowserCommsEngine browserCommsEngine = new DDSBrowserCommsEngine();
+                    try
+                    {
                     browserCommsEngine.GetDDSFolderData(netStream, szFullFolderPath, ref sbData);
+                    }
+                    finally
+                    {
                     m_ddsAliveServers.ReleaseSocket(netStream);
+                    }
                 }
             }
             catch (Exception e)
@@ -539,6 +557,8 @@ namespace DDSClientServices
                     int serverRetryTries = 0;
                     DDSBrowserCommsEngine browserCommsEngine = new DDSBrowserCommsEngine();
                     DDSErrors.DDSERROR hashSeed = DDSErrors.DDSERROR.DDS_OK;
+                    try
+                    {
                     while (browserCommsEngine.GetDDSChildObjectInfo(netStream, iObjectType, iInfoLevel, ref sbData)
                                     == DDSErrors.DDSERROR.ERROR_SERVER_LOGIN_REQUIRED)
                     {
@@ -550,7 +570,11 @@ namespace DDSClientServices
 
                         hashSeed = browserCommsEngine.RequestServerLogin(netStream, _productKey, serverPass);
                     }
+                    }
+                    finally
+                    {
                     m_ddsAliveServers.ReleaseSocket(netStream);
+                    }
 
                     ht[sContactedIP] = sbData.ToString();
                     sbData.Length = 0;
@@ -591,6 +615,8 @@ namespace DDSClientServices
                     int serverRetryTries = 0;
                     DDSBrowserCommsEngine browserCommsEngine = new DDSBrowserCommsEngine();
                     DDSErrors.DDSERROR hashSeed = DDSErrors.DDSERROR.DDS_OK;
+                    try
+                    {
                     while ((lastResult = browserCommsEngine.SetClientObjectInfo_Admin(netStream, szXml)) == DDSErrors.DDSERROR.ERROR_SERVER_LOGIN_REQUIRED)
                     {
                         //respond with the details
@@ -601,7 +627,11 @@ namespace DDSClientServices
                         
                         hashSeed = browserCommsEngine.RequestServerLogin(netStream, _productKey, serverPass);
                     }
-                    m_ddsAliveServers.ReleaseSocket(netStream);                    
+                    }
+                    finally
+                    {
+                    m_ddsAliveServers.ReleaseSocket(netStream);
+                    }
                 }
             }
             catch (Exception e)
@@ -632,6 +662,8 @@ namespace DDSClientServices
                     int serverRetryTries = 0;
                     DDSBrowserCommsEngine browserCommsEngine = new DDSBrowserCommsEngine();
                     DDSErrors.DDSERROR hashSeed = DDSErrors.DDSERROR.DDS_OK;
+                    try
+                    {
                     while ((retVal = browserCommsEngine.GetServerPolicy_Admin(netStream,
                                     ref sb))
                                     == DDSErrors.DDSERROR.ERROR_SERVER_LOGIN_REQUIRED)
@@ -644,7 +676,11 @@ namespace DDSClientServices
 
                         hashSeed = browserCommsEngine.RequestServerLogin(netStream, _productKey, serverPass);
                     }
+                    }
+                    finally
+                    {
                     m_ddsAliveServers.ReleaseSocket(netStream);
+                    }
                 }
             }
             catch (Exception e)
@@ -681,6 +717,8 @@ namespace DDSClientServices
                     int serverRetryTries = 0;
                     DDSBrowserCommsEngine browserCommsEngine = new DDSBrowserCommsEngine();
                     DDSErrors.DDSERROR hashSeed = DDSErrors.DDSERROR.DDS_OK;
+                    try
+                    {
                     while ((lastResult = browserCommsEngine.SetServerPolicy_Admin(netStream, szXml)) == DDSErrors.DDSERROR.ERROR_SERVER_LOGIN_REQUIRED)
                     {
                         //respond with the details
@@ -691,7 +729,11 @@ namespace DDSClientServices
 
                         hashSeed = browserCommsEngine.RequestServerLogin(netStream, _productKey, serverPass);
                     }
+                    }
+                    finally
+                    {
                     m_ddsAliveServers.ReleaseSocket(netStream);
+                    }
                 }
             }
             catch (Exception e)
@@ -719,8 +761,14 @@ namespace DDSClientServices
                 if (m_ddsAliveServers.GetNamedDDSServerSocket(szNamedServer, ref szIP, ref netStream))
                 {
                     DDSBrowserCommsEngine browserCommsEngine = new DDSBrowserCommsEngine();
+                    try
+                    {
                     lastResult = browserCommsEngine.RequestClientResyncPulse_Admin(netStream);
+                    }
+                    finally
+                    {
                     m_ddsAliveServers.ReleaseSocket(netStream);
+                    }
                 }
             }
             catch (Exception e)
@@ -767,6 +815,8 @@ namespace DDSClientServices
                         int serverRetryTries = 0;
                         DDSBrowserCommsEngine browserCommsEngine = new DDSBrowserCommsEngine();
                         DDSErrors.DDSERROR hashSeed = DDSErrors.DDSERROR.DDS_OK;
+                        try
+                        {
                         while (browserCommsEngine.RequestDDSEventInfoFromRemoteServer(netStream,
                                                                                         ide.Value.ToString(),
                                                                                         szInfoLevels,
@@ -783,7 +833,11 @@ namespace DDSClientServices
 
                             hashSeed = browserCommsEngine.RequestServerLogin(netStream, _productKey, serverPass);
                         }
+                        }
+                        finally
+                        {
                         m_ddsAliveServers.ReleaseSocket(netStream);
+                        }
 
                         // A missing server adds no entry, while a failed request still adds
                         // whatever sbData holds.
@@ -824,12 +878,18 @@ namespace DDSClientServices
                 if (m_ddsAliveServers.GetNamedDDSServerSocket(szNamedServer, ref szIP, ref netStream))
                 {
                     DDSBrowserCommsEngine browserCommsEngine = new DDSBrowserCommsEngine();
+                    try
+                    {
                     retVal = browserCommsEngine.RequestDeleteBackupSet_Admin(
                                                                         netStream,
                                                                         szClientName,
                                                                         szBackupSetName,
                                                                         bDelete);
+                    }
+                    finally
+                    {
                     m_ddsAliveServers.ReleaseSocket(netStream);
+                    }
                 }
             }
             catch (Exception e)
@@ -864,6 +924,8 @@ namespace DDSClientServices
                     int serverRetryTries = 0;
                     DDSBrowserCommsEngine browserCommsEngine = new DDSBrowserCommsEngine();
                     DDSErrors.DDSERROR hashSeed = DDSErrors.DDSERROR.DDS_OK;
+                    try
+                    {
                     while ((retVal = browserCommsEngine.RequestDDSGeneralInfoFromRemoteServer(netStream,
                                                                                                 szInfoType,
                                                                                                 ref sb))
@@ -877,7 +939,11 @@ namespace DDSClientServices
 
                         hashSeed = browserCommsEngine.RequestServerLogin(netStream, _productKey, serverPass);
                     }
+                    }
+                    finally
+                    {
                     m_ddsAliveServers.ReleaseSocket(netStream);
+                    }
                 }
             }
             catch (Exception e)
@@ -929,10 +995,16 @@ namespace DDSClientServices
                     // and there is no login retry.
                     string sData = String.Format("{0}\n{1}", szOldPassword, szNewPassword);
                     DDSBrowserCommsEngine browserCommsEngine = new DDSBrowserCommsEngine();
+                    try
+                    {
                     retVal = browserCommsEngine.RequestServerSetProperty_Admin(netStream,
                                                                                     "SETPWD",
                                                                                     sData);
+                    }
+                    finally
+                    {
                     m_ddsAliveServers.ReleaseSocket(netStream);
+                    }
                 }
             }
             catch (Exception e)
