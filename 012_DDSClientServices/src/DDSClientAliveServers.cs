@@ -454,8 +454,16 @@ namespace DDSClientServices
 
         private static void TimerEventProcessor_Ping( Object thisObject )
         {
-            DDSClientAliveServers me = (DDSClientAliveServers)thisObject;
-            me.HandlePingPulse();
+            try
+            {
+                DDSClientAliveServers me = (DDSClientAliveServers)thisObject;
+                me.HandlePingPulse();
+            }
+            catch (Exception e)
+            {
+                LBLogger log = new LBLogger("DDSClientAliveServers");
+                log.LogException(e);
+            }
         }
 
 		public int ServerCount()
@@ -1134,7 +1142,11 @@ namespace DDSClientServices
                     if (String.Compare(szHost, sz, true) == 0)
                     {
                         // Then primary server changed!
-                        _remoteChanged(this, new EventArgs());
+                        RemotePolicyChangeEventHandler handler = _remoteChanged;
+                        if (handler != null)
+                        {
+                            handler(this, new EventArgs());
+                        }
                     }
                 }
             }
@@ -1601,7 +1613,6 @@ namespace DDSClientServices
                         Console.WriteLine("Chosen primary server: " + deciderServer.FriendlyName);
 
                         deciderServer.ActivePrimaryServer = true;
-                        m_PrimaryServers.AddServer(deciderServer.FriendlyName);
 
                         // Now we need to save out policy!
                         try
@@ -1614,6 +1625,7 @@ namespace DDSClientServices
 
                             TempWriteServerList();
 
+                            m_PrimaryServers.AddServer(deciderServer.FriendlyName);
                             bFound = true;
                         }
                         catch (Exception e)
