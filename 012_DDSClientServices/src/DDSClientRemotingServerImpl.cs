@@ -736,7 +736,7 @@ namespace DDSClientServices
                 szRet = DDSErrors.GetErrorString(DDSErrors.DDSERROR.DDSERR_OK);
             }
             string Ret = DDSErrors.GetErrorString(DDSErrors.DDSERROR.DDSERR_SOCKETSEND);
-            if (!DDSErrors.IsError(szRet) || errString.Count > 0)
+            if (!DDSErrors.IsError(szRet))
             {
                 // string empty if percision is lacking but status is OK
                 if (DDSErrors.IsErrorString(szRet, DDSErrors.DDSERROR.DDSERR_OK)) szRet = "";
