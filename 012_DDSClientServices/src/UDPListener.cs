@@ -287,7 +287,7 @@ namespace DDSClientServices
                                     // Update the receive timestamp
                                     dtRestartAttempt = DateTime.Now;
                                 }
-                                catch (SocketException)
+                                catch (SocketException se)
                                 {
                                     // 10060, WSATIMEDOUT, time expired on socket, not a problem
                                     // 10035, WSAEWOULDBLOCK, the option is marked as non-blocking and the receive operation would block.
@@ -300,6 +300,8 @@ namespace DDSClientServices
                                             break;
                                         }
                                     }
+                                    if (se.SocketErrorCode != SocketError.TimedOut && se.SocketErrorCode != SocketError.WouldBlock)
+                                        Thread.Sleep(iIncrementInMs);
                                 }
                             }
                         }
