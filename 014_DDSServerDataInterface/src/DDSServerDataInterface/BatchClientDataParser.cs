@@ -18,7 +18,7 @@ namespace DDSServerDataInterface
 		protected XmlDocument m_doc = new XmlDocument();
 
 		private string[] m_PossibleKeys =
-			new string[] {"oParentPath", "oPolicy", "oID", "oComment"};
+			new string[] {"oParentPath", "oPolicy", "oComment", "oID"};
 
 		public BatchClientDataParser()
 		{
