@@ -52,7 +52,7 @@ namespace DDSServerDataInterface
 		private LBLogger        m_log = new LBLogger("Server");
 
 		// hack to allow for getting identity after an insert
-		private static OleDbCommand m_cmdGetIdentity = null;
+		private OleDbCommand m_cmdGetIdentity = null;
 
 		public enum DATASCOPE : int
 		{
