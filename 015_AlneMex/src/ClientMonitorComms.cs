@@ -28,6 +28,13 @@ namespace AlneMex
             string lpName);
 
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
+        public static extern IntPtr CreateFileMapping(IntPtr hFile,
+            ref SECURITY_ATTRIBUTES lpAttributes, UInt32 flProtect,
+            UInt32 dwMaximumSizeHigh,
+            UInt32 dwMaximumSizeLow,
+            string lpName);
+
+        [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         public static extern IntPtr OpenFileMapping(UInt32 dwDesiredAccess,
             bool bInheritHandle, string lpName);
 
@@ -74,6 +81,9 @@ namespace AlneMex
 
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         public static extern uint LocalAlloc(uint uFlags, uint uBytes);
+
+        [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
+        public static extern IntPtr LocalAlloc(uint uFlags, UIntPtr uBytes);
 
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         public static extern uint LocalFree(IntPtr hMem);
@@ -141,7 +151,7 @@ namespace AlneMex
             //force the ipc to create should we need to, as the server may not be listening yet, but we may still want to send data to it
             bCreate=true;
             
-            IntPtr pSecurityDesc = (IntPtr)Win32CMC.LocalAlloc(Win32CMC.LPTR, Win32CMC.SECURITY_DESCRIPTOR_MIN_LENGTH);
+            IntPtr pSecurityDesc = Win32CMC.LocalAlloc(Win32CMC.LPTR, new UIntPtr((uint)Win32CMC.SECURITY_DESCRIPTOR_MIN_LENGTH));
 
             if (pSecurityDesc == IntPtr.Zero)
                 return false;
@@ -173,7 +183,7 @@ namespace AlneMex
                 {
                     if (bCreate)
                     {
-                        m_MMFHandle = Win32CMC.CreateFileMapping(0xFFFFFFFF, ref sa, Win32CMC.PAGE_READWRITE, 0, BUFFER_SIZE_BYTES,
+                        m_MMFHandle = Win32CMC.CreateFileMapping(new IntPtr(-1), ref sa, Win32CMC.PAGE_READWRITE, 0, BUFFER_SIZE_BYTES,
                                                               GetKernelObjectName(String.Format("LANBak_{0}_Mapping", m_szIPCName)));
 
                         bSuccess = true;

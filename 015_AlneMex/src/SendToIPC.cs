@@ -67,7 +67,7 @@ namespace AlneMex
 		//******************************************************************
 		private bool InitKernelObjects(bool bCreate)
 		{
-			IntPtr psecurity_descriptor = (IntPtr)Win32.LocalAlloc(Win32.LMEM_ZEROINIT | Win32.LMEM_FIXED, Win32.SECURITY_DESCRIPTOR_MIN_LENGTH);
+			IntPtr psecurity_descriptor = Win32.LocalAlloc(Win32.LMEM_ZEROINIT | Win32.LMEM_FIXED, new UIntPtr(Win32.SECURITY_DESCRIPTOR_MIN_LENGTH));
 
 			if (psecurity_descriptor == IntPtr.Zero)
 			{
@@ -112,7 +112,7 @@ namespace AlneMex
 							if (bCreate)
 							{
 								m_MMFHandle = Win32.CreateFileMapping(
-									0xffffffff,
+									new IntPtr(-1),
 									ref Sa,
 									Win32.PAGE_READWRITE,
 									0,

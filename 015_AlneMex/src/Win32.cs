@@ -26,6 +26,13 @@ namespace AlneMex
             string lpName);
 
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
+        public static extern IntPtr CreateFileMapping(IntPtr hFile,
+            ref SECURITY_ATTRIBUTES lpAttributes, UInt32 flProtect,
+            UInt32 dwMaximumSizeHigh,
+            UInt32 dwMaximumSizeLow,
+            string lpName);
+
+        [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         public static extern IntPtr OpenFileMapping(UInt32 dwDesiredAccess,
             bool bInheritHandle, string lpName);
 
@@ -72,6 +79,9 @@ namespace AlneMex
 
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         public static extern uint LocalAlloc(uint uFlags, uint uBytes);
+
+        [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
+        public static extern IntPtr LocalAlloc(uint uFlags, UIntPtr uBytes);
 
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         public static extern uint LocalFree(IntPtr hMem);

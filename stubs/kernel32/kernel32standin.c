@@ -210,7 +210,7 @@ int CloseHandle(void *hv)
     return 1;
 }
 
-/* The callers declare LocalAlloc's result as a 32-bit uint, so blocks are handed out as slot numbers. */
+/* Blocks are handed out as slot numbers (1 to 256), which LocalFree takes back. */
 static void *blocks[256];
 uint32_t LocalAlloc(uint32_t flags, uint32_t bytes)
 {
