@@ -338,7 +338,7 @@ namespace AlneMex
 					Interlocked.CompareExchange(ref oldFlag, 2, m_iTerminateFlag);
 					if (oldFlag == 2 || IsTerminateSignalled())
 					{
-						if (iterationsRemaining != 30)
+						if (iterationsRemaining > 30)
 						{
 							iterationsRemaining = 30;
 
