@@ -30,7 +30,7 @@ namespace AlneMex
 		//***********************************************************
 		public bool Open(bool bManualReset, bool bInitialState)
 		{
-			IntPtr psecurity_descriptor = (IntPtr)Win32CMC.LocalAlloc(Win32CMC.LMEM_ZEROINIT | Win32CMC.LMEM_FIXED, Win32CMC.SECURITY_DESCRIPTOR_MIN_LENGTH);
+			IntPtr psecurity_descriptor = Win32CMC.LocalAlloc(Win32CMC.LMEM_ZEROINIT | Win32CMC.LMEM_FIXED, new UIntPtr(Win32CMC.SECURITY_DESCRIPTOR_MIN_LENGTH));
 
 			if (psecurity_descriptor == IntPtr.Zero)
 			{
@@ -208,6 +208,11 @@ namespace AlneMex
 			public static extern uint LocalAlloc(
 				uint uFlags,
 				uint uBytes);
+
+			[System.Runtime.InteropServices.DllImport("Kernel32.dll", EntryPoint = "LocalAlloc")]
+			public static extern IntPtr LocalAlloc(
+				uint uFlags,
+				UIntPtr uBytes);
 
 			[System.Runtime.InteropServices.DllImport("Kernel32.dll", EntryPoint = "LocalFree")]
 			public static extern uint LocalFree(
