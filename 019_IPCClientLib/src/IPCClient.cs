@@ -136,7 +136,11 @@ namespace IPCClientLib
             {
                 // This is set in finally so a waiting GetResult always wakes, even when the call
                 // failed.
-                _doneEvent.Set();
+                AutoResetEvent doneEvent = _doneEvent;
+                if (doneEvent != null)
+                {
+                    try { doneEvent.Set(); } catch (ObjectDisposedException) {}
+                }
             }
         }
 
@@ -193,6 +197,7 @@ namespace IPCClientLib
             {
                 if (disposing)
                 {
+                    try { _client.Abort(); } catch (Exception) {}
                     if (_doneEvent != null)
                     {
                         _doneEvent.Dispose();
