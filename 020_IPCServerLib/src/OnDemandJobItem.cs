@@ -12,6 +12,7 @@ namespace IPCServerLib
     {
         private bool _disposed;
         private AutoResetEvent _jobCompleteEvent = new AutoResetEvent(false);
+        private readonly object _eventLock = new object();
 
         private string _response = String.Empty;
 
@@ -26,10 +27,13 @@ namespace IPCServerLib
             {
                 if (disposing)
                 {
-                    if (_jobCompleteEvent != null)
+                    lock (_eventLock)
                     {
-                        _jobCompleteEvent.Dispose();
-                        _jobCompleteEvent = null;
+                        if (_jobCompleteEvent != null)
+                        {
+                            _jobCompleteEvent.Dispose();
+                            _jobCompleteEvent = null;
+                        }
                     }
                 }
 
@@ -75,9 +79,12 @@ namespace IPCServerLib
             _response = response;
             // After disposal the event is null, so completing a closed job only stores the
             // response.
-            if (_jobCompleteEvent != null)
+            lock (_eventLock)
             {
-                _jobCompleteEvent.Set();
+                if (_jobCompleteEvent != null)
+                {
+                    _jobCompleteEvent.Set();
+                }
             }
         }
 
