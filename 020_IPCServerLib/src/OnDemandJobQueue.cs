@@ -67,7 +67,7 @@ namespace IPCServerLib
 
             // TryTake returns true when a job was taken within timeout. If nothing was taken, job
             // stays null.
-            hasTimedOut = _q.TryTake(out job, timeout); 
+            hasTimedOut = !_q.TryTake(out job, timeout); 
 
             return job;
         }
