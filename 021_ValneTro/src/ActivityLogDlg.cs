@@ -460,9 +460,9 @@ namespace ValneTro
                     {
                         // Each cell is followed by a tab, including the last one on a line. The
                         // header's column order does not match the cell order.
-                        foreach (Telerik.WinControls.UI.ListViewDataItem subItem in item.SubItems)
+                        foreach (object subItem in item.SubItems)
                         {
-                            file.Write(subItem.Text);
+                            file.Write(Convert.ToString(subItem));
                             file.Write("\t");
                         }
                         file.WriteLine("");
