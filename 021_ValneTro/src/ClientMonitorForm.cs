@@ -561,6 +561,8 @@ namespace ValneTro
 				{
 					Thread.Sleep(1000);
 					m_ServiceController.Refresh();
+					if (m_ServiceController.Status == ServiceControllerStatus.Stopped)
+						throw new Exception("The client service did not start.");
 				}
 			}
 
@@ -576,6 +578,8 @@ namespace ValneTro
 				{
 					Thread.Sleep(1000);
 					m_SchedulerServiceController.Refresh();
+					if (m_SchedulerServiceController.Status == ServiceControllerStatus.Stopped)
+						throw new Exception("The scheduler service did not start.");
 				}
 			}
 		}
@@ -778,8 +782,14 @@ namespace ValneTro
 					if(string.Compare(msg[1],"PromptBackupStart",true)==0)
 					{
 						m_bShowingPopup = true;
-						ShowStartBackupPromptPopup();
-						m_bShowingPopup = false;
+						try
+						{
+							ShowStartBackupPromptPopup();
+						}
+						finally
+						{
+							m_bShowingPopup = false;
+						}
 					}
 				}
 			}
@@ -1110,7 +1120,7 @@ namespace ValneTro
 			// nowhere else.
 			do 
 			{
-			} while (!m_messageThread.IsAlive);
+			} while (!m_messageThread.IsAlive && (m_messageThread.ThreadState & ThreadState.Unstarted) != 0);
 
             timerServiceStatus.Enabled = true;
 

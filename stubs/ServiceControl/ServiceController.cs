@@ -11,6 +11,12 @@ using Microsoft.Win32;
 
 namespace System.ServiceProcess
 {
+    public enum ServiceControllerStatus
+    {
+        Stopped = 1,
+        Running = 4
+    }
+
     public class ServiceController
     {
         private readonly string m_serviceName;
@@ -32,6 +38,11 @@ namespace System.ServiceProcess
                 }
                 return m_pid != 0;
             }
+        }
+
+        public ServiceControllerStatus Status
+        {
+            get { return CanStop ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped; }
         }
 
         public void Refresh()
