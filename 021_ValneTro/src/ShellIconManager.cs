@@ -219,7 +219,7 @@ namespace ValneTro
         /// </summary>
         public bool AddIcon(string szFilename, ImageList imageList, ref int iImageListIndex)
         {
-            bool bRes = false;
+            bool bRes = true;
 
             // get the file extension
             int i = szFilename.LastIndexOf(".");
