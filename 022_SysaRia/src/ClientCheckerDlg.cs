@@ -58,11 +58,11 @@ namespace SysaRia
 				string szKeyPath = @"Software\TelroLin Software\ObnoTra\ObnoTra Network Explorer\";
 				RegistryKey OurKey = Registry.LocalMachine.OpenSubKey(szKeyPath, false);
 				
-				// Convert.ToInt32 of a missing value gives 0, so absent registry values set both
-				// limits to 0 rather than keeping the field defaults of 2 and 1. A missing key
+				// Absent registry values fall back to the current field values, so both limits
+				// keep the field defaults of 2 and 1. A missing key
 				// throws on GetValue and leaves the defaults in place.
-				m_iDaysWarning = Convert.ToInt32(OurKey.GetValue("WarningDays"));
-				m_iMaxWarnings = Convert.ToInt32(OurKey.GetValue("MaxWarnings"));
+				m_iDaysWarning = Convert.ToInt32(OurKey.GetValue("WarningDays", m_iDaysWarning));
+				m_iMaxWarnings = Convert.ToInt32(OurKey.GetValue("MaxWarnings", m_iMaxWarnings));
 				OurKey.Close();
 
                 // Reading the start-up flag inside this try means a missing key also skips it; the
