@@ -104,7 +104,7 @@ namespace SysaRia
 				// Walks up from the removed client's folder, deleting each folder left empty, and
 				// stops at the first folder that still has children or at the category root, which
 				// is never removed.
-				while (!prunedFolder.Equals(baseClientsNode))
+				while (!prunedFolder.Equals(baseClientsNode) && !baseClientsNode.Parent.Equals(prunedFolder.Parent))
 				{
 					// Remove this pruned folder, if there are no children - we know it does not.
 					if (prunedFolder.Nodes.Count != 0) break;
@@ -323,10 +323,10 @@ namespace SysaRia
 					// The client is already shown - record this OID against it
 					if (existingNode != null)
 						existingNode.AddOID(ipOrName, iOID);
-					// The assignment runs even when existingNode is null; it replaces the existing
-					// Modified flag with bWarnedBadPolicy, so a node marked modified earlier is
-					// cleared when a later duplicate has a valid policy.
-					existingNode.Modified = bWarnedBadPolicy;
+					// A bad policy marks the existing node modified; a Modified flag set earlier
+					// is kept.
+					if (existingNode != null && bWarnedBadPolicy)
+						existingNode.Modified = true;
 				}
 			}
 		}
