@@ -67,6 +67,7 @@ namespace SysaRia
 			catch
 			{
 			}
+			base.OnLoad(e);
 		}
 
 		/// <summary>

@@ -257,7 +257,8 @@ namespace ShellFileVersionsApp
 				// One icon serves both picture boxes, since both files share m_szFilename.
 				m_AppIcon = ShellIconMgr.GetFileIcon( m_szFilename, true );
 			}
-			catch { return; }
+			catch { }
+			base.OnLoad(e);
 		}
 		
 		private void YesToAllDlgButton_Click(object sender, System.EventArgs e)
