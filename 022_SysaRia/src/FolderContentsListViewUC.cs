@@ -171,8 +171,8 @@ namespace SysaRia
                     radListView.Items.Clear();
                 }
 
-                // Filled with empty strings once and reused for every entry. Each branch below
-                // overwrites only the columns it sets.
+                // Reused for every entry and cleared to empty strings at the start of each one.
+                // Each branch below overwrites only the columns it sets.
                 String[] colText = new string[6];
                 for (int i = 0; i != colText.Length; ++i)
                     colText[i] = "";
@@ -181,6 +181,8 @@ namespace SysaRia
                 {
                     System.Drawing.Color cColor = System.Drawing.Color.Black;
                     int iIconIndex = 0;
+                    for (int i = 0; i != colText.Length; ++i)
+                        colText[i] = "";
                     if(regExStart!=null)
                     {
                         if (!regExStart.IsMatch(fe.m_szName)
@@ -231,7 +233,7 @@ namespace SysaRia
                         {
                             // The exact-type comparison means subclasses of ClientsFileFolderEntry
                             // fall to the Backup Servers branch. Sibling types outside the switch
-                            // keep icon 0 and whatever colText[3] already held.
+                            // keep icon 0 and an empty colText[3].
                             if (fe.GetType() == typeof (ClientsFileFolderEntry))
                             {
                                 switch (((DirectoryFileFolderEntry) fe).SiblingNode.Type)
@@ -777,6 +779,7 @@ namespace SysaRia
         {
             // Selected rows are skipped so the selection colours stay visible. Incomplete is
             // tested after warnings, so red wins when both flags are set.
+            e.VisualItem.ResetValue(VisualElement.ForeColorProperty, Telerik.WinControls.ValueResetFlags.Local);
             if (!e.VisualItem.Data.Selected && e.VisualItem.Data.Tag is BackupSetFileFolderEntry)
             {
                 BackupSetFileFolderEntry bsffe = (BackupSetFileFolderEntry) e.VisualItem.Data.Tag;
