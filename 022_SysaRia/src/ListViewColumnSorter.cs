@@ -141,10 +141,12 @@ namespace SysaRia
                         }
                         else if (baseFolderEntryY.GetType() == typeof(BackupSetFileFolderEntry))
                         {
-                            BackupSetFileFolderEntry backupSetFileFolderEntryX = (BackupSetFileFolderEntry)baseFolderEntryX;
+                            DateTime dtLastModifiedX = baseFolderEntryX.GetType() == typeof(BackupSetFileFolderEntry)
+                                ? ((BackupSetFileFolderEntry)baseFolderEntryX).m_dtLastModified
+                                : ((BaseFileFolderEntry)baseFolderEntryX).m_dtLastModified;
                             BackupSetFileFolderEntry backupSetFileFolderEntryY = (BackupSetFileFolderEntry)baseFolderEntryY;
 
-                            compareResult = DateTime.Compare(backupSetFileFolderEntryX.m_dtLastModified, backupSetFileFolderEntryY.m_dtLastModified);
+                            compareResult = DateTime.Compare(dtLastModifiedX, backupSetFileFolderEntryY.m_dtLastModified);
                         }
                         else
                             compareResult = 1;
