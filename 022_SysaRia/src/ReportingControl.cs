@@ -538,7 +538,7 @@ namespace SysaRia
 			// that row.
 			if (e.OriginalEventArgs.Button == MouseButtons.Right)
 			{
-				Telerik.WinControls.UI.DetailListViewDataCellElement cell = (Telerik.WinControls.UI.DetailListViewDataCellElement)this.listViewReports.ElementTree.GetElementAtPoint(e.OriginalEventArgs.Location);
+				Telerik.WinControls.UI.DetailListViewDataCellElement cell = this.listViewReports.ElementTree.GetElementAtPoint(e.OriginalEventArgs.Location) as Telerik.WinControls.UI.DetailListViewDataCellElement;
 
 				if (cell != null)
 				{
