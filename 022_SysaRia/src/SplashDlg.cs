@@ -131,6 +131,8 @@ namespace SysaRia
 
         private void SplashDlg_Load(object sender, System.EventArgs e)
         {
+            if (bmpSplash == null)
+                return;
             // Get the size of the image.
             splashRegion.X = 0;
             splashRegion.Y = 0;
