@@ -600,7 +600,7 @@ namespace WelbeTix
 					ClientTasks ctTemp						= new ClientTasks();
 					ctTemp.m_bReadOnly          = false;
 					ctTemp.SetClientTasks(alTasks);
-					p										= new PropertySpec("Pre & Post Scheduler Tasks", typeof(System.String), "Scheduler", resources.GetString("Desc_Pre_Post_Scheduler_Tasks"), gff, typeof(ClientTasksEdit), typeof(System.String));
+					p										= new PropertySpec("Pre & Post Scheduler Tasks", typeof(System.String), "Scheduler", resources.GetString("Desc_Pre_Post_Scheduler_Tasks"), ctTemp, typeof(ClientTasksEdit), typeof(System.String));
 					m_PropertyTable.Properties.Add(p);
 
 					

@@ -449,11 +449,11 @@ namespace WelbeTix
 					{
 						if (!comparison.Equals(wf))
 						{
-							// This is a plain lowercase prefix test. For example, c:\data\docs is
-							// dropped when c:\data is also watched. Any path starting with the
-							// same characters counts, and so does an entry whose path equals this
-							// one.
-							if (path.IndexOf(comparison.Folder.ToLower()) == 0)
+							// This is a lowercase folder prefix test. For example, c:\data\docs is
+							// dropped when c:\data is also watched. Only a path under that folder
+							// counts; of entries with equal paths, the first one is kept.
+							string cmp = comparison.Folder.ToLower();
+							if (path == cmp ? alWorkingWatches.IndexOf(comparison) < alWorkingWatches.IndexOf(wf) : path.StartsWith(cmp.TrimEnd('\\') + "\\"))
 							{
 								bAddThis = false;
 							}
@@ -675,7 +675,7 @@ namespace WelbeTix
 					ClientTasks ctasks = new ClientTasks();
 					ctasks.m_bReadOnly = false;
 					ctasks.SetClientTasks( arrClienTasks );
-					p = new PropertySpec("Pre & Post Scheduler Tasks", typeof(string), "Scheduler", resMan.GetString("Desc_Pre_Post_Scheduler_Tasks"), gf, typeof(WelbeTix.ClientTasksEdit), typeof(string));
+					p = new PropertySpec("Pre & Post Scheduler Tasks", typeof(string), "Scheduler", resMan.GetString("Desc_Pre_Post_Scheduler_Tasks"), ctasks, typeof(WelbeTix.ClientTasksEdit), typeof(string));
 					m_PropertyTable.Properties.Add( p );
 
 					node = SelectSingleNode("/x:" + m_szPolicyName + "/x:SchedulerStartTime");
