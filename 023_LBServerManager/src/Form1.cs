@@ -1064,7 +1064,7 @@ namespace LBServerManager
             // 
             this.NASShareUNCTextBox.HideSelection = false;
             this.NASShareUNCTextBox.Location = new System.Drawing.Point(147, 60);
-            this.NASShareUNCTextBox.MaxLength = 32;
+            this.NASShareUNCTextBox.MaxLength = 32767;
             this.NASShareUNCTextBox.Name = "NASShareUNCTextBox";
             this.NASShareUNCTextBox.Size = new System.Drawing.Size(208, 20);
             this.NASShareUNCTextBox.TabIndex = 3;
