@@ -247,13 +247,13 @@ namespace SysaRia
                            // Delete Folder here
                            string strFolderPath = ownerNode.GetFullDDSPath() + "\\" + folderEntry.m_szName;
 
-                           // The whole folder subtree is counted or deleted. Its browser entry is
-                           // removed even if DeleteFolder failed partway.
+                           // The whole folder subtree is counted or deleted. The folder itself is
+                           // deleted only when DeleteFolder went through.
                            if (!DeleteFolder(folderTreeNode, strFolderPath + "\\", bJustCount, ipcClient))
                            {
                               bRC = false;
                            }
-                           if (!bJustCount)
+                           else if (!bJustCount)
                            {
                               m_BrowserEngine.DeleteFolder(strFolderPath);
                            }

@@ -236,7 +236,10 @@ namespace ShellFileVersionsApp
 						return false;
 					}
 					text4 = text4.Substring(num - 1);
-					DeleteFolder(node2, text4 + "\\", bJustCount);
+					if (!DeleteFolder(node2, text4 + "\\", bJustCount))
+					{
+						return false;
+					}
 					if (!bJustCount)
 					{
 						string text5 = m_BrowserEngine.DeleteDDSFolder(m_peerServices, "All Files\\" + text4);
@@ -376,6 +379,7 @@ namespace ShellFileVersionsApp
 							string szPathname2 = szOriginalFolderPath + baseFileFolderEntry.m_szName;
 							if (!ShowContinueFailFileDeleteBox(szPathname2, text2))
 							{
+								result = false;
 								break;
 							}
 							result = true;
