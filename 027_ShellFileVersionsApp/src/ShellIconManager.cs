@@ -16,9 +16,9 @@ namespace ShellFileVersionsApp
 	{
 		public IntPtr hIcon;
 		/// <summary>
-		/// Pointer-sized rather than int; it only widens the field on 64-bit.
+		/// A 32-bit int on every platform, matching the native field.
 		/// </summary>
-		public IntPtr iIcon;
+		public int iIcon;
 		public uint dwAttributes;
 		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=260)]
 		public string szDisplayName;
@@ -98,7 +98,7 @@ namespace ShellFileVersionsApp
 		#region GetIcon
 		/// <summary>
 		/// Large icons come from the real file path, so that file must exist. Small icons are
-		/// looked up from the extension alone. Returns null only when the extension lookup fails.
+		/// looked up from the extension alone. Returns null when the lookup fails.
 		/// </summary>
 		public Icon GetFileIcon(string szFilename, bool bLarge )
 		{
@@ -115,10 +115,15 @@ namespace ShellFileVersionsApp
 					(uint)Marshal.SizeOf( m_shinfo ),
 					Win32.SHGFI_ICON | Win32.SHGFI_LARGEICON);
 
-				// Clone copies the icon so the native handle can be destroyed right after.
-				icon = (Icon)System.Drawing.Icon.FromHandle(m_shinfo.hIcon).Clone();
+				if ( ptr != IntPtr.Zero )
+				{
+					// Clone copies the icon so the native handle can be destroyed right after.
+					icon = (Icon)System.Drawing.Icon.FromHandle(m_shinfo.hIcon).Clone();
 				
-				Win32.DestroyIcon(m_shinfo.hIcon);		// Cleanup
+					Win32.DestroyIcon(m_shinfo.hIcon);		// Cleanup
+				}
+				else
+					icon = null;
 			}
 			else	// Get small icon for file
 			{
@@ -127,9 +132,9 @@ namespace ShellFileVersionsApp
 				IntPtr ptr;
 				if ( iPos != -1 )
 				{
-					// Only the text after the dot is passed, for example "txt" rather than ".txt".
+					// The extension is passed with its dot, for example ".txt".
 					// AddIcon passes ".txt".
-					szShellFilename = szFilename.Substring( iPos + 1 );
+					szShellFilename = szFilename.Substring( iPos );
 					
 					// Get icon based on pathname extension
 					ptr = Win32.SHGetFileInfo( szShellFilename, 
@@ -157,9 +162,14 @@ namespace ShellFileVersionsApp
 						(uint)Marshal.SizeOf( m_shinfo ),
 						Win32.SHGFI_ICON | Win32.SHGFI_SMALLICON);
 
-					icon = (Icon)System.Drawing.Icon.FromHandle(m_shinfo.hIcon).Clone();
+					if ( ptr != IntPtr.Zero )
+					{
+						icon = (Icon)System.Drawing.Icon.FromHandle(m_shinfo.hIcon).Clone();
 				
-					Win32.DestroyIcon(m_shinfo.hIcon);		// Cleanup
+						Win32.DestroyIcon(m_shinfo.hIcon);		// Cleanup
+					}
+					else
+						icon = null;
 				}
 			}
 			return icon;
@@ -215,7 +225,7 @@ namespace ShellFileVersionsApp
 		//Add entry for this file type - szFilename exists so we know Win32 will return an icon and IconIndex.
 		public bool AddIcon( string szFilename, ImageList imageList, ref int iImageListIndex, out string szTypeName )
 		{
-			bool	bResult = false;
+			bool	bResult = true;
 
 			//Default return value
 			szTypeName = "";
