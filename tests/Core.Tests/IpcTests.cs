@@ -43,6 +43,33 @@ public class IpcTests
         }
     }
 
+    // Nobody takes the first request: the client stops waiting, and its reply comes after the client has gone.
+    [Fact]
+    public void TimedOutRequestsLateReplyLeavesTheNextRequestWorking()
+    {
+        using (var host = Host())
+        {
+            var client = new IPCClientEndPoint();
+            Assert.Equal(new[] { "Error - The operation timed out." }, client.IPCSend("INFO_JOB\n1", 300));
+            Thread.Sleep(2000);
+            var worker = new Thread(() =>
+            {
+                // The first request is still queued: it is answered too, though nobody waits for it.
+                bool timedOut;
+                OnDemandJobItem job;
+                do
+                {
+                    job = IPCServerService.GetNextJob(IPCMessageType.OnDemandIPC, 20000, out timedOut);
+                    job.SetComplete("OK:" + job.Request);
+                } while (job.Request != "INFO_JOB\n2");
+            });
+            worker.Start();
+            Assert.Equal(new[] { "OK:INFO_JOB\n2" }, client.IPCSend("INFO_JOB\n2", 20000));
+            worker.Join();
+            host.Close();
+        }
+    }
+
     [Fact]
     public void UnansweredJobTimesOutAndUnknownTypeIsRefused()
     {

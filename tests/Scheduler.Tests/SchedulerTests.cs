@@ -82,13 +82,13 @@ public class SchedulerTests : IDisposable
     }
 
     // A policy that watches data/ (.tmp excluded globally) with a start task and an end task.
-    void WritePolicy(string nextTrigger)
+    void WritePolicy(string nextTrigger, string szInterval = "Daily")
     {
         var cpm = new ClientPolicyManager(false);
         cpm.CreateDefaultPolicy();
         string task = "<PrePostTask enabled=\"true\"><Executable>touch</Executable><Parameters>{0}</Parameters><Stage>{1}</Stage></PrePostTask>";
         cpm.LoadFromString(Regex.Replace(cpm.AsString(), @">\s+</", "></")
-            .Replace("<SchedulerInterval>Weekdays<", "<SchedulerInterval>Daily<")
+            .Replace("<SchedulerInterval>Weekdays<", "<SchedulerInterval>" + szInterval + "<")
             .Replace("<SchedulerRandomizeHours>5<", "<SchedulerRandomizeHours>0<")
             .Replace("<WatchedFolders></WatchedFolders>", "<WatchedFolders><Folder><Path>" + Path.Combine(m_dir, "data") + "</Path><IncludeSubFolders>true</IncludeSubFolders></Folder></WatchedFolders>")
             .Replace("<GlobalFileFilters op=\"Exclude\"></GlobalFileFilters>", "<GlobalFileFilters op=\"Exclude\"><GlobalFileFilter><GlobalFileFilterExt>.tmp</GlobalFileFilterExt></GlobalFileFilter></GlobalFileFilters>")
@@ -209,7 +209,29 @@ public class SchedulerTests : IDisposable
         service.Power(PowerBroadcastStatus.ResumeSuspend);
         SendFromMonitor("StartBackup");
         Assert.True(WaitFor("INFO_JOB", 10));
+
+        // A wake without the user: only ResumeAutomatic comes.
+        service.Power(PowerBroadcastStatus.Suspend);
+        lock (m_requests) m_requests.Clear();
+        service.Power(PowerBroadcastStatus.ResumeAutomatic);
+        SendFromMonitor("StartBackup");
+        Assert.True(WaitFor("INFO_JOB", 10));
         service.End();
+    }
+
+    [Fact]
+    public void WithTheSchedulerPeriodNoneOnlyTheBackupsAskedForRun()
+    {
+        WritePolicy(DateTime.Now.AddSeconds(2).ToString(), "None");
+        m_answer = req => req.StartsWith("INFO_JOB") ? "server1" : req.StartsWith("CREATESCHEDULEDBACKUPSET_JOB") ? "42" : "Success.";
+
+        var worker = new WELDAVIKScheduleWorker();
+        worker.Start("TESTPC");
+        Assert.False(WaitFor("CREATESCHEDULEDBACKUPSET_JOB", 10));
+        SendFromMonitor("StartBackup");
+        Assert.True(WaitFor("CLOSENAMEDBACKUPSET_JOB", 30), string.Join(",", Kinds()));
+        Thread.Sleep(1000);
+        worker.Stop();
     }
 
     [Fact]

@@ -143,6 +143,22 @@ public class TrayTests : IDisposable
     }
 
     [Fact]
+    public void StartSaysSoWhenTheClientServiceDoesNotStart()
+    {
+        // A program that ends at once, as the client service does when its start is refused.
+        string exe = Path.Combine(Path.GetTempPath(), "TrayTests", "TrayTestEnds.exe");
+        if (!File.Exists(exe))
+        {
+            CompilerParameters options = new CompilerParameters(new[] { "System.dll" }, exe) { GenerateExecutable = true };
+            Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(options, "class S { static void Main() { } }").Errors.HasErrors);
+        }
+        Swap(Registry.LocalMachine, ServicesKey + Services[0], "ImagePath", exe);
+
+        Exception e = Assert.Throws<TargetInvocationException>(() => Call(m_form, "StartServices")).InnerException;
+        Assert.Equal("The client service did not start.", e.Message);
+    }
+
+    [Fact]
     public void ActivityLogShowsTheMonitorMessagesAndClears()
     {
         SendAndTick(@"Restore:C:\data\notes.txt");

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using WelbeTix;
 using Xunit;
 
@@ -114,6 +115,23 @@ namespace WelbeTix.Tests
 			loaded.GetGlobalFileFilters(ref globals, ref op);
 			Assert.Equal(new ArrayList { ".bak" }, globals);
 			Assert.Equal(WatchedFolder.FilterOp.All, op);
+		}
+
+		[Fact]
+		public void ClientPolicy_WatchesDropOnlyFoldersUnderAnotherAndRepeatedOnes()
+		{
+			ClientPolicyManager cpm = new ClientPolicyManager(false, true);
+			cpm.CreateDefaultPolicy();
+			PropertyTable bag = (PropertyTable)cpm.GetPropertyBag();
+			WatchFolderArrayList folders = (WatchFolderArrayList)bag["Folders"];
+			foreach (string szFolder in new[] { @"C:\Data", @"C:\Data", @"C:\Data2", @"C:\Data\Sub" })
+				folders.Add(new WatchedFolder(szFolder, true));
+			bag.SetPropChanged("Folders");
+			Assert.True(cpm.CommitPropertyChanges());
+
+			ArrayList watches = new ArrayList();
+			cpm.GetWatchedFolders(watches, false);
+			Assert.Equal(new[] { @"C:\Data", @"C:\Data2" }, watches.Cast<WatchedFolder>().Select(wf => wf.FolderOriginalCase));
 		}
 
 		[Fact]
