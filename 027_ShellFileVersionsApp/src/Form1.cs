@@ -2121,9 +2121,9 @@ namespace ShellFileVersionsApp
 			SFVADeleteConfirmDlg confDlg;
 			confDlg = new SFVADeleteConfirmDlg();
 			confDlg.StartPosition = FormStartPosition.CenterParent;
-			DialogResult beans = confDlg.ShowDialog(this);
+			DialogResult result = confDlg.ShowDialog(this);
 
-			if (beans == DialogResult.Yes)
+			if (result == DialogResult.Yes)
 			{
 				BaseTreeNode CurTreeNode = (BaseTreeNode)FolderTreeView.SelectedNode;
 				SFVADeleteProgressDlg deleteDlg = new SFVADeleteProgressDlg(m_peerServices);

@@ -81,11 +81,11 @@ namespace ShellFileVersionsApp
 			m_myTimer.Stop();
 			// Counting pass first, so the bar's Maximum is known before any value is set. The
 			// delete pass runs only if counting succeeded.
-			bool flag = DoDelete(m_node, m_SelectedItems, bJustCount: true);
-			if (flag)
+			bool bResult = DoDelete(m_node, m_SelectedItems, bJustCount: true);
+			if (bResult)
 			{
 				InitProgressBar();
-				flag = DoDelete(m_node, m_SelectedItems, bJustCount: false);
+				bResult = DoDelete(m_node, m_SelectedItems, bJustCount: false);
 			}
 			base.DialogResult = System.Windows.Forms.DialogResult.Yes;
 		}
@@ -113,30 +113,30 @@ namespace ShellFileVersionsApp
 			}
 			// Drops everything before the drive letter. "All Files\C:\Docs" becomes "C:\Docs\".
 			// Without a colon, or with nothing before it, the delete is abandoned.
-			string text = node.FullPath + "\\";
-			int num = text.IndexOf(":");
-			if (num <= 0)
+			string szNodePath = node.FullPath + "\\";
+			int iPos = szNodePath.IndexOf(":");
+			if (iPos <= 0)
 			{
 				return false;
 			}
-			text = text.Substring(num - 1);
+			szNodePath = szNodePath.Substring(iPos - 1);
 			for (int i = 0; i != selectedListViewItems.Count; i++)
 			{
-				DDSListViewItemx dDSListViewItem = (DDSListViewItemx)(object)selectedListViewItems[i];
-				if (dDSListViewItem.m_bfe == null)
+				DDSListViewItemx listViewItem = (DDSListViewItemx)selectedListViewItems[i];
+				if (listViewItem.m_bfe == null)
 				{
 					continue;
 				}
-				// Entries of type 0 take the file path. Any other type is matched by name to a
+				// File entries take the file path. Any other type is matched by name to a
 				// child node and removed as a folder.
-				if ((int)dDSListViewItem.m_bfe.EntryType == 0)
+				if (listViewItem.m_bfe.EntryType == BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE)
 				{
 					if (bJustCount)
 					{
 						m_iTotalFilesToDelete++;
 						if (m_bDeletePreviousVersions)
 						{
-							PrimaryFileFolderEntry primaryFileFolderEntry = (PrimaryFileFolderEntry)(object)dDSListViewItem.m_bfe;
+							PrimaryFileFolderEntry primaryFileFolderEntry = (PrimaryFileFolderEntry)listViewItem.m_bfe;
 							if (primaryFileFolderEntry.m_alEarlierVersionFileDescriptors != null)
 							{
 								m_iTotalFilesToDelete += primaryFileFolderEntry.m_alEarlierVersionFileDescriptors.Count;
@@ -145,29 +145,29 @@ namespace ShellFileVersionsApp
 					}
 					else
 					{
-						BaseFileFolderEntry baseFileFolderEntry = (BaseFileFolderEntry)(object)dDSListViewItem.m_bfe;
+						BaseFileFolderEntry baseFileFolderEntry = (BaseFileFolderEntry)listViewItem.m_bfe;
 						if (m_bDeletePreviousVersions)
 						{
-							PrimaryFileFolderEntry primaryFileFolderEntry2 = (PrimaryFileFolderEntry)(object)baseFileFolderEntry;
-							if (primaryFileFolderEntry2.m_alEarlierVersionFileDescriptors != null)
+							PrimaryFileFolderEntry primaryEntry = (PrimaryFileFolderEntry)baseFileFolderEntry;
+							if (primaryEntry.m_alEarlierVersionFileDescriptors != null)
 							{
 								// Earlier versions go before the current file. Each one moves the
 								// bar, even when it is skipped.
-								for (int j = 0; j != primaryFileFolderEntry2.m_alEarlierVersionFileDescriptors.Count; j++)
+								for (int j = 0; j != primaryEntry.m_alEarlierVersionFileDescriptors.Count; j++)
 								{
-									BaseFileFolderEntry baseFileFolderEntry2 = (BaseFileFolderEntry)primaryFileFolderEntry2.m_alEarlierVersionFileDescriptors[j];
-									SetProgressInfo(baseFileFolderEntry2.m_szName, text, ++m_iFilesDeleted);
-									if (baseFileFolderEntry2.m_bRTFile)
+									BaseFileFolderEntry earlierVersionEntry = (BaseFileFolderEntry)primaryEntry.m_alEarlierVersionFileDescriptors[j];
+									SetProgressInfo(earlierVersionEntry.m_szName, szNodePath, ++m_iFilesDeleted);
+									if (earlierVersionEntry.m_bRTFile)
 									{
 										// Server path is the backup set name, the trimmed path and
 										// the file name.
-										string text2 = m_BrowserEngine.DeleteFile(m_peerServices, m_szBackupSetName + "\\" + text + baseFileFolderEntry2.m_szName, baseFileFolderEntry2.m_szBackupTime, bFileVersionsDeletion: true);
-										if (!DDSErrors.IsError(text2))
+										string szDDSErrorString = m_BrowserEngine.DeleteFile(m_peerServices, m_szBackupSetName + "\\" + szNodePath + earlierVersionEntry.m_szName, earlierVersionEntry.m_szBackupTime, bFileVersionsDeletion: true);
+										if (!DDSErrors.IsError(szDDSErrorString))
 										{
 											continue;
 										}
-										string szPathname = text + baseFileFolderEntry2.m_szName;
-										if (!ShowContinueFailFileDeleteBox(szPathname, text2))
+										string szPathname = szNodePath + earlierVersionEntry.m_szName;
+										if (!ShowContinueFailFileDeleteBox(szPathname, szDDSErrorString))
 										{
 											result = false;
 											break;
@@ -192,14 +192,14 @@ namespace ShellFileVersionsApp
 						{
 							break;
 						}
-						SetProgressInfo(baseFileFolderEntry.m_szName, text, ++m_iFilesDeleted);
+						SetProgressInfo(baseFileFolderEntry.m_szName, szNodePath, ++m_iFilesDeleted);
 						if (baseFileFolderEntry.m_bRTFile)
 						{
-							string text3 = m_BrowserEngine.DeleteFile(m_peerServices, m_szBackupSetName + "\\" + text + baseFileFolderEntry.m_szName, baseFileFolderEntry.m_szBackupTime, bFileVersionsDeletion: true);
-							if (DDSErrors.IsError(text3))
+							string szDDSErrorString = m_BrowserEngine.DeleteFile(m_peerServices, m_szBackupSetName + "\\" + szNodePath + baseFileFolderEntry.m_szName, baseFileFolderEntry.m_szBackupTime, bFileVersionsDeletion: true);
+							if (DDSErrors.IsError(szDDSErrorString))
 							{
-								string szPathname2 = text + baseFileFolderEntry.m_szName;
-								if (!ShowContinueFailFileDeleteBox(szPathname2, text3))
+								string szPathname = szNodePath + baseFileFolderEntry.m_szName;
+								if (!ShowContinueFailFileDeleteBox(szPathname, szDDSErrorString))
 								{
 									result = false;
 									break;
@@ -223,27 +223,27 @@ namespace ShellFileVersionsApp
 				}
 				// Folder: its contents are removed first, then the folder itself under the "All
 				// Files\" prefix.
-				foreach (BaseTreeNode node2 in node.Nodes)
+				foreach (BaseTreeNode folderTreeNode in node.Nodes)
 				{
-					if (node2.Text != dDSListViewItem.m_bfe.m_szName)
+					if (folderTreeNode.Text != listViewItem.m_bfe.m_szName)
 					{
 						continue;
 					}
-					string text4 = node.FullPath + "\\" + dDSListViewItem.m_bfe.m_szName;
-					num = text4.IndexOf(":");
-					if (num <= 0)
+					string szFolderPath = node.FullPath + "\\" + listViewItem.m_bfe.m_szName;
+					iPos = szFolderPath.IndexOf(":");
+					if (iPos <= 0)
 					{
 						return false;
 					}
-					text4 = text4.Substring(num - 1);
-					if (!DeleteFolder(node2, text4 + "\\", bJustCount))
+					szFolderPath = szFolderPath.Substring(iPos - 1);
+					if (!DeleteFolder(folderTreeNode, szFolderPath + "\\", bJustCount))
 					{
 						return false;
 					}
 					if (!bJustCount)
 					{
-						string text5 = m_BrowserEngine.DeleteDDSFolder(m_peerServices, "All Files\\" + text4);
-						if (DDSErrors.IsError(text5) && !ShowContinueFailFileDeleteBox(text4, text5))
+						string szDDSErrorString = m_BrowserEngine.DeleteDDSFolder(m_peerServices, "All Files\\" + szFolderPath);
+						if (DDSErrors.IsError(szDDSErrorString) && !ShowContinueFailFileDeleteBox(szFolderPath, szDDSErrorString))
 						{
 							return false;
 						}
@@ -275,29 +275,29 @@ namespace ShellFileVersionsApp
 		{
 			// Status 0 means the children are not loaded yet, so they are loaded before walking
 			// them.
-			if ((int)baseTreeNodeFolder.m_tnStatus == 0)
+			if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED)
 			{
 				Cursor.Current = Cursors.WaitCursor;
 				m_MainForm.PopulateTreeNodes(baseTreeNodeFolder);
 				Cursor.Current = Cursors.Default;
 			}
 			// Still unloaded after populating, so walking it would miss contents.
-			if ((int)baseTreeNodeFolder.m_tnStatus == 0)
+			if (baseTreeNodeFolder.m_tnStatus == BaseTreeNode.TREENODE_STATUS.TNS_NOTPOPULATED)
 			{
 				System.Diagnostics.Trace.Assert(condition: false);
 				return false;
 			}
 			foreach (BaseTreeNode node in baseTreeNodeFolder.Nodes)
 			{
-				string szOriginalFolderPath2 = szOriginalFolderPath + node.Text;
-				if (!DeleteFolder(node, szOriginalFolderPath2 + "\\", bJustCount))
+				string szSubFolderPath = szOriginalFolderPath + node.Text;
+				if (!DeleteFolder(node, szSubFolderPath + "\\", bJustCount))
 				{
 					return false;
 				}
 				if (!bJustCount)
 				{
-					string text = m_BrowserEngine.DeleteDDSFolder(m_peerServices, szOriginalFolderPath2);
-					if (DDSErrors.IsError(text) && !ShowContinueFailFileDeleteBox(szOriginalFolderPath2, text))
+					string szDDSErrorString = m_BrowserEngine.DeleteDDSFolder(m_peerServices, szSubFolderPath);
+					if (DDSErrors.IsError(szDDSErrorString) && !ShowContinueFailFileDeleteBox(szSubFolderPath, szDDSErrorString))
 					{
 						return false;
 					}
@@ -312,7 +312,7 @@ namespace ShellFileVersionsApp
 			for (int i = 0; i != baseTreeNodeFolder.m_alFolderContents.Count; i++)
 			{
 				BaseFolderEntry baseFolderEntry = (BaseFolderEntry)baseTreeNodeFolder.m_alFolderContents[i];
-				if ((int)baseFolderEntry.EntryType != 0)
+				if (baseFolderEntry.EntryType != BaseFolderEntry.FOLDER_ENTRY_TYPE.FE_FILE)
 				{
 					continue;
 				}
@@ -321,7 +321,7 @@ namespace ShellFileVersionsApp
 					m_iTotalFilesToDelete++;
 					if (m_bDeletePreviousVersions)
 					{
-						PrimaryFileFolderEntry primaryFileFolderEntry = (PrimaryFileFolderEntry)(object)baseFolderEntry;
+						PrimaryFileFolderEntry primaryFileFolderEntry = (PrimaryFileFolderEntry)baseFolderEntry;
 						if (primaryFileFolderEntry.m_alEarlierVersionFileDescriptors != null)
 						{
 							m_iTotalFilesToDelete += primaryFileFolderEntry.m_alEarlierVersionFileDescriptors.Count;
@@ -330,25 +330,25 @@ namespace ShellFileVersionsApp
 				}
 				else
 				{
-					BaseFileFolderEntry baseFileFolderEntry = (BaseFileFolderEntry)(object)baseFolderEntry;
+					BaseFileFolderEntry baseFileFolderEntry = (BaseFileFolderEntry)baseFolderEntry;
 					if (m_bDeletePreviousVersions)
 					{
-						PrimaryFileFolderEntry primaryFileFolderEntry2 = (PrimaryFileFolderEntry)(object)baseFileFolderEntry;
-						if (primaryFileFolderEntry2.m_alEarlierVersionFileDescriptors != null)
+						PrimaryFileFolderEntry primaryEntry = (PrimaryFileFolderEntry)baseFileFolderEntry;
+						if (primaryEntry.m_alEarlierVersionFileDescriptors != null)
 						{
-							for (int j = 0; j != primaryFileFolderEntry2.m_alEarlierVersionFileDescriptors.Count; j++)
+							for (int j = 0; j != primaryEntry.m_alEarlierVersionFileDescriptors.Count; j++)
 							{
-								BaseFileFolderEntry baseFileFolderEntry2 = (BaseFileFolderEntry)primaryFileFolderEntry2.m_alEarlierVersionFileDescriptors[j];
-								SetProgressInfo(baseFileFolderEntry2.m_szName, szOriginalFolderPath, ++m_iFilesDeleted);
-								if (baseFileFolderEntry2.m_bRTFile)
+								BaseFileFolderEntry earlierVersionEntry = (BaseFileFolderEntry)primaryEntry.m_alEarlierVersionFileDescriptors[j];
+								SetProgressInfo(earlierVersionEntry.m_szName, szOriginalFolderPath, ++m_iFilesDeleted);
+								if (earlierVersionEntry.m_bRTFile)
 								{
-									string text = m_BrowserEngine.DeleteFile(m_peerServices, szOriginalFolderPath + baseFileFolderEntry2.m_szName, baseFileFolderEntry2.m_szBackupTime, bFileVersionsDeletion: true);
-									if (!DDSErrors.IsError(text))
+									string szDDSErrorString = m_BrowserEngine.DeleteFile(m_peerServices, szOriginalFolderPath + earlierVersionEntry.m_szName, earlierVersionEntry.m_szBackupTime, bFileVersionsDeletion: true);
+									if (!DDSErrors.IsError(szDDSErrorString))
 									{
 										continue;
 									}
-									string szPathname = szOriginalFolderPath + baseFileFolderEntry2.m_szName;
-									if (!ShowContinueFailFileDeleteBox(szPathname, text))
+									string szPathname = szOriginalFolderPath + earlierVersionEntry.m_szName;
+									if (!ShowContinueFailFileDeleteBox(szPathname, szDDSErrorString))
 									{
 										result = false;
 										break;
@@ -373,11 +373,11 @@ namespace ShellFileVersionsApp
 					SetProgressInfo(baseFileFolderEntry.m_szName, szOriginalFolderPath, ++m_iFilesDeleted);
 					if (baseFileFolderEntry.m_bRTFile)
 					{
-						string text2 = m_BrowserEngine.DeleteFile(m_peerServices, szOriginalFolderPath + baseFileFolderEntry.m_szName, baseFileFolderEntry.m_szBackupTime, bFileVersionsDeletion: true);
-						if (DDSErrors.IsError(text2))
+						string szDDSErrorString = m_BrowserEngine.DeleteFile(m_peerServices, szOriginalFolderPath + baseFileFolderEntry.m_szName, baseFileFolderEntry.m_szBackupTime, bFileVersionsDeletion: true);
+						if (DDSErrors.IsError(szDDSErrorString))
 						{
-							string szPathname2 = szOriginalFolderPath + baseFileFolderEntry.m_szName;
-							if (!ShowContinueFailFileDeleteBox(szPathname2, text2))
+							string szPathname = szOriginalFolderPath + baseFileFolderEntry.m_szName;
+							if (!ShowContinueFailFileDeleteBox(szPathname, szDDSErrorString))
 							{
 								result = false;
 								break;
@@ -405,12 +405,12 @@ namespace ShellFileVersionsApp
 		/// </summary>
 		private bool ShowContinueFailFileDeleteBox(string szPathname, string szDDSErrorString)
 		{
-			string text = "An error occurred whilst deleting the file:\n\n";
-			text = text + szPathname + ".\n\n";
-			text = text + szDDSErrorString + "\n\nContinue deleting files?";
+			string szMessage = "An error occurred whilst deleting the file:\n\n";
+			szMessage = szMessage + szPathname + ".\n\n";
+			szMessage = szMessage + szDDSErrorString + "\n\nContinue deleting files?";
 			string caption = "Delete error";
 			MessageBoxButtons buttons = MessageBoxButtons.YesNo;
-			return RadMessageBox.Show(this, text, caption, buttons, RadMessageIcon.Error, MessageBoxDefaultButton.Button1) == System.Windows.Forms.DialogResult.Yes;
+			return RadMessageBox.Show(this, szMessage, caption, buttons, RadMessageIcon.Error, MessageBoxDefaultButton.Button1) == System.Windows.Forms.DialogResult.Yes;
 		}
 
 		/// <summary>
