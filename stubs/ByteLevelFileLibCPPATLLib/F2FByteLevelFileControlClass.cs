@@ -1,6 +1,6 @@
 // Replacement for the larger program's ByteLevelFileLibCPPATL COM component
 // (F2FByteLevelFileControlClass: byte-level file definitions and diffs), written over System.IO.
-// It builds into 013_ByteLevelFileLibCPPATLLib's project, beside that part's event provider.
+// It builds into ByteLevelFileLibCPPATLLib's project, beside that part's event provider.
 //
 // Definition (as 003's CompressedBackupStream writes it): int32 library version, then records of
 //   int32 type (0), int64 start, int32 length, uint32 weak checksum, 32 ASCII chars strong hash.

@@ -1,5 +1,5 @@
 // Stand-in for the Jet OLE DB provider ("Microsoft.Jet.OLEDB.4.0", LBServerDB_V3.mdb) that the
-// server's data interface (014_DDSServerDataInterface) opens through System.Data.OleDb: neither
+// server's data interface (DDSServerDataInterface) opens through System.Data.OleDb: neither
 // Jet nor an OLE DB engine is on these machines or in Mono. The OleDb classes that 014 calls are
 // written here over SQLite (Microsoft.Data.Sqlite with the system's libsqlite3) and compiled
 // into 014's own assembly, where they take precedence over the framework's. 014's SQL runs as
