@@ -29,16 +29,9 @@ public class TrayTests : IDisposable
     public TrayTests()
     {
         // Each service is an empty ServiceBase program that mono-service can run.
-        string folder = Path.Combine(Path.GetTempPath(), "TrayTests");
-        Directory.CreateDirectory(folder);
         for (int i = 0; i != Services.Length; i++)
         {
-            string exe = Path.Combine(folder, "TrayTestService" + i + ".exe");
-            if (!File.Exists(exe))
-            {
-                CompilerParameters options = new CompilerParameters(new[] { "System.dll", "System.ServiceProcess.dll" }, exe) { GenerateExecutable = true };
-                Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(options, "class S { static void Main() { System.ServiceProcess.ServiceBase.Run(new System.ServiceProcess.ServiceBase { ServiceName = \"S\" }); } }").Errors.HasErrors);
-            }
+            string exe = Program("TrayTestService" + i, "System.ServiceProcess.ServiceBase.Run(new System.ServiceProcess.ServiceBase { ServiceName = \"S\" });");
             m_savedImagePaths[i] = Swap(Registry.LocalMachine, ServicesKey + Services[i], "ImagePath", exe);
         }
         m_savedShowPopups = Swap(Registry.CurrentUser, MonitorKey, "ShowPopups", "True");
@@ -56,6 +49,20 @@ public class TrayTests : IDisposable
             Swap(Registry.LocalMachine, ServicesKey + Services[i], "ImagePath", m_savedImagePaths[i]);
         }
         Swap(Registry.CurrentUser, MonitorKey, "ShowPopups", m_savedShowPopups);
+    }
+
+    // The program named, with mainBody as its Main, built once in the temp folder; returns its path.
+    static string Program(string name, string mainBody)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "TrayTests");
+        Directory.CreateDirectory(folder);
+        string exe = Path.Combine(folder, name + ".exe");
+        if (!File.Exists(exe))
+        {
+            CompilerParameters options = new CompilerParameters(new[] { "System.dll", "System.ServiceProcess.dll" }, exe) { GenerateExecutable = true };
+            Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(options, "class S { static void Main() { " + mainBody + " } }").Errors.HasErrors);
+        }
+        return exe;
     }
 
     // Sets (or, for null, deletes) a registry value the way the product opens its keys; returns the old value.
@@ -146,12 +153,7 @@ public class TrayTests : IDisposable
     public void StartSaysSoWhenTheClientServiceDoesNotStart()
     {
         // A program that ends at once, as the client service does when its start is refused.
-        string exe = Path.Combine(Path.GetTempPath(), "TrayTests", "TrayTestEnds.exe");
-        if (!File.Exists(exe))
-        {
-            CompilerParameters options = new CompilerParameters(new[] { "System.dll" }, exe) { GenerateExecutable = true };
-            Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(options, "class S { static void Main() { } }").Errors.HasErrors);
-        }
+        string exe = Program("TrayTestEnds", "");
         Swap(Registry.LocalMachine, ServicesKey + Services[0], "ImagePath", exe);
 
         Exception e = Assert.Throws<TargetInvocationException>(() => Call(m_form, "StartServices")).InnerException;
