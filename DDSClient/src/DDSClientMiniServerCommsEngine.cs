@@ -201,7 +201,9 @@ namespace DDSClient
 		{
 			bool bResult = false;
 
-			string[] replies = ipcClient.IPCSend(szData, _ipcRequestTimeout);
+			string message = "BACKUP_JOB\n";
+			message += szData;
+			string[] replies = ipcClient.IPCSend(message, _ipcRequestTimeout);
 			if (replies != null && replies.Length > 0)
 			{
 				if (!DDSErrors.IsError(replies[0]))

@@ -54,6 +54,58 @@ public partial class ClientTests
     }
 
     /// <summary>
+    /// Behind the same checks: a peer asks the client's mini server to back up a file into a set,
+    /// and the mini server hands the request on to the job processor, which backs it up.
+    /// </summary>
+    [Fact]
+    public void FileAPeerAsksTheMiniServerToBackUpIsBackedUp()
+    {
+        WithClientServiceAndServer(folder =>
+        {
+            string file = Path.Combine(folder, "asked.txt");
+            File.WriteAllText(file, "asked for");
+            string setID = new IPCClientEndPoint().IPCSend("CREATESCHEDULEDBACKUPSET_JOB\nAsked", 30000)[0];
+            DDSClientMiniServer miniServer = new DDSClientMiniServer();
+            miniServer.Start();
+            try
+            {
+                Assert.Equal(DBackupMsgDataType.MSG_DATA_STRING, new MiniServerPeer().Ask(DBackupMsgType.MSG_MS_BACKUP_FILE_REQUEST, file + "\n" + setID + "\n"));
+            }
+            finally
+            {
+                miniServer.Stop();
+            }
+        });
+    }
+
+    /// <summary>A peer of the client's mini server (at its default port): sends one request and gives the reply's data type.</summary>
+    class MiniServerPeer : CommsEngine
+    {
+        public DBackupMsgDataType Ask(DBackupMsgType msgType, string szData)
+        {
+            using (TcpClient client = new TcpClient())
+            {
+                // The mini server binds its socket just after Start returns.
+                for (int i = 0; !client.Connected; i++)
+                {
+                    try { client.Connect(Dns.GetHostName(), 11001); }
+                    catch (SocketException) { if (i == 50) throw; System.Threading.Thread.Sleep(100); }
+                }
+                MsgHeader msgHeader = new MsgHeader();
+                msgHeader.szSignature = szDDSMsgSignature;
+                msgHeader.msgType = msgType;
+                msgHeader.dataType = DBackupMsgDataType.MSG_DATA_STRING;
+                msgHeader.lDataSize = 1L;
+                msgHeader.szExtraData = "";
+                Assert.True(SendMsgHeader(client.GetStream(), msgHeader, szData + "::"));
+                MsgHeader answer = new MsgHeader();
+                Assert.True(ReceiveMsgHeader(client.GetStream(), ref answer));
+                return answer.dataType;
+            }
+        }
+    }
+
+    /// <summary>
     /// Behind the same checks: what the logger sends to the net becomes an event of this client's
     /// object on the server, as the server's own event read gives it back.
     /// </summary>
