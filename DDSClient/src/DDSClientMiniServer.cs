@@ -17,7 +17,7 @@ namespace DDSClient
 	public class DDSClientMiniServer
 	{
 		private Thread oThread;
-		private Socket listener = null;
+		private volatile Socket listener = null;
 
 		public DDSClientMiniServer()
 		{
@@ -36,6 +36,12 @@ namespace DDSClient
 			while (!oThread.IsAlive)
 			{
 				// wait for it...make sure it's up and running before this function exits.
+			}
+
+			// ...and until it has made its listener (or ended), so that a Stop right after closes it.
+			while (listener == null && oThread.IsAlive)
+			{
+				Thread.Sleep(10);
 			}
 		}
 
@@ -96,10 +102,19 @@ namespace DDSClient
 				while (true) 
 				{
 					Socket s = listener.Accept();
-					DDSClientMiniServerCommsEngine client = new DDSClientMiniServerCommsEngine();
-					client.DoServiceRequest(s, ipcClient);
+					// A request that fails (the client dropped it, say) ends only its own connection.
+					try
+					{
+						DDSClientMiniServerCommsEngine client = new DDSClientMiniServerCommsEngine();
+						client.DoServiceRequest(s, ipcClient);
 
-					s.Shutdown(SocketShutdown.Both);
+						s.Shutdown(SocketShutdown.Both);
+					}
+					catch (Exception exc)
+					{
+						LBLogger log = new LBLogger("DDSClientMiniServerListener");
+						log.LogException(exc);
+					}
 					s.Close();
 				} 
 			}

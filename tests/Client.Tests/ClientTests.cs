@@ -141,6 +141,13 @@ public partial class ClientTests
             Assert.True(found);
             Assert.Equal(folder, path);
             Assert.False(new DDSBrowserCommsEngine().GetDDSClientNativeDriveLetter(Dns.GetHostName(), "NOSUCHSHARE", ref path));
+            // A client that drops its connection (a reset) leaves the mini server serving the next.
+            Socket dropped = new TcpClient(Dns.GetHostName(), 11001).Client;
+            dropped.LingerState = new LingerOption(true, 0);
+            dropped.Close();
+            Thread.Sleep(500);
+            var asked = System.Threading.Tasks.Task.Run(() => new DDSBrowserCommsEngine().GetDDSClientNativeDriveLetter(Dns.GetHostName(), "CLIENTTESTSHARE", ref path));
+            Assert.True(asked.Wait(20000) && asked.Result);
         }
         finally
         {
