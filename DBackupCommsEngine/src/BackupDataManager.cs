@@ -1265,7 +1265,7 @@ namespace DBackupCommsEngine
         /// </summary>
         uint DoDDSMaintenance3(string[] szClients, string szOptions, ref string sErrorText)
 		{
-            uint uiError = 5;
+            uint uiError = 0;
 			sErrorText = "";
 
             if (szClients.Length > 0)

@@ -97,7 +97,8 @@ namespace Server.Tests
 			File.AppendAllText(lbx, "damage");
 
 			string err = "";
-			manager.DoMaintenance("DDSMaintenance3", "", ref err);
+			// The check itself went through: the damaged file is reported in its text, not as an error code.
+			Assert.Equal(0u, manager.DoMaintenance("DDSMaintenance3", "", ref err));
 			Assert.Contains("failed checksum test", err);
 			manager.CloseDatabase();
 		}
