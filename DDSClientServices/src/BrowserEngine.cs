@@ -213,10 +213,14 @@ namespace DDSClientServices
                         hashSeed = browserCommsEngine.RequestServerLogin(netStream, _productKey, serverPass);
                     }
                     }
+                    catch (Exception e)
+                    {
+                        // One server's failure is traced, and the servers that remain are still asked.
+                        Trace.WriteLine("GetDDSFolderData: " + e.ToString());
+                    }
                     finally
                     {
-                    // The stream goes back on every path. After an exception the catch below
-                    // also ends the loop for the servers that remain.
+                    // The stream goes back on every path.
                     m_ddsAliveServers.ReleaseSocket(netStream);
                     }
 
@@ -231,8 +235,8 @@ namespace DDSClientServices
             }
             catch (Exception e)
             {
-                // Errors are only traced. The caller gets the partial table built so far, and an
-                // empty table looks the same as having no active servers.
+                // Errors outside a server's request are only traced. The caller gets the table built
+                // so far, and an empty table looks the same as having no active servers.
                 Trace.WriteLine("GetDDSFolderData: " + e.ToString());
             }
 
@@ -570,6 +574,10 @@ namespace DDSClientServices
 
                         hashSeed = browserCommsEngine.RequestServerLogin(netStream, _productKey, serverPass);
                     }
+                    }
+                    catch (Exception e)
+                    {
+                        Trace.WriteLine("GetChildObjectInfo: " + e.ToString());
                     }
                     finally
                     {
