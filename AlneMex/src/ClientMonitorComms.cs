@@ -162,7 +162,7 @@ namespace AlneMex
                 return false;
             }
 
-            if (!Win32CMC.SetSecurityDescriptorDacl(pSecurityDesc, true, IntPtr.Zero, false))
+            if (!Win32CMC.SetSecurityDescriptorDacl(pSecurityDesc, true, Win32.IPCObjectsDacl, false))
             {
                 Win32CMC.LocalFree(pSecurityDesc);
                 return false;
@@ -173,7 +173,7 @@ namespace AlneMex
             Win32CMC.SECURITY_ATTRIBUTES sa = new Win32CMC.SECURITY_ATTRIBUTES();
             sa.nLength = (uint)Marshal.SizeOf(sa);
             sa.lpSecurityDescriptor = pSecurityDesc;
-            sa.bInheritHandle = true;
+            sa.bInheritHandle = false;
 
             m_BufferMutex = Win32CMC.CreateMutex(ref sa, false, GetKernelObjectName(String.Format("LANBak_{0}_Mutex", m_szIPCName)));
             if (m_BufferMutex != IntPtr.Zero)

@@ -79,7 +79,7 @@ namespace AlneMex
 				Win32.LocalFree(psecurity_descriptor);
 				return false;
 			}
-			if (Win32.SetSecurityDescriptorDacl(psecurity_descriptor, true, IntPtr.Zero, false) == false)
+			if (Win32.SetSecurityDescriptorDacl(psecurity_descriptor, true, Win32.IPCObjectsDacl, false) == false)
 			{
 				Win32.LocalFree(psecurity_descriptor);
 				return false;
@@ -90,7 +90,7 @@ namespace AlneMex
 			Win32.SECURITY_ATTRIBUTES Sa = new Win32.SECURITY_ATTRIBUTES();
 			Sa.nLength = (uint)System.Runtime.InteropServices.Marshal.SizeOf(Sa);
 			Sa.lpSecurityDescriptor = psecurity_descriptor;
-			Sa.bInheritHandle = true;
+			Sa.bInheritHandle = false;
 
 			m_BufferMutex = Win32.CreateMutex(ref Sa, false, GetKernelObjectName("WELDAVIK_SendToBufferMutex"));
 			m_IPCAccessMutex = Win32.CreateMutex(ref Sa, false, GetKernelObjectName("WELDAVIK_IPCAccessMutex"));

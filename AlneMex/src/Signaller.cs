@@ -42,7 +42,7 @@ namespace AlneMex
 				Win32CMC.LocalFree(psecurity_descriptor);
 				return false;
 			}
-			if (Win32CMC.SetSecurityDescriptorDacl(psecurity_descriptor, true, IntPtr.Zero, false) == false)
+			if (Win32CMC.SetSecurityDescriptorDacl(psecurity_descriptor, true, Win32.IPCObjectsDacl, false) == false)
 			{
 				Win32CMC.LocalFree(psecurity_descriptor);
 				return false;
@@ -53,7 +53,7 @@ namespace AlneMex
 			Win32CMC.SECURITY_ATTRIBUTES Sa = new Win32CMC.SECURITY_ATTRIBUTES();
 			Sa.nLength = (uint)System.Runtime.InteropServices.Marshal.SizeOf(Sa);
 			Sa.lpSecurityDescriptor = psecurity_descriptor;
-			Sa.bInheritHandle = true;
+			Sa.bInheritHandle = false;
 
 			m_EventHandle = Win32CMC.CreateEvent(ref Sa, bManualReset, bInitialState, GetKernelObjectName(m_szEventName));
 

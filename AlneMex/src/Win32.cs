@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Security.AccessControl;
 using System.Threading;
 
 namespace AlneMex
@@ -91,6 +92,24 @@ namespace AlneMex
 
         [DllImport("Advapi32.dll", CharSet = CharSet.Auto)]
         public static extern bool SetSecurityDescriptorDacl(IntPtr pSecurityDescriptor, bool bDaclPresent, IntPtr pDacl, bool bDaclDefaulted);
+
+        /// <summary>
+        /// The DACL of the named objects that the client service (SYSTEM) and the programs of the
+        /// users at this machine (tray, Send To) share: full access, which their Create calls ask
+        /// for, for SYSTEM, Administrators and interactive users, and none for anyone else. Made
+        /// once and kept for the life of the process.
+        /// </summary>
+        public static readonly IntPtr IPCObjectsDacl = MakeDacl("D:(A;;GA;;;SY)(A;;GA;;;BA)(A;;GA;;;IU)");
+
+        static IntPtr MakeDacl(string szSddl)
+        {
+            RawAcl acl = new RawSecurityDescriptor(szSddl).DiscretionaryAcl;
+            byte[] bytes = new byte[acl.BinaryLength];
+            acl.GetBinaryForm(bytes, 0);
+            IntPtr pAcl = Marshal.AllocHGlobal(bytes.Length);
+            Marshal.Copy(bytes, 0, pAcl, bytes.Length);
+            return pAcl;
+        }
 
         [StructLayout(LayoutKind.Sequential)]
         public struct SECURITY_ATTRIBUTES

@@ -226,7 +226,7 @@ uint32_t LocalFree(void *mem)
     return 0;
 }
 
-/* Objects here are open to every user (as a NULL DACL grants), so the descriptor needs nothing. */
+/* Objects here are open to every user: the DACL that the callers give is not checked, so the descriptor needs nothing. */
 int InitializeSecurityDescriptor(void *sd, uint32_t revision) { return 1; }
 int SetSecurityDescriptorDacl(void *sd, int present, void *dacl, int defaulted) { return 1; }
 
